@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no members of its own.
+/// </summary>
+public class Cheats : MonoBehaviour
+{
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members; subclasses share only this base type.
+/// </summary>
+public abstract class DrawableDictionary
+{
+
+}
