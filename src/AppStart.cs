@@ -103,7 +103,7 @@ public class AppStart : MonoBehaviour
     ScenesManager.Instance.AddSceneToQueue("case_screen");
     ScenesManager.Instance.AddSceneToQueue("ui_windows");
 
-    ScenesManager.Instance.StartLoading(LoadingScreen.ViewType.Fullscreen, LoadingEnd, GetParamFunc);
+    ScenesManager.Instance.StartLoading(LoadingScreen.ViewType.Progress, LoadingEnd, GetParamFunc);
   }
 
   void LoadingEnd()

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Collections.Generic;
 using UnityEngine;
+using ObleNia;
 
 public class DataAccess
 {

@@ -1,6 +1,5 @@
 using System;
 using ClipperLib;
-using Game.Helpers.PolygonBuilder.UI;
 
 public interface IPolygonOwner
 {

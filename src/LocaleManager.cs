@@ -6,7 +6,6 @@ using System;
 using System.Text.RegularExpressions;
 using ObleNia;
 using ObleNia.ResourceSystem;
-using Gartevik;
 
 /// <summary>
 /// Holds two separate sets of groups, keyed by name ignoring case: plain string groups (named or

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Text.RegularExpressions;
-using Gartevik;
 
 /// <summary>
 /// This component is necessary for runtime only,<br />

@@ -8,7 +8,6 @@ using ObleNia.InputSystem;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using UnityEngine;
-using LocaleManager = ObleNia.Localization.LocaleManager;
 using Path = System.IO.Path;
 using Object = UnityEngine.Object;
 using ObleNia.Chapters;
@@ -229,10 +228,10 @@ public class LocationScene : CamFittedScene
 			{
 				if (usedInScene)
 				{
-					// An item used in the scene leaves the inventory without notification. Quest
+					// An item used in the scene leaves the inventory without being saved. Quest
 					// items are removed from the cursor outright; others go back to their origin
 					// hidden.
-					inventory.Remove(ItemOnCursor.Name, notify: false);
+					inventory.Remove(ItemOnCursor.Name, serialize: false);
 					ItemOnCursor.Active = true;
 					if (ItemOnCursor.IsQuestItem)
 					{
@@ -245,7 +244,7 @@ public class LocationScene : CamFittedScene
 				}
 				else if (InventoryView != null)
 				{
-					InventoryView.ReturnToInventoryItemOnCursor(returnAfterUse: false, removeFromCursor: false);
+					InventoryView.ReturnToInventoryItemOnCursor();
 				}
 			}
 		}
@@ -290,7 +289,7 @@ public class LocationScene : CamFittedScene
 		{
 			if (OnClickWithItemOnCursorInInventory())
 			{
-				InventoryView.ReturnToInventoryItemOnCursor(returnAfterUse: false, removeFromCursor: true);
+				InventoryView.ReturnToInventoryItemOnCursor();
 			}
 		}
 	}
@@ -765,6 +764,11 @@ public class LocationScene : CamFittedScene
 		return SceneItemsCollection.Get(itemName);
 	}
 
+	public T GetItem<T>(string itemName) where T : class, ISceneItem
+	{
+		return GetItem(itemName) as T;
+	}
+
 	public ISceneItem GetItem(int itemId)
 	{
 		return SceneItemsCollection.Get(itemId);
@@ -846,20 +850,20 @@ public class LocationScene : CamFittedScene
 		}
 	}
 
-	public void BringItemToFront(int itemId, string layerName = Layer.OverUI)
+	public void BringItemToFront(int itemId, string layerName = nameof(Layer.OverUI))
 	{
 		var item = SceneItemsCollection.Get(itemId);
 		BringItemToFront(item, layerName);
 	}
 
-	public void BringItemToFront(string itemName, string layerName = Layer.OverUI)
+	public void BringItemToFront(string itemName, string layerName = nameof(Layer.OverUI))
 	{
 		var item = SceneItemsCollection.Get(itemName);
 		BringItemToFront(item, layerName);
 	}
 
 
-	public void BringItemToFront(ISceneItem item, string layerName = Layer.OverUI)
+	public void BringItemToFront(ISceneItem item, string layerName = nameof(Layer.OverUI))
 	{
 		// An existing SortingGroup marks the item as already brought to front, so a second call
 		// does nothing. BringItemToDefault removes the group again.
@@ -991,7 +995,7 @@ public class LocationScene : CamFittedScene
 		}
 	}
 
-	public virtual void DropItemFromCursor(CursorItemDropTypes value)
+	public virtual void DropItemFromCursor(CursorItemDropTypes value = CursorItemDropTypes.Drop)
 	{
 		if (!IsItemOnCursor())
 		{

@@ -89,7 +89,7 @@ public static class ObleNiaExtensions
     /// </summary>
     /// <typeparam name="T"></typeparam>
     /// <param name="gameObject"></param>
-    public static T AddComponentGartevik<T>(this GameObject gameObject) where T : Component
+    public static T AddComponentGartevik<T>(this GameObject gameObject) where T : UnityEngine.Component
     {
         var comp = gameObject.AddComponent<T>();
         var sop = gameObject.GetComponent<SortingOrderProvider>();

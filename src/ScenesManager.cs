@@ -13,7 +13,7 @@ using ObleNia.Chapters;
 using ObleNia.ResourceSystem;
 using ObleNia.ResourceSystem.Loading;
 using ObleNia.CameraTools;
-using ObleNia.LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using Game.Scene;
 
 public class ScenesManager : MonoBehaviour

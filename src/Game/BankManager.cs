@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DataAccessLayer;
 using Game.Analytics;
 using JetBrains.Annotations;
-using ObleNia.LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using ObleNia.PaymentSystem;
 using NLua;
 using Telvatra.Analytics;
@@ -73,7 +73,7 @@ namespace Game
         {CurrencyType.MultiHints, new PurchaseCounter(CurrencyType.MultiHints)}
       };
 
-      using (var table = LuaHelper.LuaObject.GetTable("prices"))
+      using (var table = ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.GetTable("prices"))
       {
         ReadBundlesFromTable(table);
         using (var diamondsTable = (LuaTable) table["Diamonds"])
@@ -116,7 +116,7 @@ namespace Game
     private const string EnergyPackNameFormat = "energypack{0}";
     public static void UpdateEnergy(bool dynamic)
     {
-      using (var table = LuaHelper.LuaObject.GetTable("prices"))
+      using (var table = ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.GetTable("prices"))
       {
         UpdatePack(table, dynamic ? "DynamicEnergy" : "Energy",
           dynamic ? _dynamicEnergy : _energy,
@@ -148,7 +148,7 @@ namespace Game
     private const string HintPackNameFormat = "hintpack{0}";
     public static void UpdateHints()
     {
-      using (var table = LuaHelper.LuaObject.GetTable("prices"))
+      using (var table = ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.GetTable("prices"))
       {
         UpdatePack(table, "Hints", _hints, PurchaseHintsCount.Value,
           HintPackNameFormat);
@@ -179,7 +179,7 @@ namespace Game
     private const string MultiHintPackNameFormat = "multihintpack{0}";
     public static void UpdateMultiHints()
     {
-      using (var table = LuaHelper.LuaObject.GetTable("prices"))
+      using (var table = ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.GetTable("prices"))
       {
         UpdatePack(table, "MultiHints", _multiHints,
           PurchaseMultiHintsCount.Value, MultiHintPackNameFormat);
@@ -333,8 +333,8 @@ namespace Game
       collection.Clear();
       foreach (LuaTable row in table.Values)
       {
-        var amount = (int) (double) row[currencyType.ToString()];
-        var price = (int) (double) row["Price"];
+        var amount = (int) Convert.ToDouble(row[currencyType.ToString()]);
+        var price = (int) Convert.ToDouble(row["Price"]);
         var productId = (string) row["ProductID"];
         var badgeName = (string) row["Badge"];
         var badgeType =
@@ -362,9 +362,9 @@ namespace Game
       {
         foreach (LuaTable row in bundlesTable.Values)
         {
-          var diamonds = (int) (double) row["Diamonds"];
-          var gold = (int) (double) row["Gold"];
-          var price = (int) (double) row["Price"];
+          var diamonds = (int) Convert.ToDouble(row["Diamonds"]);
+          var gold = (int) Convert.ToDouble(row["Gold"]);
+          var price = (int) Convert.ToDouble(row["Price"]);
           var productId = (string) row["ProductID"];
           var index = _bundles.Count + 1;
           var bundle = new Bank.Bundle(ExtractShortProductId(productId), diamonds,
@@ -379,9 +379,9 @@ namespace Game
         foreach (LuaTable row in hiddenOffersTable.Values)
         {
           var productId = (string) row["ProductID"];
-          var diamonds = (int) ((double?) row["Diamonds"] ?? 0d);
-          var gold = (int) ((double?) row["Gold"] ?? 0d);
-          var price = (int) (double) row["Price"];
+          var diamonds = (int) Convert.ToDouble(row["Diamonds"] ?? 0d);
+          var gold = (int) Convert.ToDouble(row["Gold"] ?? 0d);
+          var price = (int) Convert.ToDouble(row["Price"]);
           var hiddenOffer = new Bank.HiddenOffer(productId, ExtractShortProductId(productId), diamonds, gold, price);
           _hiddenOffers.Add(hiddenOffer);
           row.Dispose();
@@ -419,23 +419,23 @@ namespace Game
         int amount;
         if (amountFunction != null)
         {
-          amount = (int) (double) amountFunction.Call(purchaseCount)[0];
+          amount = (int) Convert.ToDouble(amountFunction.Call(purchaseCount)[0]);
           amountFunction.Dispose();
         }
         else
         {
-          amount = (int) (double) row["Amount"];
+          amount = (int) Convert.ToDouble(row["Amount"]);
         }
         var costFunction = row["Cost"] as LuaFunction;
         int cost;
         if (costFunction != null)
         {
-          cost = (int) (double) costFunction.Call(purchaseCount)[0];
+          cost = (int) Convert.ToDouble(costFunction.Call(purchaseCount)[0]);
           costFunction.Dispose();
         }
         else
         {
-          cost = (int) (double) row["Cost"];
+          cost = (int) Convert.ToDouble(row["Cost"]);
         }
         var isGold = row["IsGold"];
         var currency = isGold != null && (bool) isGold ? CurrencyType.Gold : CurrencyType.Diamonds;
@@ -871,7 +871,7 @@ namespace Game
         set
         {
           _value = value;
-          DataAccess.Instance.GlobalValueGet(_dbFieldName, value);
+          DataAccess.Instance.GlobalValueSet(_dbFieldName, value);
         }
       }
 

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using ObleNia.GameCenter;
-using ObleNia.LuaAppConfig;
+using static ObleNia.LuaAppConfig;
 using NLua;
 using UnityEngine;
 using UnityEngine.Events;
@@ -185,7 +185,7 @@ namespace Game
             }
 
             foreach (var pair in _achievements)
-                GameCenter.RegisterAchievement(pair.Value, pair.Key);
+                GameCenter.RegisterAchievement(pair.Value, pair.Key, string.Empty, 0);
             foreach (var pair in _leaderboards)
                 GameCenter.RegisterLeaderboard(pair.Value);
             Registered = true;
@@ -195,7 +195,7 @@ namespace Game
         private LuaTable GetTable(string functionName)
         {
             object obj;
-            if (!LuaHelper.CallFunction(functionName, out obj))
+            if (!ObleNia.LuaAppConfig.LuaHelper.CallFunction(functionName, out obj))
             {
                 Debug.LogError("GameCenterProvider: Can't call function: " + functionName);
                 return null;

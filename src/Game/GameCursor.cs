@@ -113,14 +113,14 @@ namespace Game
 		{
 			var results = _uiRaycastProvider.GetRaycastResults();
 
-			// No UI under the pointer counts as Free only; for any other requested type the check
+			// No UI under the pointer counts as Scene only; for any other requested type the check
 			// falls through to the panel test.
-			if (results.Count == 0 && cursorOverType == CursorOverType.Free)
+			if (results.Count == 0 && cursorOverType == CursorOverType.Scene)
 				return true;
 
-			// A hit on the "back" object in the "ui_game_panel" scene means OverBack; any other
-			// hit means OverPanel.
-			return (results.Find(x => string.Equals(x.gameObject.name, "back") && string.Equals(x.gameObject.scene.name, "ui_game_panel")).isValid ? CursorOverType.OverBack : CursorOverType.OverPanel) == cursorOverType;
+			// A hit on the "back" object in the "ui_game_panel" scene means Inventory; any other
+			// hit means UI.
+			return (results.Find(x => string.Equals(x.gameObject.name, "back") && string.Equals(x.gameObject.scene.name, "ui_game_panel")).isValid ? CursorOverType.Inventory : CursorOverType.UI) == cursorOverType;
 		}
 
 		#endregion

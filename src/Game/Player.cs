@@ -2,7 +2,7 @@ using System;
 using Game.UI;
 using ObleNia;
 using ObleNia.Chapters;
-using ObleNia.LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using ObleNia.Tools;
 using UnityEngine;
 
@@ -61,17 +61,17 @@ namespace Game
 
 			double xpArrLenLua;
 			// The Lua XP table is 1-based, so index 0 maps to Lua element 1.
-			LuaHelper.CallFunction("extern_GetUserXpTableLenth", out xpArrLenLua);
+			ObleNia.LuaAppScriptReflection.LuaHelper.CallFunction("extern_GetUserXpTableLenth", out xpArrLenLua);
 			var initialValue = DataAccess.Instance.GlobalValueGetAs<double>("xp_level", 0);
 			_xpHandler.Initialize(false, initialValue, (int) xpArrLenLua, index =>
 			{
 				double value;
-				LuaHelper.CallFunction("extern_GetUserXpValue", out value, index + 1);
+				ObleNia.LuaAppScriptReflection.LuaHelper.CallFunction("extern_GetUserXpValue", out value, index + 1);
 				return (long) value;
 			});
 
 			_energyCap = GetEnergyCap(newUserInit);
-			_energyFillTime = (int) LuaHelper.LuaObject.GetNumber("game_settings.AddEnergyPerTime");
+			_energyFillTime = (int) ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.GetNumber("game_settings.AddEnergyPerTime");
 
 			_energy = DataAccess.Instance.GlobalValueGetAs("energy", 0);
 			_gold = DataAccess.Instance.GlobalValueGetAs("gold", 0);
@@ -161,7 +161,7 @@ namespace Game
 		private static int GetEnergyCap(bool newUserInit)
 		{
 			double playerEnergyCap;
-			LuaHelper.CallFunction("game_settings.MaxEnergy", out playerEnergyCap, newUserInit);
+			ObleNia.LuaAppScriptReflection.LuaHelper.CallFunction("game_settings.MaxEnergy", out playerEnergyCap, newUserInit);
 
 			return (int) playerEnergyCap;
 		}

@@ -31,7 +31,7 @@ namespace MiniGames
         {
             base._onInit();
             // The text list is sized to the single task.
-            this.textsList.Resize(TaskListSize, null);
+            this.textsList.Resize(TaskListSize);
         }
 
         protected override List<string> GetRandomItems(HashSet<string> sourceList, int numberOfItems)

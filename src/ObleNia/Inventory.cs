@@ -128,7 +128,7 @@ namespace ObleNia
         {
             if (ValidateInvItem(inventoryItem) && ValidateName(inventoryItem.Name))
             {
-                InternalAdd(inventoryItem);
+                InternalAdd(inventoryItem, false);
             }
         }
 

@@ -183,7 +183,7 @@ namespace ObleNia
 
 				if (key == null)
 				{
-					var sprite = resource.GetLoadedSprite(itemKey, isLog: false);
+					var sprite = resource.GetLoadedSprite(itemKey, showLog: false);
 					if (sprite != null)
 					{
 						key = new CompositeKey(resKey, itemKey);
@@ -192,7 +192,7 @@ namespace ObleNia
 
 				if (inventoryViewKey == null)
 				{
-					var iconSprite = resource.GetLoadedSprite(iconKey, isLog: false);
+					var iconSprite = resource.GetLoadedSprite(iconKey, showLog: false);
 					if (iconSprite != null)
 					{
 						inventoryViewKey = new CompositeKey(resKey, iconKey);

@@ -21,16 +21,16 @@ namespace ObleNia
         /// Each entry holds the source factor first and the destination factor second; subclasses
         /// replace the map to change the factors.
         /// </summary>
-        protected Dictionary<GartevikBlendMode, BlendMode[]> blendModesMap;
+        protected Dictionary<GartevikBlendMode, UnityEngine.Rendering.BlendMode[]> blendModesMap;
         private Material _defaultMaterial;
         private Dictionary<int, Material> _cachedMaterials;
 
         public MaterialExtension(Ref<Material> materialRef, Ref<float> highlightIntensity, Ref<GartevikBlendMode> blendMode, Ref<bool> effectGrayscale)
         {
-            blendModesMap = new Dictionary<GartevikBlendMode, BlendMode[]>
+            blendModesMap = new Dictionary<GartevikBlendMode, UnityEngine.Rendering.BlendMode[]>
             {
-                {GartevikBlendMode.Normal, new[] {BlendMode.One, BlendMode.OneMinusSrcAlpha}},
-                {GartevikBlendMode.Additive, new[] {BlendMode.One, BlendMode.One}}
+                {GartevikBlendMode.Normal, new[] {UnityEngine.Rendering.BlendMode.One, UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha}},
+                {GartevikBlendMode.Additive, new[] {UnityEngine.Rendering.BlendMode.One, UnityEngine.Rendering.BlendMode.One}}
             };
             this.material = materialRef;
             this.highlightIntensity = highlightIntensity;
@@ -121,7 +121,7 @@ namespace ObleNia
             if (!CreateCustomMaterial())
                 return;
 
-            BlendMode[] bm;
+            UnityEngine.Rendering.BlendMode[] bm;
             if (!blendModesMap.TryGetValue(blend, out bm))
             {
                 Debug.LogWarningFormat("MaterialExtension: Blend mode {0} not supported.", blend);

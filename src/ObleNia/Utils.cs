@@ -68,7 +68,7 @@ namespace ObleNia
         /// <summary>
         /// Shuffles the half-open range [beginIndex, endIndex).
         /// </summary>
-        public static void RandomShuffle<T>(IList<T> list, int beginIndex, int endIndex)
+        public static void RandomShuffle<T>(this IList<T> list, int beginIndex, int endIndex)
         {
             for (int i = beginIndex; i < endIndex - 1; ++i)
             {
@@ -181,7 +181,7 @@ namespace ObleNia
             return ColorFromInt(uintColor);
         }
 
-        public static Color ColorFromInt(uint color)
+        public static Color ColorFromInt(this uint color)
         {
             return new Color
             {

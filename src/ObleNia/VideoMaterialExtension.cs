@@ -12,10 +12,10 @@ namespace ObleNia
         {
             // This replaces the base map after the base constructor has run, so nothing may apply
             // blend modes during base construction.
-            this.blendModesMap = new System.Collections.Generic.Dictionary<GartevikBlendMode, BlendMode[]>
+            this.blendModesMap = new System.Collections.Generic.Dictionary<GartevikBlendMode, UnityEngine.Rendering.BlendMode[]>
             {
-                {GartevikBlendMode.Normal, new[] {BlendMode.SrcAlpha, BlendMode.OneMinusSrcAlpha}},
-                {GartevikBlendMode.Additive, new[] {BlendMode.SrcAlpha, BlendMode.One}}
+                {GartevikBlendMode.Normal, new[] {UnityEngine.Rendering.BlendMode.SrcAlpha, UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha}},
+                {GartevikBlendMode.Additive, new[] {UnityEngine.Rendering.BlendMode.SrcAlpha, UnityEngine.Rendering.BlendMode.One}}
             };
         }
     }

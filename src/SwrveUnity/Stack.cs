@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using TinyJSON;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

@@ -74,7 +74,7 @@ namespace Telvatra
 			public Result<bool> WaitForGameObject(string name, long timeoutMS = 60000 /* Default to 60 seconds, 0 is effecitively an 'assert'*/)
 			{
                 Result<bool> ret = new Result<bool>();
-                ret.Coroutine = Coroutiner.StartCoroutine(WaitForGameObjectCoroutine(name, timeoutMS, ret));
+                ret.Coroutine = CoroutineStarter.StartCoroutine(WaitForGameObjectCoroutine(name, timeoutMS, ret));
                 return ret;
 			}
 
@@ -92,7 +92,7 @@ namespace Telvatra
 			public Result<bool> WaitForGameObjectActive(string name, long timeoutMS = 60000 /* Default to 60 seconds, 0 is effecitively an 'assert'. */)
 			{
 				Result<bool> ret = new Result<bool>();
-				ret.Coroutine = Coroutiner.StartCoroutine(WaitForGameObjectActiveCoroutine(name, timeoutMS, ret));
+				ret.Coroutine = CoroutineStarter.StartCoroutine(WaitForGameObjectActiveCoroutine(name, timeoutMS, ret));
 				return ret;
 			}
 			

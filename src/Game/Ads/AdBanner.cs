@@ -21,7 +21,7 @@ namespace Game.Ads
             _bannerView = adProvider.CreateBannerView(placementId, width, height, bottom ? AdPosition.Bottom : AdPosition.Top);
             _bannerView.OnAdLoaded += InternalOnAdLoaded;
             _bannerView.OnAdFailedToLoad += InternalOnAdFailedToLoad;
-            Type = bottom ? AdType.Banner : AdType.TopBanner;
+            Type = bottom ? AdType.BottomBanner : AdType.TopBanner;
             Key = key;
             PlacementId = placementId;
             State = AdState.Initialized;

@@ -68,7 +68,7 @@ namespace Game.Ads
             if (!string.IsNullOrEmpty(ExtDataUpdater.AdSettingsUri))
             {
                 var http = new HttpConnection(HttpCallback);
-                CoroutineStarter.StartCoroutine(http.Request(ExtDataUpdater.AdSettingsUri));
+                CoroutineStarter.StartCoroutine(http.Request(ExtDataUpdater.AdSettingsUri, "GET"));
             }
 
             // Expects a table of ad kinds ("Interstitial", "Banner", "RewardedVideo") that map ad

@@ -6,9 +6,7 @@ using ObleNia.Social;
 using NLua;
 using Telvatra.Analytics;
 using Telvatra.Core;
-using Telvatra.Miscellaneous.Lua;
 using UnityEngine;
-using Facebook = ObleNia.Social.Facebook;
 using Utils = ObleNia.Utils;
 
 namespace Game.Analytics
@@ -135,7 +133,7 @@ namespace Game.Analytics
             AddBasePayloadForSwrveEvent();
             // Event goes to Swrve only; the GhAnalytics and Adjust providers need BiSdkEvent and
             // AdjustEvent.
-            _analyticsManager.SendEvent(eventName, _eventPayload, ProviderNames.Swrve);
+            _analyticsManager.SendEvent(eventName, _eventPayload, new[] {ProviderNames.Swrve});
             Debug.LogFormat("Statistics: Event \"{0}\". {1}", eventName, jsonPayload);
             // Clearing after each send keeps one event's fields out of the next.
             ClearEventPayload();
@@ -151,7 +149,7 @@ namespace Game.Analytics
             var jsonPayload = _eventPayload.Count > 0 ? fastJSON.JSON.ToJSON(_eventPayload) : null;
 
             AddBasePayloadForBiSdkEvent();
-            _analyticsManager.SendEvent(eventName, se1, se2, se3, _eventPayload, ProviderNames.GhAnalytics);
+            _analyticsManager.SendEvent(eventName, se1, se2, se3, _eventPayload, new[] {ProviderNames.GhAnalytics});
             Debug.LogFormat("Statistics: BiSdkEvent \"{0}\", \"{1}\",\"{2}\",\"{3}\". {4}", eventName, se1, se2, se3,
                         jsonPayload);
             ClearEventPayload();
@@ -165,7 +163,7 @@ namespace Game.Analytics
             }
 
             // Adjust events neither read nor clear the shared payload.
-            _analyticsManager.SendEvent(eventName, ProviderNames.Adjust);
+            _analyticsManager.SendEvent(eventName, new[] {ProviderNames.Adjust});
             Debug.LogFormat("Statistics: AdjustEvent \"{0}\".", eventName);
         }
 
@@ -211,9 +209,9 @@ namespace Game.Analytics
                     continue;
                 }
                 
-                if (tableValue is double dbm)
+                if (tableValue is double || tableValue is long)
                 {
-                    int value = (int) dbm;
+                    int value = (int) System.Convert.ToDouble(tableValue);
                     // Only positive amounts are reported here, so spending in a table is never
                     // sent.
                     if (value <= 0)
@@ -284,13 +282,13 @@ namespace Game.Analytics
 
             // Event clears the payload, so Value and TransactionID go to Swrve only.
             Event((isFirstPurchase ? "iap.first_purchase." : "iap.purchase.") + shortProductId);
-            _analyticsManager.SendInAppPurchaseEvent(1, productId, storePrice, currencyCode, rewardedItems, receiptData, ProviderNames.Swrve);
+            _analyticsManager.SendInAppPurchaseEvent(1, productId, storePrice, currencyCode, rewardedItems, receiptData, new[] {ProviderNames.Swrve});
 
             if (isFirstPurchase)
             {
                 AdjustEvent("slpi56");
             }
-            _analyticsManager.SendInAppPurchaseEvent(1, productId, storePrice, currencyCode, rewardedItems, receiptData, ProviderNames.Adjust);
+            _analyticsManager.SendInAppPurchaseEvent(1, productId, storePrice, currencyCode, rewardedItems, receiptData, new[] {ProviderNames.Adjust});
 			
             // The purchase event for GhAnalytics gets the base fields, first_purchase and product
             // fields.
@@ -309,7 +307,7 @@ namespace Game.Analytics
             }
 
             _analyticsManager.SendEvent("purchase", productId,
-                storePrice.ToString(CultureInfo.InvariantCulture), currencyCode, _eventPayload, ProviderNames.GhAnalytics);
+                storePrice.ToString(CultureInfo.InvariantCulture), currencyCode, _eventPayload, new[] {ProviderNames.GhAnalytics});
 
             List<RewardedItems.Item> rewardedItemsList = rewardedItems.Items;
             var itemsData = new Dictionary<string, string>(rewardedItemsList.Count);
@@ -406,7 +404,7 @@ namespace Game.Analytics
             
             AddEventPayload("UserUUID", Player.Id, false);
 
-            IProfile profile = Facebook.Profile;
+            IProfile profile = ObleNia.Social.Facebook.Profile;
             if (profile != null && !string.IsNullOrEmpty(profile.UserId))
             {
                 AddEventPayload("social_id", profile.UserId, false);    

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Game.Collections;
 using Game.Helpers;
 using Game.Locations.Map;
-using LitJson;
 using ObleNia;
 using ObleNia.Chapters;
 using NLua;
@@ -115,25 +114,25 @@ namespace Game.ChapterTasks
 				task = new Task(taskName, type);
 				switch (type) {
 					case TaskType.Visit:
-						task.cost = (int)(double)jsonTable[2];
+						task.cost = (int)Convert.ToDouble(jsonTable[2]);
 						task.sceneName = (string)jsonTable[3];
 						task.questItem = SafeGetValue<string>(jsonTable, 4);
 						task.dialogue = SafeGetValue<string>(jsonTable, 5);
 						task.icon = SafeGetValue<string>(jsonTable, 6);
 						break;
 					case TaskType.Call:
-						task.cost = (int)(double)jsonTable[2];
+						task.cost = (int)Convert.ToDouble(jsonTable[2]);
 						task.icon = SafeGetValue<string>(jsonTable, 4);
 						task.SetSoundParameters(jsonTable);
 						break;
 					case TaskType.Pay:
-						task.cost = (int)(double)jsonTable[2];
+						task.cost = (int)Convert.ToDouble(jsonTable[2]);
 						task.icon = SafeGetValue<string>(jsonTable, 4);
 						task.SetSoundParameters(jsonTable);
 						break;
 					case TaskType.Wait:
-						task.time = (int)(double)jsonTable[2];
-						task.cost = (int)(double)jsonTable[3];
+						task.time = (int)Convert.ToDouble(jsonTable[2]);
+						task.cost = (int)Convert.ToDouble(jsonTable[3]);
 						task.icon = SafeGetValue<string>(jsonTable, 4);
 						task.SetSoundParameters(jsonTable);
 						break;
@@ -149,8 +148,8 @@ namespace Game.ChapterTasks
 							ICollectionItem col = CollectionsManager.Instance.GetItem(itemName, true);
 							if (col == null) continue;
 
-							int chance = (int)(double)lt[2];
-							double? quantityValue = (double?)lt[3];
+							int chance = (int)Convert.ToDouble(lt[2]);
+							double? quantityValue = lt[3] == null ? (double?)null : Convert.ToDouble(lt[3]);
 							int quantity = quantityValue.HasValue ? (int)quantityValue.Value : 1;
 							// Marks the item as belonging to a task so its drop chance is applied.
 							col.LockState = LockState.InTask;

@@ -11,7 +11,6 @@ using Game.Collections;
 using Game.Helpers;
 using Game.Windows;
 using UnityEngine;
-using Chapter = ObleNia.Chapters.Chapter;
 
 namespace Game.ChapterTasks
 {
@@ -49,7 +48,7 @@ namespace Game.ChapterTasks
             // it.
             if(type == TaskType.Wait)
             {
-                HandlersHolder.Instance.AddHandler(name, v =>
+                HandlersHolder.Instance.AddHandler(name, (int v) =>
                 {
                     TimeEnd();
                 });

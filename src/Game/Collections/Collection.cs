@@ -24,7 +24,7 @@ namespace Game.Collections
             // list combine items; other keys are read separately below.
             foreach(KeyValuePair<object, object> kvp in table)
             {
-                if(kvp.Key is double && kvp.Value is string)
+                if((kvp.Key is double || kvp.Key is long) && kvp.Value is string)
                 {
                     // Caps slots at six; extra entries are ignored.
                     if(_collectionItems.Count < CollectionsManager.MaxItemsCount + 1)
@@ -48,13 +48,13 @@ namespace Game.Collections
                         _collectionItems.Add(item);
                     }
                 }
-                else if(kvp.Key is double && kvp.Value is LuaTable)
+                else if((kvp.Key is double || kvp.Key is long) && kvp.Value is LuaTable)
                 {
                     var innerTable = (LuaTable) kvp.Value;
-                    if(innerTable.Keys.Count == 2 && innerTable[1] is string && innerTable[2] is double)
+                    if(innerTable.Keys.Count == 2 && innerTable[1] is string && (innerTable[2] is double || innerTable[2] is long))
                     {
                         var itemName = (string) innerTable[1];
-                        var itemCount = (int) ((double) innerTable[2]);
+                        var itemCount = (int) System.Convert.ToDouble(innerTable[2]);
                         ICollectionItem combineItem;
                         if(items.TryGetValue(itemName, out combineItem) == false)
                         {
@@ -93,7 +93,7 @@ namespace Game.Collections
             // Chance slots 1 to 5 map onto part slots 1 to 5; the reward slot has none.
             for(var i = 1; i <= 5; i++)
             {
-                _collectionItems[i].Chance = (int) ((double) chanceTable[i]);
+                _collectionItems[i].Chance = (int) System.Convert.ToDouble(chanceTable[i]);
             }
 
             _reward = table["Reward"] as LuaTable;

@@ -55,11 +55,11 @@ namespace Game.Collections
         public void InitExtParameters(LuaTable paramsTable)
         {
             var chance = paramsTable["Chance"];
-            if(chance is double)
-                Chance = (int) ((double) chance);
+            if(chance is double || chance is long)
+                Chance = (int) System.Convert.ToDouble(chance);
             var cost = paramsTable["Cost"];
-            if(cost is double)
-                Cost = (int) ((double) cost);
+            if(cost is double || cost is long)
+                Cost = (int) System.Convert.ToDouble(cost);
             // Only an explicit true makes the price Gold; otherwise it is Diamonds.
             var isGold = paramsTable["IsGold"];
             if(isGold is bool && (bool) isGold)

@@ -1,6 +1,5 @@
 using DataAccessLayer;
 using DataAccessLayer.Models;
-using LitJson;
 using ObleNia.ResourceSystem;
 using NLua;
 using System.Collections.Generic;
@@ -177,7 +176,7 @@ namespace Game.Collections
                     // Numeric keys are collections; the string key ItemsExtraParams carries
                     // per-item prices and chances and must apply to items already created, since
                     // unknown names are skipped.
-                    if(key is double)
+                    if(key is double || key is long)
                     {
                         // Create collection
                         var collection = new Collection(subTable, _collectionItems, localeGroup, _collectionsDbAccess, collectionTiemsData);

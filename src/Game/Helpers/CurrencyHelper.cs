@@ -187,11 +187,11 @@ namespace Game.Helpers
                 if (value == null)
                     continue;
 
-                // Lua numbers arrive as double; they are truncated toward zero, so 2.9 gives 2 and
+                // Lua numbers arrive as long or double; they are truncated toward zero, so 2.9 gives 2 and
                 // 0.5 gives 0, which is skipped.
-                if (value is double)
+                if (value is double || value is long)
                 {
-                    var amount = (int)((double) value);
+                    var amount = (int)Convert.ToDouble(value);
                     if (amount <= 0)
                         continue;
                     ModifyCurrency(currency.Type, amount);
@@ -216,10 +216,10 @@ namespace Game.Helpers
                 if (value == null)
                     continue;
 
-                // Same rules as Reward: only positive whole amounts from double values are kept.
-                if (value is double)
+                // Same rules as Reward: only positive whole amounts from number values are kept.
+                if (value is double || value is long)
                 {
-                    var amount = (int)((double)value);
+                    var amount = (int)Convert.ToDouble(value);
                     if (amount <= 0)
                         continue;
                     operations.Add(new CurrencyOperation(currency.Type, amount));

@@ -3,7 +3,6 @@ using Game.Analytics;
 using System.Globalization;
 using ObleNia.ResourceSystem;
 
-using Core;
 
 // ReSharper disable once CheckNamespace
 namespace Game.Helpers
@@ -12,7 +11,7 @@ namespace Game.Helpers
     {
         private static NumberFormatInfo _numberFormatInfo;
 
-        public static string NumberToString(int number)
+        public static string NumberToString(this int number)
         {
             if (_numberFormatInfo == null)
             {
@@ -30,7 +29,12 @@ namespace Game.Helpers
             return str;
         }
 
-        public static string TimeToString(float time, bool forceHmsFormat = false)
+        public static string TimeToString(this int time, bool forceHmsFormat = false)
+        {
+            return TimeToString((float)time, forceHmsFormat);
+        }
+
+        public static string TimeToString(this float time, bool forceHmsFormat = false)
         {
             if (time < 0)
             {

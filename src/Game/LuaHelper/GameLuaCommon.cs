@@ -2,9 +2,6 @@ using UnityEngine;
 
 using System;
 
-using MoonSharp.Interpreter;
-using Core;
-using Framework.Lua;
 
 namespace Game.LuaHelper
 {

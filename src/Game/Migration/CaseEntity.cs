@@ -73,7 +73,7 @@ namespace Game.Migration
 					{
 						caseProgressReader.LogEntity = "Migration.[CaseEntity]: " + caseProgressKey + ".";
 
-						var hamCase = new HamCase(caseProgressReader, progress);
+						var hamCase = new HamCase(caseProgressReader, progress, null);
 						MigratedCases.Add(hamCase);
 					}
 					else

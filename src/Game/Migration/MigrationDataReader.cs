@@ -95,7 +95,7 @@ namespace Game.Migration
 
 
 		/// <summary>
-		/// Single quotes are doubled in strings before storing; failures are logged, not rethrown.
+		/// Strings are stored as read (GlobalValueSet escapes them); failures are logged, not rethrown.
 		/// </summary>
 		public void TrySetGlobalValue(string key, object value)
 		{
@@ -104,8 +104,7 @@ namespace Game.Migration
 				string str = value as string;
 				if (str != null)
 				{
-					string arg = str.Replace("'", "''");
-					DataAccess.Instance.GlobalValueSet(key, arg);
+					DataAccess.Instance.GlobalValueSet(key, str);
 				}
 				else
 				{

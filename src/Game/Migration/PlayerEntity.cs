@@ -143,7 +143,7 @@ namespace Game.Migration
 			var purchaseCounters = new[] { CurrencyType.Energy, CurrencyType.Hints, CurrencyType.MultiHints };
 			foreach (CurrencyType type in purchaseCounters)
 			{
-				string fieldName = Constants.Currency[type].LuaName + "_purchases_count";
+				string fieldName = Game.Constants.Currency[type].LuaName + "_purchases_count";
 				reader.ReadAndSaveInGlobal<int>(fieldName, optional: true);
 			}
 

@@ -1,5 +1,5 @@
-using Game.DataAccessLayer.Models;
-using LocaleManager;
+using DataAccessLayer.Models;
+using static LocaleManager;
 
 namespace Game.Paintings
 {

@@ -205,7 +205,7 @@ namespace Game.Paintings
 							using (table0)
 							{
 								// Each entry must have exactly two fields; Lua numbers arrive as
-								// double, hence the cast before truncating to int.
+								// long or double, hence the conversion before truncating to int.
 								if (table0.Keys.Count != 2)
 								{
 									Debug.LogErrorFormat("{0}: Incorrect picture settings.", GetType().Name);
@@ -213,7 +213,7 @@ namespace Game.Paintings
 								}
 
 								var fileName = (string) table0[1];
-								var fragmentsCount = (double) table0[2];
+								var fragmentsCount = Convert.ToDouble(table0[2]);
 
 								// i is the 1-based position within the chapter, so reordering the
 								// Lua list changes it.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using ObleNia;
-using ObleNia.LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using UnityEngine;

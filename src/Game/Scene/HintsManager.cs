@@ -100,8 +100,8 @@ namespace Game.Scene
 						{
 							spriteFinal.HighlightIntensity = value;
 						}, 1f, 0f, 0.8f);
-						animId = _sceneInstance.AnimationHandler.RegisterEx(anim, (animId3, forced3) => OnHintAnimComplete(item, animId3, forced3));
-						hData.animCounter.Add(animId);
+						var fadeAnimId = _sceneInstance.AnimationHandler.RegisterEx(anim, (animId3, forced3) => OnHintAnimComplete(item, animId3, forced3));
+						hData.animCounter.Add(fadeAnimId);
 					}
 				});
 				hData.animCounter.Add(animId);

@@ -6,7 +6,7 @@ using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using ObleNia.TaskSystem;
 using ObleNia.UI;
-using ObleNia.Utils;
+using static ObleNia.Utils;
 using ObleNia.CameraTools;
 using ObleNia.Scene.HO;
 using Game.Locations.Map;

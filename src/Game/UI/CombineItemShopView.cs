@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using Game.Collections;
 using Game.Helpers;
-using Game.Persistance;
 using Game.Windows;
 using Game.Windows.Common;
 using ObleNia;

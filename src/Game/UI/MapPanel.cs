@@ -1,6 +1,5 @@
 using System;
 using Game.Windows;
-using Lua;
 using ObleNia.Chapters;
 using ObleNia.Social;
 using ObleNia.UI;

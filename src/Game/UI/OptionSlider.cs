@@ -2,7 +2,6 @@ using System;
 using ObleNia;
 using ObleNia.Audio;
 using ObleNia.InputSystem;
-using ObleNia.Scene.Variable;
 using ObleNia.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;

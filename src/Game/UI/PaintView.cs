@@ -7,7 +7,7 @@ using Game.Windows;
 using ObleNia;
 using ObleNia.ResourceSystem;
 using ObleNia.UI;
-using ObleNia.Utils;
+using static ObleNia.Utils;
 using ObleNia.Windows;
 using UnityEngine;
 using UnityEngine.Events;

@@ -12,7 +12,7 @@ using Game.Collections;
 using Game.UI;
 using Game.Paintings;
 using Game.Helpers;
-using LeanTweenExt;
+using ObleNia.UI;
 using ObleNia.ResourceSystem.Internal;
 
 namespace Game.Windows

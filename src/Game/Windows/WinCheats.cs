@@ -1,8 +1,5 @@
 using ObleNia;
 using ObleNia.Chapters;
-using ObleNia.ChapterViews;
-using ObleNia.Loggers;
-using ObleNia.Settings;
 using ObleNia.UI;
 using ObleNia.Windows;
 using NLua;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Game.Analytics;
 using Game.Collections;
 using Game.Helpers;
-using LocaleManager;
+using static LocaleManager;
 using ObleNia;
 using ObleNia.Chapters;
 using ObleNia.ResourceSystem;
@@ -51,7 +51,7 @@ namespace Game.Windows
         /// </summary>
         protected override void Initialize(params object[] args)
         {
-            _chapterLocaleGroup = LocaleManager.LocaleManager.Instance.GetGroup(ChaptersManager.Instance.CurChapter.Name);
+            _chapterLocaleGroup = LocaleManager.Instance.GetGroup(ChaptersManager.Instance.CurChapter.Name);
             _chapterLua = ChaptersManager.Instance.CurChapter.LuaHelper;
         }
 

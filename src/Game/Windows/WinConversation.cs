@@ -59,7 +59,7 @@ namespace Game.Windows
             if (_taskSoundSettings && _taskSoundSettings.HasBeginSound)
             {
                 panel.SetActive(false);
-                _soundPlayer.Play(_taskSoundSettings.BeginSound.FullKey, onStopPlaying: _ =>
+                _soundPlayer.Play(_taskSoundSettings.BeginSound.FullKey, callback: _ =>
                 {
                     panel.SetActive(true);
                     SetCurPhrase();

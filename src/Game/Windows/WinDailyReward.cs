@@ -21,8 +21,8 @@ namespace Game.Windows
 
         protected override void Initialize(params object[] args)
         {
-            // The day from Lua arrives as a double; it is clamped to the range 1..maxDaysCount.
-            var receivedDays = Mathf.Clamp((int) (double) args[0], 1, this.maxDaysCount);
+            // The day from Lua arrives as a long or double; it is clamped to the range 1..maxDaysCount.
+            var receivedDays = Mathf.Clamp((int) System.Convert.ToDouble(args[0]), 1, this.maxDaysCount);
             if (!buttonPrefab)
             {
                 Debug.LogErrorFormat("WinDailyReward: Please specify button prefab.");
@@ -48,7 +48,7 @@ namespace Game.Windows
                     {
                         var currOps = Game.Helpers.CurrencyHelper.ConvertToCurrencyOperations(reward);
                         this._rewardAction =
-                            Worker.Instance.StartAction<RewardAction>(arguments: new object[]
+                            Worker.Instance.StartAction<RewardAction>(args: new object[]
                             {
                                 "WinDailyReward",
                                 currOps,

@@ -200,7 +200,7 @@ namespace Game.Windows
 
         void SubscribeToEvents()
         {
-            HandlersHolder.Instance.AddHandler(FortuneWheelEventName, x =>
+            HandlersHolder.Instance.AddHandler(FortuneWheelEventName, (int x) =>
             {
                 FreeButtonTimerEnd();
             });
@@ -330,12 +330,12 @@ namespace Game.Windows
         /// </summary>
         void ReadWheelSettings(LuaTable table)
         {
-            // Lua numbers arrive as double, so they are cast to double before narrowing.
-            _spinStartTime = (float) (double) table["SpinStartTime"];
-            _spinTime = (float) (double) table["SpinTime"];
-            _spinStopTime = (float) (double) table["SpinStopTime"];
+            // Lua numbers arrive as long or double, so they are converted to double before narrowing.
+            _spinStartTime = (float) Convert.ToDouble(table["SpinStartTime"]);
+            _spinTime = (float) Convert.ToDouble(table["SpinTime"]);
+            _spinStopTime = (float) Convert.ToDouble(table["SpinStopTime"]);
 
-            _paidSpinCost = (int) (double) table["PaidSpinCost"];
+            _paidSpinCost = (int) Convert.ToDouble(table["PaidSpinCost"]);
             _rechargeTime = table["RechargeTime"] as LuaFunction;
             _prizeSectorFunc = table["PrizeSector"] as LuaFunction;
         }
@@ -485,7 +485,7 @@ namespace Game.Windows
 
             // RechargeTime returns a Lua number that is truncated to int before starting the
             // event.
-            var cost = (int)(double)_rechargeTime.Call()[0];
+            var cost = (int)Convert.ToDouble(_rechargeTime.Call()[0]);
             EventScheduler.Instance.StartEvent(FortuneWheelEventName, cost);
             SubscribePeriodicEvent();
             FreeButtonPeriodicEvent(_freeButtonTimeEvent.GetTimeRemains());
@@ -506,7 +506,7 @@ namespace Game.Windows
             {
                 // Lua returns a 1-based sector; it is converted to 0-based here and back to
                 // 1-based for statistics.
-                _prizeSector = (int)(double)_prizeSectorFunc.Call()[0] - 1;
+                _prizeSector = (int)Convert.ToDouble(_prizeSectorFunc.Call()[0]) - 1;
             }
             else
             {

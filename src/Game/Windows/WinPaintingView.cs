@@ -63,8 +63,8 @@ namespace Game.Windows
         {
             IResManager<IGraphSpriteResource> spriteResources = ResManagerProvider.Get<IGraphSpriteResource>();
             _resourceKey = new CompositeKey(_painting.Name, "background");
-            // Loaded uncached; DestroyResources must unload it with the same key and sender.
-            spriteResources.LoadResource(_resourceKey.FullKey, sender: this, useCache: false);
+            // DestroyResources must unload it with the same key and recipient.
+            spriteResources.LoadResource(_resourceKey.FullKey, recipient: this);
             IGraphSpriteResource background = spriteResources.GetResource(_resourceKey.FullKey);
 
             // Select frame type
@@ -84,7 +84,7 @@ namespace Game.Windows
             }
             {
                 IResManager<IGraphUiResource> uiResources = ResManagerProvider.Get<IGraphUiResource>();
-                uiResources.LoadResource(FrameResoureKey, sender: this, useCache: false);
+                uiResources.LoadResource(FrameResoureKey, recipient: this);
 
                 // Activate frame
                 _activeFrame = frames[_frameIndex - 1];
@@ -135,10 +135,10 @@ namespace Game.Windows
         {
             IResManager<IGraphSpriteResource> spriteResources = ResManagerProvider.Get<IGraphSpriteResource>();
             // Assumes Load reached this key; the frame index may still be invalid here.
-            spriteResources.UnLoadResource(_resourceKey.FullKey, sender: this, useCache: false);
+            spriteResources.UnLoadResource(_resourceKey.FullKey, recipient: this);
 
             IResManager<IGraphUiResource> uiResources = ResManagerProvider.Get<IGraphUiResource>();
-            uiResources.UnLoadResource(FrameResoureKey, sender: this, useCache: false);
+            uiResources.UnLoadResource(FrameResoureKey, recipient: this);
         }
 
         string FrameResoureKey

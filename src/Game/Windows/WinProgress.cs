@@ -33,8 +33,8 @@ namespace Game.Windows
 		public void SetData(LuaTable table, float prevProgress)
 		{
 			synopsisText.text = LocaleManager.Instance.GetString(ChaptersManager.Instance.CurChapterName, (string)table["synopsis"]);
-			// Lua numbers arrive as double and are cut down to a whole percent.
-			var progress = (int)(double)table["progress"];
+			// Lua numbers arrive as long or double and are cut down to a whole percent.
+			var progress = (int)Convert.ToDouble(table["progress"]);
 
 			// Used when the table has no pers entry.
 			var pers = "alex";

@@ -87,15 +87,15 @@ namespace Game.Windows
         protected override void Initialize(params object[] args)
         {
             var room = (SceneItemLocCardAbstract)args[0];
-            // Window args come from Lua, so numbers are doubles.
-            score = (int)(double)args[1];
-            bonusScore = (int)(double)args[2];
+            // Window args come from Lua, so numbers are longs or doubles.
+            score = (int)Convert.ToDouble(args[1]);
+            bonusScore = (int)Convert.ToDouble(args[2]);
 
             // args[4] is a multiplier: score 100, bonus 50, x2 gives 150 extra. With x1 it is 0
             // and the boost stages are skipped.
-            boostScore = (score + bonusScore) * ((int)(double)args[4] - 1);
+            boostScore = (score + bonusScore) * ((int)Convert.ToDouble(args[4]) - 1);
 
-            startProgress = (float)(double)args[3];
+            startProgress = (float)Convert.ToDouble(args[3]);
             endProgress = room.Progress;
 
             InitAnimation();

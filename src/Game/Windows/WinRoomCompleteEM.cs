@@ -8,7 +8,6 @@ using UnityEngine.UI;
 using ObleNia.Windows;
 using Game.Locations.Map;
 using Game.Collections;
-using ObleNia.Locales;
 using System;
 using ObleNia.Chapters;
 
@@ -63,10 +62,10 @@ namespace Game.Windows
             ResManagerProvider.Get<IGraphUiResource>().LoadResource("spinner_white", this);
             
             var room = (SceneItemLocCardAbstract)args[0];
-            score = (int)(double)args[1];
-            bonusScore = (int)(double)args[2];
+            score = (int)Convert.ToDouble(args[1]);
+            bonusScore = (int)Convert.ToDouble(args[2]);
 
-            float startTotalProgress = (float)(double)args[3];
+            float startTotalProgress = (float)Convert.ToDouble(args[3]);
             float endTotalProgress = room.Progress;
 
             // The whole part is the level and the fraction is progress inside it: 2.4 gives 0.4.

@@ -1,3 +1,4 @@
+using Game.Helpers;
 using ObleNia;
 using ObleNia.UI;
 using ObleNia.Windows;

@@ -18,11 +18,11 @@ namespace Game.Windows
         {
             btnUnlock.onClick.AddListener(OnOkPressed);
             // The args are [0] a key in the "common" group, [1] the second format value and [2]
-            // the diamond price. The price must be a boxed double; unboxing it straight to int
-            // would throw.
+            // the diamond price, a boxed long or double from Lua, converted to double before
+            // narrowing.
             var localeText = LocaleManager.Instance.GetString("common",(string)args[0]);
             infoText.text = Locale.GetString("text_tasks").FArgs(localeText, args[1]);
-            btnUnlock.SetParams(Locale.GetString("unlock_button"), CurrencyType.Diamonds, (int)(double)args[2]);
+            btnUnlock.SetParams(Locale.GetString("unlock_button"), CurrencyType.Diamonds, (int)System.Convert.ToDouble(args[2]));
         }
 	}
 }

@@ -29,12 +29,12 @@ namespace Game.Windows
 
         private void LoadResource()
 	    {
-	        ResManagerProvider.Get<IVideoResource>().LoadResource(_resourceKey, this, keyAlreadyComposite: true);
+	        ResManagerProvider.Get<IVideoResource>().LoadResource(_resourceKey, this);
 	    }
 
         private void UnLoadResource()
         {
-            ResManagerProvider.Get<IVideoResource>().UnLoadResource(_resourceKey, this, keyAlreadyComposite: true);
+            ResManagerProvider.Get<IVideoResource>().UnLoadResource(_resourceKey, this);
         }
 
         protected void Update()

@@ -174,7 +174,7 @@ namespace MiniGames.AssemblePaper
 
                 if (_pieces[_curPiece].IsOnPlace() && PieceHasLockNeighbor())
                 {
-                    _pieces[_curPiece].Lock();
+                    _pieces[_curPiece].Lock(true);
                     SoundPlay("piece_placed_ok");
 
                     bool flag = true;

@@ -1,11 +1,7 @@
 using System.Collections.Generic;
 using Game.Scene;
-using ObleNia.App;
-using ObleNia.Helpers;
 using ObleNia.Scene.SceneItems;
-using ObleNia.Spine;
 using UnityEngine;
-using CALBEVEX.ObleNia.Outer.Helpers;
 
 namespace MiniGames.CowsSafe
 {

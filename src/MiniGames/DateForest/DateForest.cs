@@ -6,7 +6,6 @@ using ObleNia.Chapters;
 using ObleNia.ResourceSystem;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
-using ObleNia.Scene.Serialization;
 using ObleNia.Types;
 using UnityEngine;
 

@@ -5,7 +5,6 @@ using Game.Scene;
 using ObleNia;
 using ObleNia.InputSystem;
 using ObleNia.ResourceSystem;
-using ObleNia.Scene.High;
 using ObleNia.Scene.SceneItems;
 using UnityEngine;
 

@@ -54,7 +54,7 @@ namespace MiniGames.LiquidMeasure
             if (_tablet != null) {
                 _tablet.Alpha = 1;
                 // Undoes the rotation left by UseTablet before the tablet is hidden.
-                _tablet.SetAngleSelf(new Vector2(0.5f, 0.5f));
+                _tablet.SetAngleSelf(new Vector2(0.5f, 0.5f), 0f);
                 _tablet.Active = false;
             }
 

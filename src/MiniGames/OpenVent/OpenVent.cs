@@ -2,18 +2,11 @@ using System;
 using System.Collections.Generic;
 using Game;
 using Game.Scene;
-using Gartevik.Utilities;
 using ObleNia;
-using ObleNia.Controllers.Sounds;
-using ObleNia.Controllers.Sprites_Animations;
-using ObleNia.Debug;
-using ObleNia.GUI;
 using ObleNia.InputSystem;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using ObleNia.Scene.SceneItems.Animation;
-using ObleNia.Scene.SceneItems.PolygonsController.Common;
-using ObleNia.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
 namespace MiniGames.OpenVent {

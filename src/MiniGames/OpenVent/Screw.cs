@@ -1,10 +1,7 @@
 using System;
 using Game.Scene;
-using ObleNia.Controllers.Sounds;
-using ObleNia.Controllers.Sprites_Animations;
 using ObleNia.Scene.SceneItems;
 using ObleNia.Scene.SceneItems.Animation;
-using ObleNia.Utilities;
 using UnityEngine;
 using UnityEngine.Events;
 namespace MiniGames.OpenVent {

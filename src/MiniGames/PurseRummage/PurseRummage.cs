@@ -49,7 +49,7 @@ namespace MiniGames.PurseRummage
         protected override void _onInit()
         {
             base._onInit();
-            textsList.Resize(TaskListSize, null);
+            textsList.Resize(TaskListSize);
 
             var bounds = (SceneItemRect)GetItem("@bounds");
             _boundsRect = new Rect(bounds.Position, bounds.Size);

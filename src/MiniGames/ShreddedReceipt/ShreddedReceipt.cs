@@ -45,7 +45,7 @@ namespace MiniGames.ShreddedReceipt
         // Текущий "перетаскиваемый" квадратик
         private ISceneItem _captureItem;
         // Спрайт текущего "перетаскиваемого" квадратика
-        private MarloSprite _captureMarlo;
+        private GartevikSprite _captureMarlo;
 
         // Порядковый номер "перетаскиваемого" квадратика
         private int _captureOrder;
@@ -187,7 +187,7 @@ namespace MiniGames.ShreddedReceipt
             }
 
             _captureItem = strip;
-            _captureMarlo = strip.GameObject.GetComponent<MarloSprite>();
+            _captureMarlo = strip.GameObject.GetComponent<GartevikSprite>();
             _captureMarlo.HighlightIntensity = 1;
 
             _captureOrder = _captureItem.OrderInLayer;

@@ -6,6 +6,7 @@ using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using ObleNia.Audio;
 using Game.Helpers;
+using Game.Scene;
 
 namespace MiniGames.StoneArtifact
 {

@@ -4,7 +4,6 @@ using ObleNia.Scene.SceneItems;
 using ObleNia;
 using ObleNia.InputSystem;
 using ObleNia.Scene;
-using ObleNia.PlatformSystem;
 using ObleNia.ResourceSystem;
 
 namespace MiniGames.UvFlashlightRead

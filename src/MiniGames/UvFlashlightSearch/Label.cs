@@ -1,8 +1,6 @@
 using UnityEngine;
 using ObleNia.Scene.SceneItems;
 using ObleNia;
-using ObleNia.Scene.Animation;
-using ObleNia.Serialization;
 
 namespace MiniGames.UvFlashlightSearch
 {

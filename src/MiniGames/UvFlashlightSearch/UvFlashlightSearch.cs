@@ -7,7 +7,6 @@ using ObleNia.ResourceSystem;
 using ObleNia.InputSystem;
 
 using Game.Scene;
-using Game.Scene.GameObects;
 
 namespace MiniGames.UvFlashlightSearch
 {

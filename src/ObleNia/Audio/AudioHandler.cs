@@ -55,7 +55,7 @@ namespace ObleNia.Audio
             {
                 // When loaded here, the resource is unloaded again in ReleaseData through the
                 // LoadResource flag kept on the wrapper.
-                _resManager.LoadResource(audioName, wrapper, useKeyAsName: true);
+                _resManager.LoadResource(audioName, wrapper);
             }
 
             var resource = _resManager.GetResource(audioName);
@@ -260,7 +260,7 @@ namespace ObleNia.Audio
 
             if (wrapper.LoadResource)
             {
-                _resManager.UnLoadResource(wrapper.AudioName, wrapper, useKeyAsName: true);
+                _resManager.UnLoadResource(wrapper.AudioName, wrapper);
             }
 
             Dictionary<int, Wrapper> dict;

@@ -3,10 +3,9 @@ using System.Collections.Generic;
 
 using Game.ChapterTasks;
 using ObleNia;
-using ObleNia.UI.LoadingScreen;
+using static ObleNia.UI.LoadingScreen;
 using UnityEngine;
 using Game.Locations.Map;
-using DialogLogic;
 
 namespace ObleNia.Chapters
 {
@@ -76,7 +75,7 @@ namespace ObleNia.Chapters
       SetupLoadingQueue();
       
       OnLoadingBegin();
-      ScenesManager.Instance.StartLoading(ViewType.CommonApartment, this.OnLoadingEnd, ScenesParamSetter.GetSceneParam);
+      ScenesManager.Instance.StartLoading(ViewType.Progress, this.OnLoadingEnd, ScenesParamSetter.GetSceneParam);
     }
 
     #region Map

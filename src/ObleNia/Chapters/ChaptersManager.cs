@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using DialogLogic;
 using Game.ChapterTasks;
 using ObleNia;
 using UnityEngine;
 using ObleNia.Windows;
-using LuaInterface;
-using ObleNia.Localization;
 
 namespace ObleNia.Chapters
 {

@@ -9,7 +9,7 @@ namespace ObleNia.GameCenter
     /// </summary>
     interface IGameCenterPlatform
     {
-        Platform Platform { get; }
+        GameCenter.Platform Platform { get; }
 
         void Initialize();
         bool IsAuthenticated { get; }

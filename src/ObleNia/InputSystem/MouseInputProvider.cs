@@ -102,12 +102,12 @@ namespace ObleNia.InputSystem
                             // DragBegin carries a zero delta. The distance already covered is sent
                             // as the first Drag event right after it, so listeners do not lose the
                             // movement made before the threshold.
-                            var dragEventData = new DragEventData(_pointerDownPos, Utils.vector2Zero);
+                            var dragEventData = new DragEventData(_pointerDownPos, Utils.vector2Zero, !_beginDragOverScene);
                             _currentInputEvent.Initialize(InputManagerEvent.DragBeginEvent, 
                                 _pointerDownPos, dragEventData);
                             _inputManagerEvents.OnDragBeginEvent.Invoke(dragEventData);
 
-                            dragEventData = new DragEventData(_pointerDownPos, _dragDelta);
+                            dragEventData = new DragEventData(_pointerDownPos, _dragDelta, !_beginDragOverScene);
                             _currentInputEvent.Initialize(InputManagerEvent.DragEvent, 
                                 _pointerDownPos, dragEventData);
                             _inputManagerEvents.OnDragEvent.Invoke(dragEventData);

@@ -120,12 +120,12 @@ namespace ObleNia.InputSystem
                                 if (overScene)
                                 {
                                     var dragEventData = new DragEventData(
-                                    _touchDownPosition, Utils.vector2Zero);
+                                    _touchDownPosition, Utils.vector2Zero, !_beginDragOverScene);
                                     _currentInputEvent.Initialize(InputManagerEvent.DragBeginEvent, 
                                         _touchDownPosition, dragEventData, null);
                                     _inputManagerEvents.OnDragBeginEvent.Invoke(dragEventData);
 
-                                    dragEventData = new DragEventData(_touchDownPosition, _dragDelta);
+                                    dragEventData = new DragEventData(_touchDownPosition, _dragDelta, !_beginDragOverScene);
                                     _currentInputEvent.Initialize(InputManagerEvent.DragEvent, 
                                         _touchDownPosition, dragEventData);
                                     _inputManagerEvents.OnDragEvent.Invoke(dragEventData);

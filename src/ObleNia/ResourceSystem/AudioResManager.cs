@@ -105,7 +105,7 @@ namespace ObleNia.ResourceSystem
                     // Already loaded: only a reference is added and listeners are told again, with
                     // no disk access.
                     gr.Refs.AddReference(recipient, key);
-                    _events.OnResourceLoaded(loadedResource);
+                    _events.OnResourceLoaded.Invoke(loadedResource);
                     return true;
                 }
             }
@@ -119,7 +119,7 @@ namespace ObleNia.ResourceSystem
             {
                 return false;
             }
-            _events.OnResourceLoaded(loadedResource);
+            _events.OnResourceLoaded.Invoke(loadedResource);
             return true;
         }
 
@@ -148,8 +148,8 @@ namespace ObleNia.ResourceSystem
                     gr.Refs.AddReference(recipient, key);
                     // Progress goes out before the loaded event, so listeners always see 1 before
                     // completion, even on a cache hit.
-                    Events.OnLoadingProgress(ResourceType.Audio, key, 1);
-                    _events.OnResourceLoaded(loadedResource);
+                    Events.OnLoadingProgress.Invoke(ResourceType.Audio, key, 1);
+                    _events.OnResourceLoaded.Invoke(loadedResource);
                     yield break;
                 }
             }
@@ -163,7 +163,7 @@ namespace ObleNia.ResourceSystem
             bool result = task.ReturnVal;
             // Progress 1 is reported even on failure so listeners can close their progress
             // display; the loaded event fires only on success.
-            _events.OnLoadingProgress(ResourceType.Audio, cKey.FullKey, 1);
+            _events.OnLoadingProgress.Invoke(ResourceType.Audio, cKey.FullKey, 1);
             if (!result)
             {
                 yield break;
@@ -172,7 +172,7 @@ namespace ObleNia.ResourceSystem
             loadedResource = GetResourceByKey(cKey);
             if (loadedResource != null)
             {
-                _events.OnResourceLoaded(loadedResource);
+                _events.OnResourceLoaded.Invoke(loadedResource);
             }
         }
 
@@ -382,7 +382,7 @@ namespace ObleNia.ResourceSystem
                 yield return LoadAudioAssetAsync(path, key.ResourceName, audioResources);
                 // Loading covers 0 to 0.9; the caller reports the final 1 once the group is
                 // created.
-                _events.OnLoadingProgress(ResourceType.Audio, key.FullKey, 0.9f);
+                _events.OnLoadingProgress.Invoke(ResourceType.Audio, key.FullKey, 0.9f);
             }
             else
             {
@@ -402,7 +402,7 @@ namespace ObleNia.ResourceSystem
                     {
                         yield return LoadAudioAssetAsync(path, line, audioResources);
                         progress += progressDelta;
-                        _events.OnLoadingProgress(ResourceType.Audio, key.FullKey, progress);
+                        _events.OnLoadingProgress.Invoke(ResourceType.Audio, key.FullKey, progress);
                     }
                 }
             }

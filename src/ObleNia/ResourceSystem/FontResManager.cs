@@ -87,7 +87,7 @@ namespace ObleNia.ResourceSystem
 		        return false;
 		    }
             fonts.Add(key, bundle);
-            Events.OnResourceLoaded(bundle.Resource);
+            Events.OnResourceLoaded.Invoke(bundle.Resource);
             return true;
         }
 
@@ -107,8 +107,8 @@ namespace ObleNia.ResourceSystem
 				else
 				{
 					oldRes.Refs.AddReference(recipient, key);
-				    Events.OnLoadingProgress(ResourceType.Font, key, 1);
-                    Events.OnResourceLoaded(oldRes.Resource);
+				    Events.OnLoadingProgress.Invoke(ResourceType.Font, key, 1);
+                    Events.OnResourceLoaded.Invoke(oldRes.Resource);
                     yield break;
 				}
 			}
@@ -137,7 +137,7 @@ namespace ObleNia.ResourceSystem
 				}
                 yield break;
 			}
-		    Events.OnLoadingProgress(ResourceType.Font, key, 0.5f);
+		    Events.OnLoadingProgress.Invoke(ResourceType.Font, key, 0.5f);
 		    string fontZipName;
 		    string fontZipNameTmp;
 		    PackedResourceHelper.GetPackedGraphResourcesNames(key, null, AppGlobal.GraphResProfile, GraphResourcesFormats.png, out fontZipName, out fontZipNameTmp);
@@ -191,8 +191,8 @@ namespace ObleNia.ResourceSystem
 		    var res = CreateInstance<FontResourceInternal>();
 			res.Init(key, font, recipient, true, loadingAudioStartTime);
 			fonts.Add(key, res);
-		    Events.OnLoadingProgress(res.Resource.Type, res.Resource.Key, 1);
-            Events.OnResourceLoaded(res.Resource);
+		    Events.OnLoadingProgress.Invoke(res.Resource.Type, res.Resource.Key, 1);
+            Events.OnResourceLoaded.Invoke(res.Resource);
 		}
 
 		/// <inheritdoc/>

@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using ObleNia.ResourceSystem.Events;
-using ObleNia.Utils;
-using ObleNia.Utils.Extensions;
+using static ObleNia.Utils;
 using UnityEngine;
-using UtilsManagment.ResourceSystem;
 
 namespace ObleNia.ResourceSystem
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using ObleNia.Utils;
-using ObleNia.Utils.Extensions;
+using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

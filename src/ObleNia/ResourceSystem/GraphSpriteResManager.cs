@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using ObleNia.ResourceSystem.Events;
 using ObleNia.ResourceSystem.Internal;
-using ObleNia.Utils;
-using ObleNia.Utils.Extensions;
+using static ObleNia.Utils;
 using UnityEngine;
-using UtilsManagment.ResourceSystem;
 
 namespace ObleNia.ResourceSystem
 {

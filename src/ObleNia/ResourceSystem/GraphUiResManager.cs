@@ -2,8 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using ObleNia.Utils;
-using ObleNia.Utils.Extensions;
+using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

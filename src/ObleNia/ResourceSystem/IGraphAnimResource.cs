@@ -1,4 +1,4 @@
-using ObleNia.Scene.SceneData;
+using static ObleNia.Scene.SceneData;
 
 namespace ObleNia.ResourceSystem
 {

@@ -1,5 +1,5 @@
 using ObleNia.ResourceSystem.Events;
-using ObleNia.Scene.SceneData;
+using static ObleNia.Scene.SceneData;
 
 namespace ObleNia.ResourceSystem
 {

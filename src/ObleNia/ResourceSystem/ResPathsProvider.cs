@@ -4,7 +4,7 @@ namespace ObleNia.ResourceSystem
     using System.Collections.Generic;
     using System.IO;
 
-    using Utils;
+    using static Utils;
 
     using UnityEngine;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using CI.TaskParallel;
 using ObleNia.ResourceSystem.Events;
-using ObleNia.ResourceSystem.Interfaces;
 using ObleNia.ResourceSystem.Internal;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ObleNia.ResourceSystem.Events;
 using ObleNia.ResourceSystem.Internal;
-using ObleNia.ResourceSystem.Internal.Texture;
 using ObleNia.ResourceSystem.Internal.Video;
 using UnityEngine;
 
@@ -93,7 +92,7 @@ namespace ObleNia.ResourceSystem
                 {
                     // Already loaded: only the reference is added, no data is read again.
                     resourceGroup.Refs.AddReference(recipient, key);
-                    _events.OnResourceLoaded(resource);
+                    _events.OnResourceLoaded.Invoke(resource);
                     return true;
                 }
             }
@@ -109,7 +108,7 @@ namespace ObleNia.ResourceSystem
                 return false;
             }
 
-            _events.OnResourceLoaded(resource);
+            _events.OnResourceLoaded.Invoke(resource);
             return true;
         }
 
@@ -135,8 +134,8 @@ namespace ObleNia.ResourceSystem
                 else
                 {
                     resourceGroup.Refs.AddReference(recipient, key);
-                    Events.OnLoadingProgress(ResourceType.Video, key, 1f);
-                    _events.OnResourceLoaded(resource);
+                    Events.OnLoadingProgress.Invoke(ResourceType.Video, key, 1f);
+                    _events.OnResourceLoaded.Invoke(resource);
                     yield break;
                 }
             }
@@ -149,7 +148,7 @@ namespace ObleNia.ResourceSystem
             var result = operation.ReturnVal;
             // Progress is reported as complete even when loading failed, so listeners always see
             // the bar finish.
-            _events.OnLoadingProgress(ResourceType.Video, cKey.FullKey, 1f);
+            _events.OnLoadingProgress.Invoke(ResourceType.Video, cKey.FullKey, 1f);
             if (!result)
             {
                 yield break;
@@ -158,7 +157,7 @@ namespace ObleNia.ResourceSystem
             resource = GetResourceByKey(cKey);
             if (resource != null)
             {
-                _events.OnResourceLoaded(resource);
+                _events.OnResourceLoaded.Invoke(resource);
             }
         }
 
@@ -345,7 +344,7 @@ namespace ObleNia.ResourceSystem
             if (key.HasResourceName)
             {
                 yield return LoadVideoAssetAsync(path, key.ResourceName + OgvExtension, videoResources);
-                _events.OnLoadingProgress(ResourceType.Video, key.FullKey, .9f);
+                _events.OnLoadingProgress.Invoke(ResourceType.Video, key.FullKey, .9f);
             }
             else
             {
@@ -394,7 +393,7 @@ namespace ObleNia.ResourceSystem
                 {
                     yield return LoadVideoAssetAsync(path, line, videoResources);
                     progress += progressDelta;
-                    _events.OnLoadingProgress(ResourceType.Video, key.FullKey, progress);
+                    _events.OnLoadingProgress.Invoke(ResourceType.Video, key.FullKey, progress);
                 }
             }
 

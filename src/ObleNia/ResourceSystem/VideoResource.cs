@@ -1,5 +1,4 @@
 using ObleNia.ResourceSystem.Events;
-using ObleNia.ResourceSystem.Interfaces;
 using System.Collections.Generic;
 using UnityEngine;
 using System;

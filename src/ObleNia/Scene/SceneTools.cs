@@ -3,7 +3,7 @@ using UnityEngine;
 namespace ObleNia.Scene {
 
 	public static class SceneTools {
-		public static void SetLayerForCamera( Transform root, string cameraName ) {
+		public static void SetLayerForCamera( this Transform root, string cameraName ) {
 			int layer = CameraTools.CameraManager.GetCameraLayer(cameraName);
 			if( layer < 0 ) {
 				return;

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 
 using Facebook.Unity;
-using LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using Game.Analytics;
 
 namespace ObleNia.Social {

@@ -8,7 +8,10 @@ namespace ObleNia.TaskSystem
     /// </summary>
     public interface ITaskImage : ITask
     {
-        void SetSprite(string spriteName, string groupName, ResourceType type);
+        /// <summary>
+        /// The sprite is looked up by name within a group and a resource type.
+        /// </summary>
+        void SetSprite(string spriteName, string groupName, ResourceType resourceType);
 
         Color Color { get; set; }
     }

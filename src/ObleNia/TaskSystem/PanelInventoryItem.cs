@@ -4,7 +4,6 @@ using ObleNia.ResourceSystem.Internal;
 using ObleNia.ResourceSystem;
 using ObleNia.UI;
 using UnityEngine.UI;
-using ObleNia.Connector;
 
 namespace ObleNia.TaskSystem
 {

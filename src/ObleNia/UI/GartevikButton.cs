@@ -297,7 +297,7 @@ namespace ObleNia.UI
             else
             {
                 IResManager<IGraphGroupResource> targetImage = ResManagerProvider.Get<IGraphGroupResource>(TargetImage.ResType);
-                IGraphGroupResource graphRes = !targetImage.HasResource(group)
+                IGraphGroupResource graphRes = !targetImage.HasResource(group, null)
                     ? null
                     : targetImage.GetResource(group);
 

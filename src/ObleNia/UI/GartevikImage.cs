@@ -135,7 +135,7 @@ namespace ObleNia.UI
             }
         }
 
-        public void SetSprite(string spriteName, string groupName, ResourceType resourceType)
+        public void SetSprite(string spriteName, string groupName = null, ResourceType resourceType = ResourceType.Sprite)
         {
             // An unchanged request is skipped only while a sprite is already shown, so it still
             // retries after an earlier failed load.
@@ -292,7 +292,7 @@ namespace ObleNia.UI
             else
             {
                 var rmGroupSprite = ResManagerProvider.Get<IGraphGroupResource>(_resourceType);
-                IGraphGroupResource groupSprite = !rmGroupSprite.HasResource(_groupName)
+                IGraphGroupResource groupSprite = !rmGroupSprite.HasResource(_groupName, null)
                     ? null
                     : rmGroupSprite.GetResource(_groupName);
 
@@ -374,39 +374,20 @@ namespace ObleNia.UI
             material = defaultMaterial;
         }
 
-        void IMaterialProperties.SetMaterial(Material newMaterial)
+        public IMaterialExtension MaterialExtension
         {
-            material = newMaterial;
-        }
+            get
+            {
+                if (_materialExtension == null)
+                {
+                    _materialExtension = new MaterialExtension(new Ref<Material>(() => material, newMaterial => { material = newMaterial; }),
+                        new Ref<float>(() => _highlightIntensity, value => { _highlightIntensity = value; }),
+                        new Ref<GartevikBlendMode>(() => _blendMode, value => { _blendMode = value; }),
+                        new Ref<bool>(() => _effectGrayscale, value => { _effectGrayscale = value; }));
+                }
 
-        float IMaterialProperties.GetHighlightIntensity()
-        {
-            return _highlightIntensity;
-        }
-
-        void IMaterialProperties.SetHighlightIntensity(float value)
-        {
-            _highlightIntensity = value;
-        }
-
-        GartevikBlendMode IMaterialProperties.GetBlendMode()
-        {
-            return _blendMode;
-        }
-
-        void IMaterialProperties.SetBlendMode(GartevikBlendMode value)
-        {
-            _blendMode = value;
-        }
-
-        bool IMaterialProperties.GetEffectGrayscale()
-        {
-            return _effectGrayscale;
-        }
-
-        void IMaterialProperties.SetEffectGrayscale(bool value)
-        {
-            _effectGrayscale = value;
+                return _materialExtension;
+            }
         }
     }
 }

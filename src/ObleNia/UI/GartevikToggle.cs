@@ -127,7 +127,7 @@ namespace ObleNia.UI
 
 				// Each state takes its sprite's material, falling back to the base sprite's
 				// material and then the default material.
-				if (AppGlobal.GraphResProfile.Format != SpriteResourceFormat.Source)
+				if (AppGlobal.GraphResProfile.Format != GraphResourcesFormats.png)
 				{
 					var loadedSprite = TargetImage.LoadedSprite;
 					switch (state)

@@ -269,7 +269,7 @@ namespace ObleNia.Video
 			_playing = true;
 
 			_audioPlayer.OutputAudioMixerGroup = OutputAudioMixerGroup;
-			_audioPlayer.Play(_audioClip, _videoPlayer.Length);
+			_audioPlayer.Play(_audioClip, _videoPlayer.Length, looping);
 
 			while (_videoPlayer.IsValid)
 			{

@@ -5,11 +5,11 @@ using UnityEngine.UI;
 
 namespace Game.Bank.UI
 {
-	[RequireComponent(typeof(MarloButton))]
+	[RequireComponent(typeof(GartevikButton))]
 	public class BundleButton : MonoBehaviour
 	{
 		[SerializeField]
-		protected MarloButton button;
+		protected GartevikButton button;
 		[SerializeField]
 		protected Text textDiamonds;
 		[SerializeField]
@@ -21,7 +21,7 @@ namespace Game.Bank.UI
 
 		public bool Interactable { get { return button.interactable; } set { button.interactable = value; } }
 		public Bundle Bundle { get; private set; }
-		public MarloButton Button { get { return button; } }
+		public GartevikButton Button { get { return button; } }
 
 		protected UnityAction<BundleButton> action;
 

@@ -11,7 +11,7 @@ namespace Game.Bank.UI
 	public class BuyButton : MonoBehaviour
 	{
 		[SerializeField]
-		protected MarloButton button;
+		protected GartevikButton button;
 
 		public Pack Package { get; private set; }
 

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Game.Bank.UI
 {
-	[RequireComponent(typeof(MarloButton))]
+	[RequireComponent(typeof(GartevikButton))]
 	public class RestoreButton : BuyButton
 	{
 		[SerializeField]

@@ -19,12 +19,12 @@ namespace Game.Bank.UI
 		[SerializeField]
 		protected GameObject cancelScreen;
 		[SerializeField]
-		protected MarloTextButton btnCancel;
+		protected GartevikTextButton btnCancel;
 
 		[SerializeField]
 		protected GameObject errorScreen;
 		[SerializeField]
-		protected MarloTextButton btnError;
+		protected GartevikTextButton btnError;
 
 		/// <summary>
 		/// Called once per Close with true only on successful payment.

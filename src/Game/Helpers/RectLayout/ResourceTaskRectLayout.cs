@@ -147,7 +147,7 @@ namespace Game.Helpers.RectLayout
             {
                 switch (_strategy)
                 {
-                    case RectLayoutStrategy.LoadByDistance:
+                    case RectLayoutStrategy.LoadUnload:
 
                         _resourceTaskProcessor.UnLoad(tasks);
                         break;

@@ -32,7 +32,7 @@ namespace Game.Helpers.ResourceTasks
 
         public void ResetState()
         {
-            State = _resourceTask == null ? ResourceTaskState.NoTask : ResourceTaskState.Idle;
+            State = _resourceTask == null ? ResourceTaskState.Empty : ResourceTaskState.Idle;
         }
 
         public void RevertState()

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using ObleNia.Utils;
+using static ObleNia.Utils;
 
 namespace Game.Locations.CaseScreen
 {

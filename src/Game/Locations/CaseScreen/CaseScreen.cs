@@ -7,7 +7,7 @@ using Game.Windows;
 using ObleNia;
 using ObleNia.Audio;
 using ObleNia.Chapters;
-using ObleNia.LuaAppScriptReflection;
+using static ObleNia.LuaAppScriptReflection;
 using ObleNia.UI;
 using ObleNia.Windows;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using System;
 using Game.ChapterTasks;
 using Game.Helpers;
-using Game.Socials;
 using ObleNia;
 using ObleNia.Chapters;
 using ObleNia.UI;
@@ -87,8 +86,8 @@ namespace Game.Locations.Map
         /// </summary>
         protected void _setPlayMode(HoPlayMode mode, bool bw)
         {
-            playModeNamesGo.SetActive(mode == HoPlayMode.NamesSearch && !bw);
-            playModeNamesDisGo.SetActive(mode == HoPlayMode.NamesSearch && bw);
+            playModeNamesGo.SetActive(mode == HoPlayMode.Names && !bw);
+            playModeNamesDisGo.SetActive(mode == HoPlayMode.Names && bw);
 
             playModeAnagramsGo.SetActive(mode == HoPlayMode.Anagrams && !bw);
             playModeAnagramsDisGo.SetActive(mode == HoPlayMode.Anagrams && bw);

@@ -4,6 +4,7 @@ using ObleNia.Chapters;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using UnityEngine;
+using ObleNia;
 
 namespace Game.Locations.Map
 {

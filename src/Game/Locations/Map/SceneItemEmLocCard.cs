@@ -3,14 +3,9 @@ using Game.Collections;
 using Game.Locations.Map;
 using ObleNia;
 using ObleNia.Chapters;
-using ObleNia.Cores;
-using ObleNia.Fsm;
 using ObleNia.Scene.SceneItems;
-using ObleNia.Systems.Data;
-using ObleNia.Systems.Locale;
 using NLua;
 using UnityEngine;
-using ObleNia.Systems.Sound;
 
 namespace Game.Locations.Map
 {
@@ -303,7 +298,7 @@ namespace Game.Locations.Map
                 object value = lt["MaxDropItems"];
 
                 if (value != null)
-                    maxDroppedItemsCount = (int)(double)value;
+                    maxDroppedItemsCount = (int)System.Convert.ToDouble(value);
             }
 
             List<ICollectionItem> items = GetDropItems();

@@ -84,7 +84,7 @@ namespace Game.Locations.Map
 
         protected override void CustomUpdateCardData(LuaTable table)
         {
-            var maxScore = (int)(double)table["Score"];
+            var maxScore = (int)System.Convert.ToDouble(table["Score"]);
             // Table "Score" is the target for the current star; it is zero once all StarsCount
             // stars are filled.
             ScoreToNextStar = scoreHandler.CurrentValue < StarsCount ? maxScore - Score : 0;

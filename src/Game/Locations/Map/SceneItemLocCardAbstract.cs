@@ -1,7 +1,6 @@
 using System;
 using ObleNia;
 using ObleNia.Chapters;
-using ObleNia.Cores;
 using ObleNia.Scene.SceneItems;
 using ObleNia.Tools;
 using NLua;
@@ -49,8 +48,8 @@ namespace Game.Locations.Map
                 LuaTable table;
                 luaHelper.CallFunction<LuaTable>("helpers.GetRoomStarTask", out table, this.Name, index + 1);
 
-                // Lua numbers arrive as double; the unboxing goes through double first.
-                var score = (long)(double)table["Score"];
+                // Lua numbers arrive as long or double; they are converted to double first.
+                var score = (long)Convert.ToDouble(table["Score"]);
 
                 table.Dispose();
 
@@ -98,10 +97,10 @@ namespace Game.Locations.Map
                 }
                 else
                 {
-                    Time = (int)(double)table["Time"];
+                    Time = (int)Convert.ToDouble(table["Time"]);
                 }
 
-                ItemsCount = (int)(double)table["ItemCount"];
+                ItemsCount = (int)Convert.ToDouble(table["ItemCount"]);
 
                 CustomUpdateCardData(table);
             }

@@ -5,6 +5,7 @@ namespace Game.Migration.Models
     using System.Text;
     using System.Text.RegularExpressions;
     using UnityEngine;
+    using ObleNia;
 
     /// <summary>
     /// Imports one story chapter's old save into chapter and map-scene values. The constructor does
@@ -130,7 +131,7 @@ namespace Game.Migration.Models
 
             foreach (var roomCard in RoomCards)
             {
-                dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, roomCard.CounterPasses, "entryCount");
+                dataAccess.SceneValueSet(CaseName, roomCard.Name, "entryCount", roomCard.CounterPasses);
                 dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, roomCard.Stars, "stars_prgrs");
                 // A non-null forceCollectible overrides every card's saved collectible flag.
                 dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, forceCollectible ?? roomCard.Collectible, "card_collectible");

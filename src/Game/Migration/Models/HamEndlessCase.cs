@@ -3,6 +3,7 @@ namespace Game.Migration.Models
     using System;
     using System.Collections.Generic;
     using System.Text.RegularExpressions;
+    using ObleNia;
 
     /// <summary>
     /// Imports the endless-mode save, including collection items and per-location energy, onto the
@@ -120,7 +121,7 @@ namespace Game.Migration.Models
                     _dataAccess.EndlessAddItem(CaseName, roomCard.Name, item);
                 }
 
-                _dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, roomCard.CounterPasses, "entryCount");
+                _dataAccess.SceneValueSet(CaseName, roomCard.Name, "entryCount", roomCard.CounterPasses);
                 _dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, roomCard.Stars, "stars_prgrs");
                 _dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, roomCard.CounterPasses, "success_complete");
                 _dataAccess.SceneValueSet(CaseName, MapSceneName, roomCard.Name, true, "card_unlock");

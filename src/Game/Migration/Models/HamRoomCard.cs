@@ -34,10 +34,10 @@ namespace Game.Migration.Models
             scoreHandler.Initialize(true, 0d, scoreIndicatorsCount, (index) =>
             {
                 NLua.LuaTable luaTable;
-                // Lua indices start at 1, hence index + 1. The score arrives as a double and is
+                // Lua indices start at 1, hence index + 1. The score arrives as a long or double and is
                 // truncated to long.
                 lueHelper.CallFunction<NLua.LuaTable>("helpers.GetRoomStarTask", out luaTable, Name, index + 1);
-                long score = (long)((double)luaTable["Score"]);
+                long score = (long)Convert.ToDouble(luaTable["Score"]);
                 luaTable.Dispose();
                 return score;
             });

@@ -58,10 +58,10 @@ namespace Game.Windows.Common
                 var luaValue = table[Constants.Currency[currency].LuaName];
                 if (luaValue == null)
                     continue;
-                // Lua numbers arrive as double. The cast truncates, so 2.9 becomes 2.
-                if (luaValue is double)
+                // Lua numbers arrive as long or double. The cast truncates, so 2.9 becomes 2.
+                if (luaValue is double || luaValue is long)
                 {
-                    int value = (int)(double)luaValue;
+                    int value = (int)System.Convert.ToDouble(luaValue);
                     // Zero or negative amounts are skipped and take no slot.
                     if (value <= 0)
                         continue;

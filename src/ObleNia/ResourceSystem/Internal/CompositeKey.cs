@@ -1,7 +1,7 @@
 namespace ObleNia.ResourceSystem.Internal
 {
     using System;
-    using Utils;
+    using static Utils;
     
     using UnityEngine;
     

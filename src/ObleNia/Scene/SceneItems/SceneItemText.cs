@@ -6,10 +6,10 @@ using ObleNia.UI;
 namespace ObleNia.Scene.SceneItems
 {
     /// <summary>
-    /// The required component is SceneText, but the one fetched is GartevikText. Size reads its rect
+    /// The required and fetched component is GartevikText. Size reads its rect
     /// transform.
     /// </summary>
-    [RequireComponent(typeof(SceneText))]
+    [RequireComponent(typeof(GartevikText))]
     public class SceneItemText : SceneItemAbstract
     {
         private GartevikText _gartevikText;

@@ -3,6 +3,13 @@ using UnityEngine.Events;
 namespace ObleNia.Scene.SceneItems.Animation
 {
     /// <summary>
+    /// A scene item that plays frame animation.
+    /// </summary>
+    public interface ISceneItemAnimation : ISceneItem, IFrameAnimation
+    {
+    }
+
+    /// <summary>
     /// A block loads and unloads against its parent ISceneItemAnimation. It plays with its own
     /// settings plus a global speed and a global reverse flag.
     /// </summary>

@@ -1,0 +1,9 @@
+namespace Game.Ads
+{
+	/// <summary>
+	/// Interface for banner ad
+	/// </summary>
+	public interface IAdBanner : IAdUnit
+	{
+	}
+}

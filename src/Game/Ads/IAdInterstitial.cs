@@ -1,0 +1,9 @@
+namespace Game.Ads
+{
+	/// <summary>
+	/// Interface for interstitial ad
+	/// </summary>
+	public interface IAdInterstitial : IAdUnit
+	{
+	}
+}

@@ -1,0 +1,38 @@
+// Stand-in for the Unity engine: the EventSystem. Nothing is drawn, so a raycast hits nothing;
+// the current EventSystem is the last one that woke.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        GameObject m_CurrentSelected;
+
+        public static EventSystem current { get; private set; }
+
+        public int pixelDragThreshold { get; set; } = 10;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            current = this;
+        }
+
+        protected override void OnDestroy()
+        {
+            if (current == this)
+                current = null;
+            base.OnDestroy();
+        }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            m_CurrentSelected = selected;
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+    }
+}
