@@ -35,14 +35,13 @@ namespace Game.Analytics
         private Statistics()
         {
             _enableLogError = true;
+            _eventPayload = new Dictionary<string, string>(32);
             // It's good to subscribe as soon as possible
             Application.logMessageReceived += UnityLogHandler;
 
             string[] providers = {ProviderNames.GhAnalytics, ProviderNames.Adjust, ProviderNames.Swrve};
             _analyticsManager = AnalyticsManager.Create(TelvatraManager.Instance.Config, providers);
 			Debug.Log("Statistics: Included providers: " + string.Join(",", providers));
-			
-            _eventPayload = new Dictionary<string, string>(32);
         }
         
         public static void Initialize()
