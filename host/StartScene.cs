@@ -1,4 +1,5 @@
 using System.Reflection;
+using Game;
 using Game.Analytics;
 using Game.Collections;
 using Game.Paintings;
@@ -37,6 +38,9 @@ namespace Host
             managers.AddComponent<ParticlesManager>();
             managers.AddComponent<SessionManager>();
             managers.AddComponent<SwrveComponent>();
+            managers.AddComponent<GameOptions>();
+            managers.AddComponent<GameCenterProvider>();
+            managers.AddComponent<CrashLogger>();
             var telvatra = TelvatraManager.Instance;
 
             BuildLoadingScreen();
