@@ -286,6 +286,12 @@ public sealed class EventScheduler : MonoBehaviour
 		Instance = this;
 	}
 
+	private void Start()
+	{
+		if (DarkConsole.Instance != null)
+			DarkConsole.Instance.RegisterCommands(this);
+	}
+
     /// <summary>
     /// Загружает запланированные событиях из БД
     /// </summary>

@@ -31,9 +31,11 @@ namespace Game.Tests
             var type = context.LoadFromAssemblyName(typeof(Isolated).Assembly.GetName())
                 .GetType(method.DeclaringType.FullName, true);
             var copy = type.GetMethod(method.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            // Lua's import_type resolves types by name: they must come from the fresh copy too.
             try
             {
-                copy.Invoke(null, args);
+                using (context.EnterContextualReflection())
+                    copy.Invoke(null, args);
             }
             catch (TargetInvocationException e)
             {

@@ -1,0 +1,162 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class EventSchedulerTests
+    {
+        private static int _calls;
+
+        [Fact]
+        public void EventIsSavedRestoredAndFiredWhenTheConsoleMovesTimeOn()
+        {
+            var dataPath = Boot.NewFolder();
+            Isolated.Run(AddEvent, dataPath);
+            Isolated.Run(RestoreAndMoveOn, dataPath);
+        }
+
+        private static void AddEvent(string dataPath)
+        {
+            Boot.Start(dataPath);
+            EventScheduler.Instance.GetOrAddEvent("t1_timer", "t1_done", 60);
+        }
+
+        private static void RestoreAndMoveOn(string dataPath)
+        {
+            HandlersHolder.Instance.AddHandler("t1_done", (Action<int>)(count => _calls += count));
+            var console = StartWithConsole(dataPath);
+            var evt = EventScheduler.Instance.GetEvent("t1_timer");
+            Assert.True(evt.IsActive());
+            Assert.InRange(evt.GetTimeRemains().TotalSeconds, 1, 60);
+            EngineHost.Step();
+            Assert.Equal(0, _calls);
+
+            Type(console, "tf 60");
+            EngineHost.Step();
+            Assert.Equal(1, _calls);
+            Assert.False(evt.IsActive());
+        }
+
+        [Fact]
+        public void RepeatingEventIsReArmedAndInactiveOrStoppedEventsDoNotFire()
+        {
+            Isolated.Run(RulesBody);
+        }
+
+        private static void RulesBody()
+        {
+            var calls = new int[3];
+            for (var i = 0; i < calls.Length; i++)
+            {
+                var index = i;
+                HandlersHolder.Instance.AddHandler("t1_h" + i, (Action<int>)(count => calls[index] += count));
+            }
+            var boot = Boot.Start();
+            var scheduler = EventScheduler.Instance;
+            scheduler.GetOrAddEvent("t1_stopped", "t1_h2", 1);
+            scheduler.StopEvent("t1_stopped");
+            var idle = scheduler.GetOrAddEvent("t1_idle", "t1_h1");
+            var repeating = scheduler.GetOrAddEvent("t1_repeat", "t1_h0", 1, true);
+
+            boot.StepUntil(() => calls[0] > 0);
+            Assert.True(repeating.IsActive());
+            Assert.InRange(repeating.GetTimeRemains().TotalSeconds, 0, 1);
+            Assert.False(idle.IsActive());
+            Assert.Equal(0, calls[1] + calls[2]);
+        }
+
+        [Fact]
+        public void CallsMissedWithoutAHandlerAreKeptOverARestart()
+        {
+            var dataPath = Boot.NewFolder();
+            Isolated.Run(FireUnhandled, dataPath);
+            Isolated.Run(CountMissed, dataPath);
+        }
+
+        private static void FireUnhandled(string dataPath)
+        {
+            var boot = Boot.Start(dataPath);
+            var evt = EventScheduler.Instance.GetOrAddEvent("t1_late", "t1_late_h", 1);
+            boot.StepUntil(() => !evt.IsActive());
+        }
+
+        private static void CountMissed(string dataPath)
+        {
+            Boot.Start(dataPath);
+            Assert.Equal(1, EventScheduler.Instance.GetEvent("t1_late").GetAndResetHandlerCallsCount("t1_late_h"));
+        }
+
+        // Boots as Boot.Start does, with the debug console in the start scene, as DCLoader's
+        // dcObject would place it (scene content).
+        private static DarkConsole StartWithConsole(string dataPath)
+        {
+            EngineHost.Reset();
+            Program.Configure(AppContext.BaseDirectory, dataPath);
+            var started = false;
+            Application.logMessageReceived += (message, stack, type) => started |= message.Contains("Scenes queue is empty");
+            var console = BuildConsole();
+            StartScene.Build();
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!started)
+            {
+                Assert.True(DateTime.UtcNow < end, "the start timed out");
+                EngineHost.Step();
+                Thread.Sleep(1);
+            }
+            return console;
+        }
+
+        private static DarkConsole BuildConsole()
+        {
+            var go = new GameObject("DarkConsole", typeof(RectTransform));
+            go.SetActive(false);
+            var console = go.AddComponent<DarkConsole>();
+            var scroll = Child<ScrollRect>(go);
+            Set(scroll, "m_Content", Child<RectTransform>(go));
+            Set(scroll, "m_Viewport", Child<RectTransform>(go));
+            var view = Child<DCOptimizedScrollView>(go);
+            Set(view, "scrollRect", scroll);
+            Set(console, "optimizedScrollView", view);
+            Set(console, "scrollrect", scroll);
+            Set(console, "mainPanel", Child<RectTransform>(go));
+            Set(console, "logStringPrefab", Child<LogString>(go));
+            Set(console, "inputField", Child<InputField>(go));
+            Set(console, "logTextField", Child<Text>(go));
+            Set(console, "inputTextField", Child<Text>(go));
+            Set(console, "acPanel", Child<RectTransform>(go));
+            Set(console, "acStringObj", Child<Text>(go).gameObject);
+            Set(console, "btnHome", Child<Button>(go));
+            Set(console, "btnEnd", Child<Button>(go));
+            go.SetActive(true);
+            return console;
+        }
+
+        // What the console does with a command typed into its field and ended with Enter.
+        private static void Type(DarkConsole console, string command)
+        {
+            var input = (InputField)typeof(DarkConsole).GetField("inputField", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(console);
+            input.text = command;
+            input.onEndEdit.Invoke(input.text);
+        }
+
+        private static T Child<T>(GameObject parent) where T : Component
+        {
+            var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+            go.transform.SetParent(parent.transform, false);
+            return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
+        }
+
+        private static void Set(object target, string field, object value)
+        {
+            var type = target.GetType();
+            while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
+                type = type.BaseType;
+            type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
+        }
+    }
+}
