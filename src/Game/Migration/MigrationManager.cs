@@ -94,6 +94,8 @@ namespace Game.Migration
             // The first line of current_profile.txt names the profile.
             _profileName = migrationFileLines.Length > 0 ? migrationFileLines[0] : null;
             Debug.Log("MigrationManager: ProfileName = " + _profileName);
+            if (string.IsNullOrEmpty(_profileName))
+                return saveFiles;
 
             // Find UserProfileDirectory
             UserProfileDirectory = Utils.PathCombine(ProfilesDirectory, _profileName);
