@@ -24,12 +24,18 @@ namespace Game.Tests
             DataPath = dataPath;
         }
 
-        public static Boot Start(string dataPath = null)
+        /// <param name="addToScene">builds more objects of the start scene before the host's own</param>
+        /// <param name="package">another package than the shipped one, for Application.dataPath</param>
+        public static Boot Start(string dataPath = null, Action addToScene = null, string package = null)
         {
             EngineHost.Reset();
             var boot = new Boot(dataPath ?? NewFolder());
             Program.Configure(AppContext.BaseDirectory, boot.DataPath);
+            if (package != null)
+                EngineHost.Configure(package, Application.streamingAssetsPath, boot.DataPath, Path.Combine(AppContext.BaseDirectory, "Resources"));
             Application.logMessageReceived += (message, stack, type) => boot.Log.Add(type + ": " + message);
+            if (addToScene != null)
+                addToScene();
             StartScene.Build();
             boot.StepUntil(() => boot.Logged("ScenesManager: Scenes queue is empty"));
             return boot;

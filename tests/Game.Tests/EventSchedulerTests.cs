@@ -29,7 +29,8 @@ namespace Game.Tests
         private static void RestoreAndMoveOn(string dataPath)
         {
             HandlersHolder.Instance.AddHandler("t1_done", (Action<int>)(count => _calls += count));
-            var console = StartWithConsole(dataPath);
+            DarkConsole console = null;
+            Boot.Start(dataPath, () => console = BuildConsole());
             var evt = EventScheduler.Instance.GetEvent("t1_timer");
             Assert.True(evt.IsActive());
             Assert.InRange(evt.GetTimeRemains().TotalSeconds, 1, 60);
@@ -93,24 +94,6 @@ namespace Game.Tests
 
         // Boots as Boot.Start does, with the debug console in the start scene, as DCLoader's
         // dcObject would place it (scene content).
-        private static DarkConsole StartWithConsole(string dataPath)
-        {
-            EngineHost.Reset();
-            Program.Configure(AppContext.BaseDirectory, dataPath);
-            var started = false;
-            Application.logMessageReceived += (message, stack, type) => started |= message.Contains("Scenes queue is empty");
-            var console = BuildConsole();
-            StartScene.Build();
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (!started)
-            {
-                Assert.True(DateTime.UtcNow < end, "the start timed out");
-                EngineHost.Step();
-                Thread.Sleep(1);
-            }
-            return console;
-        }
-
         private static DarkConsole BuildConsole()
         {
             var go = new GameObject("DarkConsole", typeof(RectTransform));

@@ -51,7 +51,8 @@ namespace Game.Tests
 
         private static void ZipPackBody()
         {
-            StartFromPackage(PackageWithZipPacks());
+            var package = PackageWithZipPacks();
+            Assert.True(Boot.Start(package: package).Logged("APK was opened at path: '" + package + "'"));
             var pack = ZipPacksManager.TryToLoadZipPack(AssetBundlesManager.AssetBundlesStreamingAssetsPath, "texts", new object());
             Assert.Equal("From the zip pack", pack.TryGetEntryString("notes.txt"));
         }
@@ -64,7 +65,8 @@ namespace Game.Tests
 
         private static void ZipPackRulesBody()
         {
-            StartFromPackage(PackageWithZipPacks());
+            var package = PackageWithZipPacks();
+            Assert.True(Boot.Start(package: package).Logged("APK was opened at path: '" + package + "'"));
             object first = new object(), second = new object();
             var pack = ZipPacksManager.TryToLoadZipPack(null, "Texts", first);
             Assert.Same(pack, ZipPacksManager.TryToLoadZipPack(null, "texts", second));
@@ -227,21 +229,6 @@ namespace Game.Tests
         {
             using (var stream = zip.CreateEntry(name).Open())
                 stream.Write(data, 0, data.Length);
-        }
-
-        /// <summary>The host's start (as Boot does it) with the engine's data path naming the given package.</summary>
-        private static void StartFromPackage(string package)
-        {
-            var shipped = AppContext.BaseDirectory;
-            EngineHost.Reset();
-            EngineHost.Configure(package, Path.Combine(shipped, "StreamingAssets"), Boot.NewFolder(), Path.Combine(shipped, "Resources"));
-            var log = new List<string>();
-            Application.logMessageReceived += (message, stack, type) => log.Add(message);
-            StartScene.Build();
-            var end = DateTime.UtcNow.AddSeconds(20);
-            while (!log.Contains("ScenesManager: Scenes queue is empty. Nothing to load!") && DateTime.UtcNow < end)
-                EngineHost.Step();
-            Assert.Contains("APK was opened at path: '" + package + "'", log);
         }
     }
 }
