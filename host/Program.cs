@@ -43,10 +43,13 @@ namespace Host
             return 0;
         }
 
-        /// <summary>The shipped data lies in the output folder, as Assets.targets lays it out.</summary>
-        public static void Configure(string shipped, string persistentDataPath)
+        /// <summary>
+        /// The shipped data lies in the output folder, as Assets.targets lays it out; package names
+        /// another package than the shipped one.
+        /// </summary>
+        public static void Configure(string shipped, string persistentDataPath, string package = null)
         {
-            EngineHost.Configure(Path.Combine(shipped, "package.apk"), Path.Combine(shipped, "StreamingAssets"),
+            EngineHost.Configure(package ?? Path.Combine(shipped, "package.apk"), Path.Combine(shipped, "StreamingAssets"),
                 persistentDataPath, Path.Combine(shipped, "Resources"));
         }
     }

@@ -85,10 +85,14 @@ namespace Host
             return go;
         }
 
-        private static void Set(object target, string field, object value)
+        /// <summary>Sets a serialized field, declared on the component's type or a base type.</summary>
+        public static void Set(object target, string field, object value)
         {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .SetValue(target, value);
+            const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            var type = target.GetType();
+            while (type.GetField(field, flags) == null)
+                type = type.BaseType;
+            type.GetField(field, flags).SetValue(target, value);
         }
     }
 }

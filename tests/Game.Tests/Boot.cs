@@ -30,9 +30,7 @@ namespace Game.Tests
         {
             EngineHost.Reset();
             var boot = new Boot(dataPath ?? NewFolder());
-            Program.Configure(AppContext.BaseDirectory, boot.DataPath);
-            if (package != null)
-                EngineHost.Configure(package, Application.streamingAssetsPath, boot.DataPath, Path.Combine(AppContext.BaseDirectory, "Resources"));
+            Program.Configure(AppContext.BaseDirectory, boot.DataPath, package);
             Application.logMessageReceived += (message, stack, type) => boot.Log.Add(type + ": " + message);
             if (addToScene != null)
                 addToScene();

@@ -100,21 +100,21 @@ namespace Game.Tests
             go.SetActive(false);
             var console = go.AddComponent<DarkConsole>();
             var scroll = Child<ScrollRect>(go);
-            Set(scroll, "m_Content", Child<RectTransform>(go));
-            Set(scroll, "m_Viewport", Child<RectTransform>(go));
+            StartScene.Set(scroll, "m_Content", Child<RectTransform>(go));
+            StartScene.Set(scroll, "m_Viewport", Child<RectTransform>(go));
             var view = Child<DCOptimizedScrollView>(go);
-            Set(view, "scrollRect", scroll);
-            Set(console, "optimizedScrollView", view);
-            Set(console, "scrollrect", scroll);
-            Set(console, "mainPanel", Child<RectTransform>(go));
-            Set(console, "logStringPrefab", Child<LogString>(go));
-            Set(console, "inputField", Child<InputField>(go));
-            Set(console, "logTextField", Child<Text>(go));
-            Set(console, "inputTextField", Child<Text>(go));
-            Set(console, "acPanel", Child<RectTransform>(go));
-            Set(console, "acStringObj", Child<Text>(go).gameObject);
-            Set(console, "btnHome", Child<Button>(go));
-            Set(console, "btnEnd", Child<Button>(go));
+            StartScene.Set(view, "scrollRect", scroll);
+            StartScene.Set(console, "optimizedScrollView", view);
+            StartScene.Set(console, "scrollrect", scroll);
+            StartScene.Set(console, "mainPanel", Child<RectTransform>(go));
+            StartScene.Set(console, "logStringPrefab", Child<LogString>(go));
+            StartScene.Set(console, "inputField", Child<InputField>(go));
+            StartScene.Set(console, "logTextField", Child<Text>(go));
+            StartScene.Set(console, "inputTextField", Child<Text>(go));
+            StartScene.Set(console, "acPanel", Child<RectTransform>(go));
+            StartScene.Set(console, "acStringObj", Child<Text>(go).gameObject);
+            StartScene.Set(console, "btnHome", Child<Button>(go));
+            StartScene.Set(console, "btnEnd", Child<Button>(go));
             go.SetActive(true);
             return console;
         }
@@ -132,14 +132,6 @@ namespace Game.Tests
             var go = new GameObject(typeof(T).Name, typeof(RectTransform));
             go.transform.SetParent(parent.transform, false);
             return typeof(T) == typeof(RectTransform) ? (T)(Component)go.transform : go.AddComponent<T>();
-        }
-
-        private static void Set(object target, string field, object value)
-        {
-            var type = target.GetType();
-            while (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) == null)
-                type = type.BaseType;
-            type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).SetValue(target, value);
         }
     }
 }
