@@ -442,6 +442,11 @@ public class DataAccess
 	{
 		var type = value.GetType();
 
+		// A Lua whole number arrives as Int64 and is stored as the double that Lua numbers are
+		// read back as.
+		if (type == typeof(long))
+			return typeof(double);
+
 		// Only these five types round-trip through the type column read by _getValueOfType.
 		if (type == typeof(bool) || type == typeof(double) || type == typeof(string) || type == typeof(int) || type == typeof(float))
 			return type;

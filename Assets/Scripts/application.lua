@@ -3,7 +3,8 @@
 -- BankManager reads the prices. It holds what the C# reads or calls here: prices (BankManager),
 -- game_settings (Player, NativeDialog), the XP table (Player), extern_OnInit, which starts what no
 -- C# code starts, and extern_OnScheduleLocalNotifications (LocalNotificationProvider, on pause).
--- The C# reads numbers in Lua tables as double, so they are written as floats here.
+-- Lua hands whole numbers to the C# as Int64 and the C# reads both kinds, so the floats written
+-- here could as well be whole numbers.
 -- C# types are reached with luanet.import_type, once their assembly is loaded.
 
 luanet.load_assembly("Game")

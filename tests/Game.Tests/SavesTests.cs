@@ -51,11 +51,16 @@ namespace Game.Tests
             var boot = Boot.Start();
             var db = DataAccess.Instance;
 
-            db.GlobalValueSet("t1_long", 5L);
-            db.SceneValueSet("t1_chapter", "t1_room", "t1_long", 5L);
-            Assert.True(boot.Logged("DataAccess.ValueSet: type 'System.Int64' is not supported!"));
-            Assert.False(db.GloabalValueIsExists("t1_long"));
-            Assert.False(db.SceneValueIsExists("t1_chapter", "t1_room", "t1_long"));
+            db.GlobalValueSet("t1_decimal", 5m);
+            db.SceneValueSet("t1_chapter", "t1_room", "t1_decimal", 5m);
+            Assert.True(boot.Logged("DataAccess.ValueSet: type 'System.Decimal' is not supported!"));
+            Assert.False(db.GloabalValueIsExists("t1_decimal"));
+            Assert.False(db.SceneValueIsExists("t1_chapter", "t1_room", "t1_decimal"));
+
+            // A whole number from Lua (Int64) is stored and read back as a Lua number.
+            ObleNia.LuaAppScriptReflection.LuaHelper.LuaObject.DoString(
+                "luanet.import_type('DataAccess').Instance:ChapterValueSet('case01', 'case_progress', 40)");
+            Assert.Equal(40.0, db.ChapterValueGet("case01", "case_progress", null));
 
             // Quotes in names and values, and a value set again is replaced, not duplicated.
             db.SceneValueSet("t1's", "room's", "it's", "don't", "ext's");

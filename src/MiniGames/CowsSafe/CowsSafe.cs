@@ -202,7 +202,7 @@ namespace MiniGames.CowsSafe
                         {
                             SoundPlay("win");
                             // Turns the handle 30 degrees about its centre before it appears.
-                            handle.SetAngleSelf(new Vector2(0.5f, 0.5f), 30*Mathf.Deg2Rad);
+                            handle.SetAngleSelf(new Vector2(0.5f, 0.5f), 30);
                             handle.Active = true;
                             MagicStars.Show(handle, "1");
                             

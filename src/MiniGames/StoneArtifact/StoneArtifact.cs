@@ -200,7 +200,7 @@ namespace MiniGames.StoneArtifact
 			int n = pieces.Count;
 			
 			//Добавляем четные кусочки.
-			for (int i = n-1; i >= 0; i -= 2)
+			for (int i = n - 2 + n % 2; i >= 0; i -= 2)
 			{
 				inventory.Add (pieces[i].piece.Name, false);
 			}

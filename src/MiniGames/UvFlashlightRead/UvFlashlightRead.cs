@@ -52,9 +52,7 @@ namespace MiniGames.UvFlashlightRead
 
             for (int i = 0; i < marksCount; i++)
             {
-                // The row index uses float division, so rows are not whole steps: with
-                // horMarkCount 4, mark 5 sits at row offset 1.25 * dy, not 1 * dy.
-                _marks.Add(new Mark(new Vector2(texSimplePos.x + i % horMarkCount * dx, texSimplePos.y + i / (float) horMarkCount * dy)));
+                _marks.Add(new Mark(new Vector2(texSimplePos.x + i % horMarkCount * dx, texSimplePos.y + i / horMarkCount * dy)));
             }
 
             _localeText = Locale.GetString("FORMAT_STR");

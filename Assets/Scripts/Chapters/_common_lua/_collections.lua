@@ -1,5 +1,6 @@
--- Collections and paintings, read by CollectionsManager and PaintingsManager. The C# reads numbers
--- in Lua tables as double, so they are written as floats here.
+-- Collections and paintings, read by CollectionsManager and PaintingsManager. Lua hands whole
+-- numbers to the C# as Int64 and the C# reads both kinds, so the floats written here could as well
+-- be whole numbers.
 
 -- A collection: its item names (one name stands for itself and five parts "<name>_1".."<name>_5"),
 -- combine items { name, count } used up by each combine, the Chance of each of the five parts and

@@ -1,7 +1,7 @@
 -- The chapter "case01", run by ObleNia.Chapters.ChapterBase with the chapter as the global owner.
 -- ChapterBase reads chapter_settings and calls the extern_ hooks; its ChapterTaskManager builds
--- each task from extern_GetTaskTable. The C# reads numbers in Lua tables as double, so they are
--- written as floats here.
+-- each task from extern_GetTaskTable. Lua hands whole numbers to the C# as Int64 and the C# reads
+-- both kinds, so the floats written here could as well be whole numbers.
 
 luanet.load_assembly("Game")
 
