@@ -17,11 +17,12 @@ namespace Host
 {
     /// <summary>
     /// Does what the engine's loader does with the first scene: creates the objects it holds, with
-    /// the serialized references they read, so that AppStart.Start runs at the next frame.
+    /// the serialized references they read, so that AppStart.Start runs at the next frame. A link
+    /// that opened the game reaches TelvatraManager, as the Android side sends it.
     /// </summary>
     public static class StartScene
     {
-        public static AppStart Build()
+        public static AppStart Build(string launchLink = null)
         {
             new GameObject("EventSystem").AddComponent<EventSystem>();
             var camera = new GameObject("Main Camera").AddComponent<Camera>();
@@ -42,6 +43,8 @@ namespace Host
             managers.AddComponent<GameCenterProvider>();
             managers.AddComponent<CrashLogger>();
             var telvatra = TelvatraManager.Instance;
+            if (launchLink != null)
+                telvatra.OnDeepLinkReceived(launchLink);
 
             BuildLoadingScreen();
 

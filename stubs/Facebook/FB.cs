@@ -1,8 +1,10 @@
 // Stand-in for the Facebook Unity SDK (Facebook.Unity: FB and its result types). Not a rebuild:
 // there is no Facebook here. Init completes, nobody is ever logged in, a login reports that it
-// was cancelled, and graph and share requests report cancelled without sending anything.
+// was cancelled, and graph and share requests report cancelled without sending anything. The
+// answers come on the next frame, as the SDK's would, through the plugins' FrameAnswers.
 using System;
 using System.Collections.Generic;
+using SA.Common.Util;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -96,9 +98,12 @@ namespace Facebook.Unity
 
         public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
         {
-            IsInitialized = true;
-            if (onInitComplete != null)
-                onInitComplete();
+            FrameAnswers.Next(() =>
+            {
+                IsInitialized = true;
+                if (onInitComplete != null)
+                    onInitComplete();
+            });
         }
 
         public static void ActivateApp()
@@ -109,7 +114,7 @@ namespace Facebook.Unity
         {
             Debug.Log("FB (stand-in): login is not available; reported as cancelled.");
             if (callback != null)
-                callback(new CancelledResult());
+                FrameAnswers.Next(() => callback(new CancelledResult()));
         }
 
         public static void LogOut()
@@ -120,14 +125,14 @@ namespace Facebook.Unity
         {
             Debug.Log("FB (stand-in): graph request '" + query + "' not sent.");
             if (callback != null)
-                callback(new CancelledResult());
+                FrameAnswers.Next(() => callback(new CancelledResult()));
         }
 
         public static void ShareLink(Uri contentURL, string contentTitle, string contentDescription, Uri photoURL, FacebookDelegate<IShareResult> callback)
         {
             Debug.Log("FB (stand-in): share of '" + contentURL + "' not sent.");
             if (callback != null)
-                callback(new CancelledResult());
+                FrameAnswers.Next(() => callback(new CancelledResult()));
         }
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for the Unity engine: Application. The paths are set by EngineHost.Configure and the
-// product description by EngineHost.ConfigureApplication; the platform is Android. Quit only sets
-// the flag that EngineHost.Run stops on; OpenURL logs the address.
+// Stand-in for the Unity engine: Application. The paths are set by EngineHost.Configure; the
+// product description keeps its defaults and the platform is Android. Quit sets the flag that ends
+// the game at the end of EngineHost.Step; OpenURL logs the address.
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;

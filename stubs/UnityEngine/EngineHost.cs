@@ -5,24 +5,25 @@
 //       sets Application.dataPath/streamingAssetsPath/persistentDataPath (the last is created) and
 //       the folder that Resources.Load reads. The calling thread becomes the main thread: log
 //       messages from other threads reach Application.logMessageReceived at the next Step.
-//   EngineHost.ConfigureApplication(productName, identifier, version)
-//       sets Application.productName/identifier/version (defaults: "Game", "com.example.game", "1.0.0").
+//   EngineHost.RedirectRequests(origin, server)
+//       sends UnityWebRequests for "origin/..." to "server/..." instead.
 //   EngineHost.Step(deltaTime = 1/60)
-//       runs one frame: Time advances (frameCount, time, deltaTime), Start for components that are
+//       runs one frame: Time advances (frameCount, time, deltaTime), the web requests' handler
+//       callbacks and ends that their worker threads queued, Start for components that are
 //       enabled and have not started (Awake and OnEnable ran when they were created or activated),
-//       Update, the coroutines waiting on null/WaitForSeconds/Coroutine/AsyncOperation/a nested
-//       IEnumerator, LateUpdate, the queued Destroy calls, the WaitForEndOfFrame coroutines, then
-//       the Destroy calls those made.
+//       OnApplicationFocus(true) in the first frame, Update, the coroutines waiting on
+//       null/WaitForSeconds/Coroutine/AsyncOperation/a nested IEnumerator, LateUpdate, the queued
+//       Destroy calls, the WaitForEndOfFrame coroutines, then the Destroy calls those made. In the
+//       frame that Application.Quit was called in, OnApplicationQuit is then sent and every
+//       GameObject destroyed (OnDisable, OnDestroy).
 //   EngineHost.QuitRequested
 //       true once Application.Quit was called.
-//   EngineHost.Run(maxFrames)
-//       steps frames until Application.Quit is called or maxFrames frames ran; returns the count.
 //   EngineHost.SendApplicationPause(bool) / SendApplicationFocus(bool)
 //       sends OnApplicationPause / OnApplicationFocus to the active scripts.
 //   EngineHost.Reset()
 //       destroys every GameObject (with OnDisable/OnDestroy), drops coroutines, queued destroys,
-//       loaded asset bundles and Resources, the PlayerPrefs cache, Time, the quit flag, the log listeners and
-//       the loaded scenes, so a test can boot again in the same process.
+//       loaded asset bundles and Resources, the PlayerPrefs cache, Time, the quit flag, the log listeners,
+//       the redirects and the loaded scenes, so a test can boot again in the same process.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +36,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
         internal static readonly List<Object> s_PendingDestroy = new List<Object>();
+        static bool s_Quit;
 
         public static bool QuitRequested
         {
@@ -52,11 +54,9 @@ namespace UnityEngine
                 Directory.CreateDirectory(persistentDataPath);
         }
 
-        public static void ConfigureApplication(string productName, string identifier, string version)
+        public static void RedirectRequests(string origin, string server)
         {
-            Application.s_ProductName = productName;
-            Application.s_Identifier = identifier;
-            Application.s_Version = version;
+            Networking.UnityWebRequest.s_Redirects[origin] = server;
         }
 
         public static void Step(float deltaTime = 1f / 60f)
@@ -65,6 +65,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Application.DispatchThreadedMessages();
+            Networking.UnityWebRequest.DispatchMainThreadCalls();
 
             // Start, also for scripts that the Start calls create.
             for (int pass = 0; pass < 10; pass++)
@@ -81,6 +82,8 @@ namespace UnityEngine
                 if (!any)
                     break;
             }
+            if (Time.frameCount == 1)
+                SendApplicationFocus(true);
 
             SendToStarted("Update");
             ResumeCoroutines(false);
@@ -88,17 +91,15 @@ namespace UnityEngine
             DestroyPending();
             ResumeCoroutines(true);
             DestroyPending();
-        }
 
-        public static int Run(int maxFrames)
-        {
-            int frames = 0;
-            while (frames < maxFrames && !QuitRequested)
+            if (QuitRequested && !s_Quit)
             {
-                Step();
-                frames++;
+                s_Quit = true;
+                foreach (var behaviour in s_Behaviours.ToArray())
+                    if (!behaviour.m_Destroyed && behaviour.m_EnabledDelivered)
+                        Messages.Send(behaviour, "OnApplicationQuit");
+                DestroyAll();
             }
-            return frames;
         }
 
         public static void SendApplicationPause(bool paused)
@@ -117,9 +118,8 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (var go in s_GameObjects.ToArray())
-                if (!go.m_Destroyed && go.transform.m_Parent == null)
-                    DestroyNow(go);
+            DestroyAll();
+            s_Quit = false;
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
@@ -129,7 +129,15 @@ namespace UnityEngine
             PlayerPrefs.s_Values = null;
             Time.Reset();
             Application.ResetState();
+            Networking.UnityWebRequest.s_Redirects.Clear();
             SceneManagement.SceneManager.Reset();
+        }
+
+        static void DestroyAll()
+        {
+            foreach (var go in s_GameObjects.ToArray())
+                if (!go.m_Destroyed && go.transform.m_Parent == null)
+                    DestroyNow(go);
         }
 
         static void SendToStarted(string message)

@@ -26,15 +26,18 @@ namespace Game.Tests
 
         /// <param name="addToScene">builds more objects of the start scene before the host's own</param>
         /// <param name="package">another package than the shipped one, for Application.dataPath</param>
-        public static Boot Start(string dataPath = null, Action addToScene = null, string package = null)
+        /// <param name="server">the host's --server</param>
+        /// <param name="launchLink">the host's --deeplink</param>
+        public static Boot Start(string dataPath = null, Action addToScene = null, string package = null,
+            string server = null, string launchLink = null)
         {
             EngineHost.Reset();
             var boot = new Boot(dataPath ?? NewFolder());
-            Program.Configure(AppContext.BaseDirectory, boot.DataPath, package);
+            Program.Configure(AppContext.BaseDirectory, boot.DataPath, package, server);
             Application.logMessageReceived += (message, stack, type) => boot.Log.Add(type + ": " + message);
             if (addToScene != null)
                 addToScene();
-            StartScene.Build();
+            StartScene.Build(launchLink);
             boot.StepUntil(() => boot.Logged("ScenesManager: Scenes queue is empty"));
             return boot;
         }

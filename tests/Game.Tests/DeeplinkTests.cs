@@ -32,14 +32,14 @@ namespace Game.Tests
 
         private static void EachKindBody()
         {
-            var boot = Boot.Start();
+            // The gift link opens the game, as the host's --deeplink hands it on.
+            var boot = Boot.Start(launchLink: "haa://" + GiftLink("dt=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&gold=100&hints=2"));
             var lua = LuaAppScriptReflection.LuaHelper.LuaObject;
             lua.DoString("function extern_OnRpcmDeeplink(r, h) rpcm = r .. ':' .. h end " +
                          "function extern_OnInAppMessageButtonClick(v) custom = v end");
             Send("haa://rpcm?reduceto=3&hrs=1.5");
             Send("haa://open_bank");
             Send("https://example.com/page");
-            Send("haa://" + GiftLink("dt=" + DateTime.UtcNow.ToString("yyyyMMddHHmmss") + "&gold=100&hints=2"));
             Assert.Equal("3:1.5", lua["rpcm"]);
             Assert.Equal("open_bank", lua["custom"]);
             Assert.True(boot.Logged("Application.OpenURL: https://example.com/page"));

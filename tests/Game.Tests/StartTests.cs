@@ -32,6 +32,13 @@ namespace Game.Tests
             Assert.False(boot.Logged("Copying database"));
             Assert.False(boot.Logged("Copying assets"));
             Assert.Equal(7, DataAccess.Instance.GlobalValueGet("test_marker", 0));
+
+            // Quitting ends the game cleanly: the crash marker of this run is removed.
+            Assert.True(File.Exists(Path.Combine(dataPath, "crash")));
+            UnityEngine.Application.Quit();
+            boot.Frames(1);
+            Assert.False(File.Exists(Path.Combine(dataPath, "crash")));
+            Assert.DoesNotContain(boot.Log, line => line.StartsWith("Exception"));
         }
     }
 }

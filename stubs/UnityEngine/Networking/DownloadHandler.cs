@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the handlers that receive a UnityWebRequest's body and hand
-// over what it sends. The request's worker thread feeds a download handler chunk by chunk.
+// over what it sends. The request feeds a download handler chunk by chunk, on the main thread.
 using System;
 using System.IO;
 using System.Text;

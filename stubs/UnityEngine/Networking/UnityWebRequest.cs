@@ -1,7 +1,11 @@
 // Stand-in for the Unity engine: UnityWebRequest over System.Net.Http.HttpClient. Send starts the
 // request on a worker thread and returns an AsyncOperation that is done when the request ends, so
-// a coroutine can yield on it. A host that cannot be reached fails with an error.
+// a coroutine can yield on it. As in the engine, the download handler's callbacks and the end of
+// the request reach the main thread at the next EngineHost.Step. A host that cannot be reached
+// fails with an error. EngineHost.RedirectRequests sends the requests for an origin to another
+// server, keeping the path.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading;
@@ -18,6 +22,9 @@ namespace UnityEngine.Networking
         {
             Timeout = Timeout.InfiniteTimeSpan
         };
+
+        internal static readonly Dictionary<string, string> s_Redirects = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        static readonly ConcurrentQueue<Action> s_MainThreadCalls = new ConcurrentQueue<Action>();
 
         readonly string m_Url;
         readonly string m_Method;
@@ -138,13 +145,41 @@ namespace UnityEngine.Networking
                 uploadHandler.Dispose();
         }
 
+        internal static void DispatchMainThreadCalls()
+        {
+            Action call;
+            while (s_MainThreadCalls.TryDequeue(out call))
+                call();
+        }
+
+        // Runs the handler's callback on the main thread, unless the request was aborted or
+        // stopped by the handler in the meantime.
+        void OnMainThread(Action<DownloadHandler> callback)
+        {
+            var handler = downloadHandler;
+            s_MainThreadCalls.Enqueue(() =>
+            {
+                if (!m_Aborted && m_Error == null)
+                    callback(handler);
+            });
+        }
+
+        string RedirectedUrl()
+        {
+            foreach (var redirect in s_Redirects)
+                if (m_Url.StartsWith(redirect.Key + "/", StringComparison.OrdinalIgnoreCase))
+                    return redirect.Value.TrimEnd('/') + m_Url.Substring(redirect.Key.Length);
+            return m_Url;
+        }
+
         async Task Run()
         {
             var token = m_Cancel.Token;
             var handler = downloadHandler;
+            string error = null;
             try
             {
-                using (var request = new HttpRequestMessage(new HttpMethod(m_Method), m_Url))
+                using (var request = new HttpRequestMessage(new HttpMethod(m_Method), RedirectedUrl()))
                 {
                     if (uploadHandler != null && uploadHandler.m_Data != null)
                         request.Content = new ByteArrayContent(uploadHandler.m_Data);
@@ -171,7 +206,7 @@ namespace UnityEngine.Networking
                             return;
                         long length = response.Content.Headers.ContentLength ?? 0;
                         Interlocked.Exchange(ref m_ContentLength, length);
-                        handler.OnReceiveContentLength((int)length);
+                        OnMainThread(h => h.OnReceiveContentLength((int)length));
 
                         var buffer = handler.m_Buffer ?? new byte[65536];
                         using (var stream = await response.Content.ReadAsStreamAsync(token))
@@ -180,28 +215,38 @@ namespace UnityEngine.Networking
                             while ((read = await stream.ReadAsync(buffer, 0, buffer.Length, token)) > 0)
                             {
                                 Interlocked.Add(ref m_Received, read);
-                                if (!handler.OnReceiveData(buffer, read))
+                                var chunk = new byte[read];
+                                Buffer.BlockCopy(buffer, 0, chunk, 0, read);
+                                OnMainThread(h =>
                                 {
+                                    // A handler that takes no more data stops the request.
+                                    if (h.OnReceiveData(chunk, chunk.Length))
+                                        return;
                                     m_Error = "Request aborted";
-                                    return;
-                                }
+                                    m_Cancel.Cancel();
+                                });
                             }
                         }
-                        handler.OnCompleteContent();
+                        OnMainThread(h => h.OnCompleteContent());
                     }
                 }
             }
             catch (OperationCanceledException)
             {
-                m_Error = m_Aborted ? "Request aborted" : "Request timeout";
+                error = m_Aborted ? "Request aborted" : "Request timeout";
             }
             catch (Exception e)
             {
-                m_Error = e.Message;
+                error = e.Message;
             }
             finally
             {
-                m_Done = true;
+                s_MainThreadCalls.Enqueue(() =>
+                {
+                    if (m_Error == null)
+                        m_Error = error;
+                    m_Done = true;
+                });
             }
         }
 
