@@ -79,7 +79,15 @@ function extern_OnInit()
   import("Game.Marketing.GameDeeplinkHandler").Initialize()
   import("Game.Ads.AdManager").Initialize()
   import("ObleNia.Social.Facebook").Init(true)
-  import("ObleNia.UpdateSystem.ResourcesUpdater").CheckForUpdates()
+  -- A resource update that the check finds is downloaded and installed; it is used from the next
+  -- start.
+  import("ObleNia.UpdateSystem.ResourcesUpdater").CheckForUpdates(function(state, result)
+    if result:ToString() == "Success" and state.MainPackState ~= nil then
+      import("CoroutineStarter").StartCoroutine(state.MainPackState:StartDownload(function(pack)
+        pack:InstallUpdate()
+      end))
+    end
+  end)
 
   -- Components of the start scene.
   local options = import("Game.GameOptions").Instance

@@ -28,8 +28,9 @@ namespace Game.Tests
         /// <param name="package">another package than the shipped one, for Application.dataPath</param>
         /// <param name="server">the host's --server</param>
         /// <param name="launchLink">the host's --deeplink</param>
+        /// <param name="until">the log line that ends the start, when it is not scene loading</param>
         public static Boot Start(string dataPath = null, Action addToScene = null, string package = null,
-            string server = null, string launchLink = null)
+            string server = null, string launchLink = null, string until = "ScenesManager: Scenes queue is empty")
         {
             EngineHost.Reset();
             var boot = new Boot(dataPath ?? NewFolder());
@@ -38,7 +39,7 @@ namespace Game.Tests
             if (addToScene != null)
                 addToScene();
             StartScene.Build(launchLink);
-            boot.StepUntil(() => boot.Logged("ScenesManager: Scenes queue is empty"));
+            boot.StepUntil(() => boot.Logged(until));
             return boot;
         }
 

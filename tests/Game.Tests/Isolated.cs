@@ -13,7 +13,7 @@ namespace Game.Tests
     /// </summary>
     public static class Isolated
     {
-        private static readonly string[] Fresh = { "Game", "UnityEngine", "host", "Game.Tests" };
+        private static readonly string[] Fresh = { "Game", "UnityEngine", "host", "Game.Tests", "NLua" };
 
         public static void Run(Action body)
         {

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using Host;
 using ObleNia.ResourceSystem;
 using ObleNia.UpdateSystem;
 using UnityEngine;
@@ -19,28 +16,46 @@ namespace Game.Tests
     public class ResourcePacksTests
     {
         [Fact]
-        public void UpdateCheckWithoutNetworkKeepsInstalledPacksAndTheirTextReads()
+        public void AResourceUpdateIsDownloadedAndInstalledAndKeptWhenTheNextCheckFails()
         {
-            Isolated.Run(UpdateCheckWithoutNetworkBody);
+            // The content server's folder, as the README lays it out: a newer version with its
+            // manifest and files info, and the changed bundle under its md5.
+            var root = Boot.NewFolder();
+            var www = Path.Combine(root, "www", "GameContent");
+            var version = Directory.CreateDirectory(Path.Combine(www, "1.0.0", "1.0.1", "Android")).FullName;
+            var bundles = Directory.CreateDirectory(Path.Combine(www, "Resources", "Android")).FullName;
+            File.WriteAllText(Path.Combine(www, "1.0.0", "resources_version.txt"), "1.0.1");
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Packs", "Android"), Path.Combine(version, "Android"));
+            var bundle = Path.Combine(root, "gamedata");
+            InstallBundleCopy(bundle, "Assets/GameData/update_note.txt", "updated");
+            var md5 = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(bundle))).ToLowerInvariant();
+            File.Move(bundle, Path.Combine(bundles, "gamedata_" + md5));
+            File.WriteAllText(Path.Combine(version, "__files_info.json"), FilesInfo(("gamedata", md5)));
+
+            Isolated.Run(UpdateBody, root);
+            Isolated.Run(CheckWithoutNetworkBody, root);
         }
 
-        private static void UpdateCheckWithoutNetworkBody()
+        private static void UpdateBody(string root)
         {
-            var dataPath = Boot.NewFolder();
-            var packs = Directory.CreateDirectory(Path.Combine(dataPath, "Packs")).FullName;
-            // A pack installed by an earlier update: the shipped bundle with one more text asset.
-            InstallBundleCopy(Path.Combine(packs, "gamedata_1"), "Assets/GameData/update_note.txt", "installed");
-            File.WriteAllText(Path.Combine(packs, "__files_info.json"), FilesInfo(("gamedata", "1")));
-            File.WriteAllText(Path.Combine(packs, "bundles.ver"), "1.0.1");
-            var before = Snapshot(packs);
+            using var server = new StaticServer(Path.Combine(root, "www"));
+            var boot = Boot.Start(Path.Combine(root, "data"), server: server.Url);
+            boot.StepUntil(() => boot.Logged("ResourcesUpdater: Updated file was installed at path"));
+            Assert.Equal("1.0.1", File.ReadAllText(Path.Combine(AssetBundlesManager.ResourcesPersistentDataPath, "bundles.ver")));
+        }
 
-            var boot = Boot.Start(dataPath);
+        /// <summary>The installed pack is used from this start on; a failed check leaves it as it is.</summary>
+        private static void CheckWithoutNetworkBody(string root)
+        {
+            var packs = Path.Combine(root, "data", "Packs");
+            var before = Snapshot(packs);
+            var boot = Boot.Start(Path.Combine(root, "data"));
             boot.StepUntil(() => boot.Logged("ResourcesUpdater: Update failed: Can't load version file from server!"));
 
             Assert.Equal(ResourcesUpdater.DetailedStates.DownloadingBundleVersionError, ResourcesUpdater.DetailedState);
             Assert.Equal(before, Snapshot(packs));
             Assert.Equal("1.0.1", AssetBundlesManager.BundlesVersion);
-            Assert.Equal("installed", AssetBundlesManager.Instance.Load<TextAsset>("Assets/GameData/update_note.txt").text);
+            Assert.Equal("updated", AssetBundlesManager.Instance.Load<TextAsset>("Assets/GameData/update_note.txt").text);
         }
 
         [Fact]
@@ -79,95 +94,33 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void InstallMovesStagedPacksAndVersionAndStopsAtAMissingFile()
+        public void AWrongMd5IsNotKeptAndInstallStopsAtAMissingFile()
         {
-            Isolated.Run(InstallBody);
+            Isolated.Run(WrongMd5AndMissingFileBody);
         }
 
-        private static void InstallBody()
-        {
-            Boot.Start();
-            var updates = Directory.CreateDirectory(ResourcesUpdater.UpdatePathName).FullName;
-            var packs = AssetBundlesManager.ResourcesPersistentDataPath;
-            InstallBundleCopy(Path.Combine(updates, "gamedata_2"), "Assets/GameData/update_note.txt", "staged");
-            File.WriteAllText(Path.Combine(updates, "__files_info.json"), FilesInfo(("gamedata", "2")));
-            File.WriteAllText(ResourcesUpdater.PendingUpdateVersionFilePath, "1.0.2");
-
-            Assert.False(ResourcesUpdater.InstallUpdates(new[] { "not_downloaded" }));
-            Assert.Equal("1.0.0", AssetBundlesManager.BundlesVersion);
-
-            Assert.True(ResourcesUpdater.InstallUpdates(new[] { "gamedata_2" }));
-            Assert.True(File.Exists(Path.Combine(packs, "gamedata_2")));
-            Assert.False(File.Exists(Path.Combine(updates, "gamedata_2")));
-            Assert.Contains("\"2\"", File.ReadAllText(Path.Combine(packs, "__files_info.json")));
-            Assert.Equal("1.0.2", AssetBundlesManager.BundlesVersion);
-        }
-
-        [Fact]
-        public void DownloaderChecksMd5AndKeepsOnlyWholeFiles()
-        {
-            Isolated.Run(DownloaderBody);
-        }
-
-        private static void DownloaderBody()
+        private static void WrongMd5AndMissingFileBody()
         {
             var boot = Boot.Start();
-            var body = Encoding.ASCII.GetBytes("2.0.1");
-            var md5 = Convert.ToHexString(MD5.HashData(body)).ToLowerInvariant();
-            using var server = Serve(body, out var url);
-            var good = Path.Combine(boot.DataPath, "good.ver");
+            var www = Directory.CreateDirectory(Path.Combine(boot.DataPath, "www")).FullName;
+            File.WriteAllText(Path.Combine(www, "file"), "2.0.1");
+            using var server = new StaticServer(www);
             var bad = Path.Combine(boot.DataPath, "bad.ver");
-
-            Assert.Equal(Downloader.DownloadState.Success, Download(boot, Downloader.DownloadToFile(url, good, 0, md5)));
-            Assert.Equal("2.0.1", File.ReadAllText(good));
-            Assert.Equal(Downloader.DownloadState.Failed, Download(boot, Downloader.DownloadToFile(url, bad, 0, "00")));
-            Assert.False(File.Exists(bad));
-            var memory = Downloader.DownloadToMemory(url);
-            Assert.Equal(Downloader.DownloadState.Success, Download(boot, memory));
-            Assert.Equal("2.0.1", memory.Text);
-            Assert.Null(Downloader.DownloadToMemory("not a url"));
-        }
-
-        private static Downloader.DownloadState Download(Boot boot, IDownloader downloader)
-        {
+            var downloader = Downloader.DownloadToFile(server.Url + "/file", bad, 0, "00");
             var done = false;
             using (downloader)
             {
                 CoroutineStarter.StartCoroutine(downloader.Start(d => done = true));
                 boot.StepUntil(() => done);
-                return downloader.State;
             }
-        }
+            Assert.Equal(Downloader.DownloadState.Failed, downloader.State);
+            Assert.False(File.Exists(bad));
+            Assert.Null(Downloader.DownloadToMemory("not a url"));
 
-        /// <summary>Answers every request on a free local port with the body, until disposed.</summary>
-        private static HttpListener Serve(byte[] body, out string url)
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            url = "http://localhost:" + port + "/file";
-            var listener = new HttpListener();
-            listener.Prefixes.Add("http://localhost:" + port + "/");
-            listener.Start();
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        var context = listener.GetContext();
-                        context.Response.ContentLength64 = body.Length;
-                        context.Response.OutputStream.Write(body, 0, body.Length);
-                        context.Response.Close();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                }
-            });
-            return listener;
+            Directory.CreateDirectory(ResourcesUpdater.UpdatePathName);
+            File.WriteAllText(ResourcesUpdater.PendingUpdateVersionFilePath, "1.0.2");
+            Assert.False(ResourcesUpdater.InstallUpdates(new[] { "not_downloaded" }));
+            Assert.Equal("1.0.0", AssetBundlesManager.BundlesVersion);
         }
 
         private static void InstallBundleCopy(string path, string assetPath, string text)

@@ -1,4 +1,8 @@
+using System;
 using System.IO;
+using System.IO.Compression;
+using ObleNia;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -11,6 +15,64 @@ namespace Game.Tests
             var dataPath = Boot.NewFolder();
             Isolated.Run(FirstStart, dataPath);
             Isolated.Run(SecondStart, dataPath);
+        }
+
+        [Fact]
+        public void DataUpdateFromTheServerIsLoadedThenUpToDateThenAnAppUpdateIsAsked()
+        {
+            // The update server's folder, as the README lays it out: the latest app version and
+            // this version's update, the scripts with one of them changed.
+            var root = Boot.NewFolder();
+            var google = Directory.CreateDirectory(Path.Combine(root, "www", "Submit-Unity", "google")).FullName;
+            File.WriteAllText(Path.Combine(google, "latest_version.txt"), "1.0.0");
+            using (var shipped = ZipFile.OpenRead(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "assets.zip")))
+            using (var update = ZipFile.Open(Path.Combine(google, "1.0.0_update.zip"), ZipArchiveMode.Create))
+                foreach (var entry in shipped.Entries)
+                {
+                    if (!entry.FullName.StartsWith("Scripts/"))
+                        continue;
+                    using (var from = new StreamReader(entry.Open()))
+                    using (var to = new StreamWriter(update.CreateEntry(entry.FullName.Substring("Scripts/".Length)).Open()))
+                        to.Write(from.ReadToEnd() + (entry.Name == "app_config.lua" ? "\nupdate_marker = \"updated\"\n" : ""));
+                }
+
+            Isolated.Run(UpdatedStart, root);
+            Isolated.Run(UpToDateStart, root);
+            File.WriteAllText(Path.Combine(google, "latest_version.txt"), "1.0.1");
+            Isolated.Run(AppUpdateStart, root);
+        }
+
+        private static void UpdatedStart(string root)
+        {
+            using var server = new StaticServer(Path.Combine(root, "www"));
+            var boot = Boot.Start(Path.Combine(root, "data"), server: server.Url);
+            Assert.True(boot.Logged("Update successfully installed."));
+            Assert.Equal("updated", LuaAppConfig.Get("update_marker", (string)null));
+            NextCheckDue();
+        }
+
+        private static void UpToDateStart(string root)
+        {
+            using var server = new StaticServer(Path.Combine(root, "www"));
+            var boot = Boot.Start(Path.Combine(root, "data"), server: server.Url);
+            Assert.True(boot.Logged("Data is up to date."));
+            Assert.False(boot.Logged("Update required."));
+            Assert.Equal("updated", LuaAppConfig.Get("update_marker", (string)null));
+            NextCheckDue();
+        }
+
+        private static void AppUpdateStart(string root)
+        {
+            using var server = new StaticServer(Path.Combine(root, "www"));
+            var boot = Boot.Start(Path.Combine(root, "data"), server: server.Url, until: "AndroidMessage (stand-in)");
+            Assert.True(boot.Logged("New application version detected: '1.0.1', current version: '1.0.0'"));
+            Assert.False(boot.Logged("Scenes queue is empty"));
+        }
+
+        /// <summary>The checks come twelve hours apart: this one is due at once.</summary>
+        private static void NextCheckDue()
+        {
+            PlayerPrefs.SetString(ExtDataUpdater.CheckUpdateTimeKey, DateTime.UtcNow.ToBinary().ToString());
         }
 
         private static void FirstStart(string dataPath)

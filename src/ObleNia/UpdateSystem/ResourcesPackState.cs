@@ -66,9 +66,10 @@ namespace ObleNia.UpdateSystem
                 resourcesInfos.Add(info.name, info);
                 SizeTotal += info.size;
 
-                // A resource that already has an actual path counts as installed and is left out
-                // of the download size.
-                if (!string.IsNullOrEmpty(AssetBundlesManager.ResourceFilesUtils.GetActualResourcePathName(info.name)))
+                // A resource that already has an actual path with the same md5 counts as installed
+                // and is left out of the download size; a changed one is downloaded.
+                if (!string.IsNullOrEmpty(AssetBundlesManager.ResourceFilesUtils.GetActualResourcePathName(info.name)) &&
+                    string.Equals(AssetBundlesManager.ResourceFilesInfo.GetFileInfo(info.name)?.md5, info.md5))
                 {
                     installedResources.Add(info.name);
                     continue;
