@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DataAccessLayer;
 using Game.Analytics;
 using JetBrains.Annotations;
-using static ObleNia.LuaAppScriptReflection;
 using ObleNia.PaymentSystem;
 using NLua;
 using Telvatra.Analytics;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using ObleNia.GameCenter;
-using static ObleNia.LuaAppConfig;
 using NLua;
 using UnityEngine;
 using UnityEngine.Events;

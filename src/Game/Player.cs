@@ -2,7 +2,6 @@ using System;
 using Game.UI;
 using ObleNia;
 using ObleNia.Chapters;
-using static ObleNia.LuaAppScriptReflection;
 using ObleNia.Tools;
 using UnityEngine;
 

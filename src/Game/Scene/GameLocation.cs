@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ObleNia;
-using static ObleNia.LuaAppScriptReflection;
 using ObleNia.Scene;
 using ObleNia.Scene.SceneItems;
 using UnityEngine;

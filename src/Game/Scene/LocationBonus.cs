@@ -4,7 +4,6 @@ using ObleNia.Chapters;
 using ObleNia.Scene.SceneItems;
 using ObleNia.TaskSystem;
 using ObleNia.UI;
-using static ObleNia.Utils;
 using ObleNia.CameraTools;
 using ObleNia.Scene.HO;
 using Game.Locations.Map;

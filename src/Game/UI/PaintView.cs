@@ -7,7 +7,6 @@ using Game.Windows;
 using ObleNia;
 using ObleNia.ResourceSystem;
 using ObleNia.UI;
-using static ObleNia.Utils;
 using ObleNia.Windows;
 using UnityEngine;
 using UnityEngine.Events;

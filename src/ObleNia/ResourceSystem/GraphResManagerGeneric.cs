@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
 using ObleNia.ResourceSystem.Events;
-using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

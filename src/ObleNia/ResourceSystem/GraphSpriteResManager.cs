@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using JetBrains.Annotations;
 using ObleNia.ResourceSystem.Events;
 using ObleNia.ResourceSystem.Internal;
-using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JetBrains.Annotations;
-using static ObleNia.Utils;
 using UnityEngine;
 
 namespace ObleNia.ResourceSystem

@@ -7,7 +7,6 @@ using Game.Windows;
 using ObleNia;
 using ObleNia.Audio;
 using ObleNia.Chapters;
-using static ObleNia.LuaAppScriptReflection;
 using ObleNia.UI;
 using ObleNia.Windows;
 using UnityEngine;

@@ -1,7 +1,6 @@
 namespace ObleNia.ResourceSystem.Internal
 {
     using System;
-    using static Utils;
     
     using UnityEngine;
     
