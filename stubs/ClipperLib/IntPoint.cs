@@ -13,12 +13,6 @@ namespace ClipperLib
             this.y = y;
         }
 
-        public IntPoint(int x, int y)
-        {
-            this.x = x;
-            this.y = y;
-        }
-
         // Fractions are dropped, as a cast to an integer drops them.
         public IntPoint(float x, float y)
         {

@@ -95,18 +95,7 @@ public static class LeanTween
 		return descr;
 	}
 
-	// Moves the object's world position.
-	public static LTDescr move(GameObject gameObject, Vector3 to, float time)
-	{
-		var transform = gameObject.transform;
-		var descr = Add(gameObject, time);
-		var from = Vector3.zero;
-		descr.begin = () => from = transform.position;
-		descr.apply = t => transform.position = Lerp(from, to, t);
-		return descr;
-	}
-
-	// As above, keeping the object's z.
+	// Moves the object's world position, keeping its z.
 	public static LTDescr move(GameObject gameObject, Vector2 to, float time)
 	{
 		var transform = gameObject.transform;

@@ -38,10 +38,6 @@ namespace SA.Common.Models
     /// </summary>
     public class Result
     {
-        public Result()
-        {
-        }
-
         public Result(Error error)
         {
             Error = error;

@@ -5,23 +5,14 @@ using System;
 
 public class SupersonicError
 {
-    private readonly int _code;
-    private readonly string _description;
-
-    public SupersonicError(int code, string description)
-    {
-        _code = code;
-        _description = description;
-    }
-
     public int getErrorCode()
     {
-        return _code;
+        return 0;
     }
 
     public string getDescription()
     {
-        return _description;
+        return null;
     }
 }
 
