@@ -63,7 +63,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         bool m_IsDone;
-        float m_Progress;
 
         // Virtual in this stand-in, so an operation can report the state of the work it stands for.
         public virtual bool isDone
@@ -73,18 +72,12 @@ namespace UnityEngine
 
         public virtual float progress
         {
-            get { return m_IsDone ? 1f : m_Progress; }
+            get { return m_IsDone ? 1f : 0f; }
         }
 
-        // Engine side: report progress and completion.
-        internal void SetProgress(float value)
-        {
-            m_Progress = value;
-        }
-
+        // Engine side: report completion.
         internal void SetDone()
         {
-            m_Progress = 1f;
             m_IsDone = true;
         }
     }

@@ -38,11 +38,6 @@ namespace UnityEngine
             return method;
         }
 
-        public static bool Has(Object target, string name)
-        {
-            return Find(target.GetType(), name, null) != null;
-        }
-
         // Invokes the message if the target declares it; an exception is logged, as the engine does.
         public static void Send(Object target, string name)
         {

@@ -87,10 +87,6 @@ namespace UnityEngine.Networking
     // chunks of at most its length.
     public class DownloadHandlerScript : DownloadHandler
     {
-        public DownloadHandlerScript() : base(null)
-        {
-        }
-
         public DownloadHandlerScript(byte[] preallocatedBuffer) : base(preallocatedBuffer)
         {
         }
