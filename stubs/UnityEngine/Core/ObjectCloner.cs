@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine: what Object.Instantiate copies. A GameObject tree is cloned with
 // new GameObjects and components; each clone is constructed (so field initialisers run), then
 // gets the original's serialized fields (public or [SerializeField], not [NonSerialized] or
-// readonly; arrays, lists and [Serializable] classes copied deep), with references to objects
-// inside the tree pointed at their clones. Awake/OnEnable run once the tree is built.
+// readonly; arrays, lists and [Serializable] classes made anew, up to ten levels down, with their
+// items or serialized fields copied in turn, so a dictionary or set, whose entries lie in private
+// fields, comes out empty), with references to objects inside the tree pointed at their clones.
+// Awake/OnEnable run once the tree is built.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: the EventSystem. Nothing is drawn, so a raycast hits nothing;
-// the current EventSystem is the last one that woke.
+// Stand-in for the Unity engine: the EventSystem. RaycastAll only clears the list it is given, so
+// it finds nothing; the current EventSystem is the last one that woke.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: GraphicRaycaster. Nothing is drawn, so it hits nothing.
+// Stand-in for the Unity engine: GraphicRaycaster, the component alone; it casts no rays.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
