@@ -4,7 +4,6 @@ namespace ObleNia.TaskSystem
 {
     /// <summary>
     /// Task item shown as text, exposing its rect for layout.
-    /// Text task with settable text and colour, matching ITaskImage's Color.
     /// </summary>
     public interface ITaskText : ITask
     {
