@@ -34,7 +34,7 @@ namespace Game.Helpers
             return TimeToString((float)time, forceHmsFormat);
         }
 
-        public static string TimeToString(this float time, bool forceHmsFormat = false)
+        public static string TimeToString(float time, bool forceHmsFormat = false)
         {
             if (time < 0)
             {
