@@ -7,9 +7,10 @@ using System.Runtime.Loader;
 namespace Game.Tests
 {
     /// <summary>
-    /// Runs a static test body in a fresh copy of the game, the engine stand-in, the host and these
-    /// tests, as a new process of the game would: every static starts anew, so a body can boot,
-    /// and a later body on the same folder is a restart.
+    /// Runs a static test body in a fresh copy of the game, the engine stand-in, the host, these
+    /// tests and NLua (whose delegates for Lua functions are built for one copy's types), as a new
+    /// process of the game would: every static starts anew, so a body can boot, and a later body
+    /// on the same folder is a restart.
     /// </summary>
     public static class Isolated
     {
