@@ -95,25 +95,26 @@ namespace UnityEngine
             if (QuitRequested && !s_Quit)
             {
                 s_Quit = true;
-                foreach (var behaviour in s_Behaviours.ToArray())
-                    if (!behaviour.m_Destroyed && behaviour.m_EnabledDelivered)
-                        Messages.Send(behaviour, "OnApplicationQuit");
+                SendToActive(behaviour => Messages.Send(behaviour, "OnApplicationQuit"));
                 DestroyAll();
             }
         }
 
         public static void SendApplicationPause(bool paused)
         {
-            foreach (var behaviour in s_Behaviours.ToArray())
-                if (!behaviour.m_Destroyed && behaviour.m_EnabledDelivered)
-                    Messages.Send(behaviour, "OnApplicationPause", paused);
+            SendToActive(behaviour => Messages.Send(behaviour, "OnApplicationPause", paused));
         }
 
         public static void SendApplicationFocus(bool focus)
         {
+            SendToActive(behaviour => Messages.Send(behaviour, "OnApplicationFocus", focus));
+        }
+
+        static void SendToActive(Action<MonoBehaviour> send)
+        {
             foreach (var behaviour in s_Behaviours.ToArray())
                 if (!behaviour.m_Destroyed && behaviour.m_EnabledDelivered)
-                    Messages.Send(behaviour, "OnApplicationFocus", focus);
+                    send(behaviour);
         }
 
         public static void Reset()
