@@ -92,6 +92,7 @@ public class Conversation
 		PhraseIndex++;
 		if (PhraseIndex >= _keys.Count)
 		{
+			PhraseIndex = _keys.Count;
 			CurrentPhrase = null;
 			return false;
 		}
@@ -105,6 +106,7 @@ public class Conversation
 		PhraseIndex--;
 		if (PhraseIndex < 0)
 		{
+			PhraseIndex = -1;
 			CurrentPhrase = null;
 			return false;
 		}
