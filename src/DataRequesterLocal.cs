@@ -39,9 +39,9 @@ public class DataRequesterLocal
 
 	~DataRequesterLocal()
 	{
-		// The finalizer also closes the shared static connection, even when a later instance is
-		// using it.
-		DataBase.Close();
+		// The finalizer closes the shared static connection only while this is the current instance.
+		if (_instance == this)
+			DataBase.Close();
 	}
 
 	private static string EscapeSql(string value)
@@ -255,8 +255,9 @@ public class DataRequesterLocal
 		//specific column names of informational selection for every property
 		var attributeNames = Array.ConvertAll(propertiesWithAttribute, (x => ((DataAccessLayer.ColumnName)x.GetCustomAttributes(columnAttributeType, false)[0]).name)); 
 
-		// Lazy: the query is released only when enumeration finishes, so abandoning it early
-		// leaves the statement open.
+		// Lazy: the query is released when enumeration finishes or the enumerator is disposed.
+		try
+		{
 		while (query.Step())
 		{
 			var model = Activator.CreateInstance<T>();
@@ -295,8 +296,11 @@ public class DataRequesterLocal
 
 			yield return model;
 		}
-
-		query.Release();
+		}
+		finally
+		{
+			query.Release();
+		}
 	}
 
 	public List<object> GetIdsByQuery(string query, string idColName)
