@@ -165,9 +165,9 @@ public sealed class EventScheduler : MonoBehaviour
 
 		protected void InvokeTimePeriodListeners( TimeSpan t )
 		{
-			// Raising the event with no subscribers would throw, so this must only run while a
-			// periodic listener is attached.
-			TimePeriodListeners ( t );
+			// Nothing is raised while no periodic listener is attached.
+			if (TimePeriodListeners != null)
+				TimePeriodListeners ( t );
 		}
 	}//	Event
 
@@ -441,7 +441,7 @@ public sealed class EventScheduler : MonoBehaviour
         DataAccess.Instance.EventSchedulerStartEvent(eventName, eInt.eventData.dateTime.Ticks, eInt.eventData.seconds);
 
 		// A new event becomes the nearest only when it comes earlier; a restart of the current
-		// nearest event with a later time keeps the old nearest time until the next rescan.
+		// nearest event rescans all events.
 		if (!_flagWork) 
 		{
 			_flagWork = true;
@@ -450,7 +450,9 @@ public sealed class EventScheduler : MonoBehaviour
 		}
 		else
 		{
-			if( eInt.eventData.dateTime < _nearestEventDt )
+			if( eventName == _nearestEventName )
+				SetNearestEvent ();
+			else if( eInt.eventData.dateTime < _nearestEventDt )
 			{
 				_nearestEventDt = eInt.eventData.dateTime;
 				_nearestEventName = eventName;
@@ -557,7 +559,7 @@ public sealed class EventScheduler : MonoBehaviour
 			//	проверяем что nearestEvent не изменилось
 			if( bufName == _nearestEventName )
 			{
-				if (!evntData.repeat) 
+				if (!evntData.repeat && _events[_nearestEventName].eventData.dateTime == evntData.dateTime) 
 				{
                     DataAccess.Instance.EventSchedulerDeactivateEvent(_nearestEventName);
 

@@ -51,7 +51,7 @@ namespace Game.Tests
 
         private static void RulesBody()
         {
-            var calls = new int[3];
+            var calls = new int[4];
             for (var i = 0; i < calls.Length; i++)
             {
                 var index = i;
@@ -62,6 +62,24 @@ namespace Game.Tests
             scheduler.GetOrAddEvent("t1_stopped", "t1_h2", 1);
             scheduler.StopEvent("t1_stopped");
             var idle = scheduler.GetOrAddEvent("t1_idle", "t1_h1");
+
+            // A restart with a later time is not fired at the earlier one.
+            var later = scheduler.GetOrAddEvent("t1_later", "t1_h3", 1);
+            scheduler.StartEvent("t1_later", 3);
+            var end = DateTime.UtcNow.AddSeconds(1.5);
+            boot.StepUntil(() => DateTime.UtcNow > end);
+            Assert.Equal(0, calls[3]);
+            Assert.True(later.IsActive());
+            scheduler.StopEvent("t1_later");
+
+            // A one-shot event that its own finish handler starts again stays active.
+            var restarts = 0;
+            HandlersHolder.Instance.AddHandler("t1_again_h", (Action<int>)(count => { if (restarts++ == 0) scheduler.StartEvent("t1_again"); }));
+            var again = scheduler.GetOrAddEvent("t1_again", "t1_again_h", 1);
+            boot.StepUntil(() => restarts > 0);
+            Assert.True(again.IsActive());
+            scheduler.StopEvent("t1_again");
+
             var repeating = scheduler.GetOrAddEvent("t1_repeat", "t1_h0", 1, true);
 
             boot.StepUntil(() => calls[0] > 0);
