@@ -185,23 +185,23 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
+            var adName = string.IsNullOrEmpty(placementId) ? (InterstitialAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
 
             while (tryCount < retryCount && !(ret = LoadInterstitial(key, placementId)))
             {
                 tryCount++;
-                // Indexes the configured placements by key, so a key that is only given through
-                // placementId throws here.
-                Debug.LogWarningFormat("AdManager: Can't load interstitial ad '{0}'. Retrying in {1} sec.", InterstitialAdsPlacementIds[key], retryTime);
+                // Logs the placement id in use, or the key when no placement id is known.
+                Debug.LogWarningFormat("AdManager: Can't load interstitial ad '{0}'. Retrying in {1} sec.", adName, retryTime);
                 yield return new WaitForSeconds(retryTime);
             }
 
             if (ret)
             {
-                Debug.LogFormat("AdManager: Interstitial ad '{0}' was loaded successfully.", InterstitialAdsPlacementIds[key]);
+                Debug.LogFormat("AdManager: Interstitial ad '{0}' was loaded successfully.", adName);
             }
             else
             {
-                Debug.LogWarningFormat("AdManager: Can't load interstitial ad '{0}' after {1} attempts.", InterstitialAdsPlacementIds[key], retryCount);
+                Debug.LogWarningFormat("AdManager: Can't load interstitial ad '{0}' after {1} attempts.", adName, retryCount);
             }
         }
 
@@ -268,21 +268,22 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
+            var adName = string.IsNullOrEmpty(placementId) ? (BannerAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
 
             while (tryCount < retryCount && !(ret = LoadBanner(key, placementId, width, height, bottom)))
             {
                 tryCount++;
-                Debug.LogWarningFormat("AdManager: Can't load banner ad '{0}'. Retrying in {1} sec.", BannerAdsPlacementIds[key], retryTime);
+                Debug.LogWarningFormat("AdManager: Can't load banner ad '{0}'. Retrying in {1} sec.", adName, retryTime);
                 yield return new WaitForSeconds(retryTime);
             }
 
             if (ret)
             {
-                Debug.LogFormat("AdManager: Banner ad '{0}' was loaded successfully.", BannerAdsPlacementIds[key]);
+                Debug.LogFormat("AdManager: Banner ad '{0}' was loaded successfully.", adName);
             }
             else
             {
-                Debug.LogWarningFormat("AdManager: Can't load banner ad '{0}' after {1} attempts.", BannerAdsPlacementIds[key], retryCount);
+                Debug.LogWarningFormat("AdManager: Can't load banner ad '{0}' after {1} attempts.", adName, retryCount);
             }
         }
 
@@ -350,21 +351,22 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
+            var adName = string.IsNullOrEmpty(placementId) ? (RewardedVideoAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
 
             while (tryCount < retryCount && !(ret = LoadRewardedVideo(key, placementId)))
             {
                 tryCount++;
-                Debug.LogWarningFormat("AdManager: Can't load rewarded video ad '{0}'. Retrying in {1} sec.", RewardedVideoAdsPlacementIds[key], retryTime);
+                Debug.LogWarningFormat("AdManager: Can't load rewarded video ad '{0}'. Retrying in {1} sec.", adName, retryTime);
                 yield return new WaitForSeconds(retryTime);
             }
 
             if (ret)
             {
-                Debug.LogFormat("AdManager: Rewarded video ad '{0}' was loaded successfully.", RewardedVideoAdsPlacementIds[key]);
+                Debug.LogFormat("AdManager: Rewarded video ad '{0}' was loaded successfully.", adName);
             }
             else
             {
-                Debug.LogWarningFormat("AdManager: Can't load rewarded video ad '{0}' after {1} attempts.", RewardedVideoAdsPlacementIds[key], retryCount);
+                Debug.LogWarningFormat("AdManager: Can't load rewarded video ad '{0}' after {1} attempts.", adName, retryCount);
             }
         }
 
@@ -404,7 +406,7 @@ namespace Game.Ads
         public static void PauseGame()
         {
             AppGlobal.UserControlsPushState();
-            AppGlobal.UserControlsEnabled = true;
+            AppGlobal.UserControlsEnabled = false;
             AppGlobal.PauseAllAudio(true);
         }
 
