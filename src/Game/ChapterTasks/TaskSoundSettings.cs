@@ -31,7 +31,7 @@ namespace Game.ChapterTasks
 
             var settings = new TaskSoundSettings
             {
-                BeginSound = BuildResourceKey(beginSound)
+                BeginSound = string.IsNullOrEmpty(beginSound) ? null : BuildResourceKey(beginSound)
             };
             
             if (isEndSoundNullOrEmpty == false)
