@@ -42,6 +42,9 @@ namespace Game.Collections
 
         protected void OnDestroy()
         {
+            if(object.ReferenceEquals(Instance, this))
+                Instance = null;
+
             foreach(var collection in _collections)
             {
                 ((System.IDisposable) collection).Dispose();
