@@ -195,6 +195,14 @@ namespace Game.Helpers
         private void OnShutDown()
         {
             this._shutdownFlag = false;
+            foreach (var unloadTask in this._resourceTasksForUnLoad)
+            {
+                unloadTask.RevertState();
+            }
+            foreach (var loadTask in this._resourceTasksForLoad)
+            {
+                loadTask.RevertState();
+            }
             this._resourceTasksForUnLoad.Clear();
             this._resourceTasksForLoad.Clear();
         }
@@ -224,6 +232,7 @@ namespace Game.Helpers
                     if (_shutdownFlag)
                     {
                         OnShutDown();
+                        break;
                     }
 
                     task = _resourceTasksForLoad.First.Value;
