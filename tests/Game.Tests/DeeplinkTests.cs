@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using Game.Helpers;
 using Game.Marketing;
@@ -37,7 +38,11 @@ namespace Game.Tests
             var lua = LuaAppScriptReflection.LuaHelper.LuaObject;
             lua.DoString("function extern_OnRpcmDeeplink(r, h) rpcm = r .. ':' .. h end " +
                          "function extern_OnInAppMessageButtonClick(v) custom = v end");
+            // The hours read the same on a device whose decimal separator is a comma.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             Send("haa://rpcm?reduceto=3&hrs=1.5");
+            CultureInfo.CurrentCulture = culture;
             Send("haa://open_bank");
             Send("https://example.com/page");
             Assert.Equal("3:1.5", lua["rpcm"]);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ObleNia.Marketing;
 using ObleNia.PaymentSystem;
 using Telvatra.Core;
@@ -63,7 +64,7 @@ namespace Game.Marketing
 					try
 					{
 						int reduceTo = int.Parse(deeplink.Data["reduceto"]);
-						float hrs = float.Parse(deeplink.Data["hrs"]);
+						float hrs = float.Parse(deeplink.Data["hrs"], CultureInfo.InvariantCulture);
 						ObleNia.LuaAppScriptReflection.LuaHelper.CallFunction("extern_OnRpcmDeeplink", new object[] {reduceTo, hrs});
 					}
 					catch (Exception e)
