@@ -84,7 +84,7 @@ namespace Game.Migration
 						// other missing case is stored with progress 0.
 						if (progress == 100)
 						{
-							TextAsset saveData = Resources.Load<TextAsset>(string.Format("user_saves/user_{0}.json", caseProgressKey));
+							TextAsset saveData = Resources.Load<TextAsset>(string.Format("user_saves/user_{0}", caseProgressKey));
 							if (saveData == null)
 							{
 								Debug.LogWarning("Can't load save data asset for " + caseProgressKey);
