@@ -79,8 +79,13 @@ namespace Game.Tests
             var profile = MigrationManager.ProfilesDirectory;
             Directory.CreateDirectory(Path.Combine(profile, "bob"));
             Assert.False(MigrationManager.Migrate());
+            File.WriteAllText(Path.Combine(profile, "current_profile.txt"), "alice");
+            Assert.False(MigrationManager.Migrate());
 
             File.WriteAllText(Path.Combine(profile, "current_profile.txt"), "bob");
+            File.WriteAllBytes(Path.Combine(profile, "bob", "bob.save"), new byte[2]);
+            Assert.False(MigrationManager.Migrate());
+            Assert.True(boot.Logged("MigrationManager: Decode json error. Data too short."));
             var save = Encode(PlayerSave);
             save[0] ^= 1;
             File.WriteAllBytes(Path.Combine(profile, "bob", "bob.save"), save);

@@ -99,6 +99,12 @@ namespace Game.Migration
 
             // Find UserProfileDirectory
             UserProfileDirectory = Utils.PathCombine(ProfilesDirectory, _profileName);
+            if (!Directory.Exists(UserProfileDirectory))
+            {
+                Debug.Log("MigrationManager: User profile directory not found. " + UserProfileDirectory);
+                return saveFiles;
+            }
+
             string[] userSaves = Directory.GetFiles(UserProfileDirectory);
             Debug.Log("MigrationManager: UsetFolder = " + UserProfileDirectory);
 
@@ -198,6 +204,12 @@ namespace Game.Migration
             uint calcCheckSum = 0;
             int passSize = password.Length;
             int dataSize = encodedData.Length - checkSumsSize;
+            if (dataSize < 0)
+            {
+                Debug.LogErrorFormat("MigrationManager: Decode json error. Data too short.");
+                return null;
+            }
+
             for (int i = 0; i < dataSize; ++i)
             {
                 calcCheckSum += encodedData[i];
