@@ -76,6 +76,7 @@ namespace Game.Migration.Models
 
         private void ImportMap()
         {
+            RoomCards = new List<HamRoomCard>();
             MigrationDataReader dashboard = null;
             _caseReader.Read<MigrationDataReader>("rooms", x =>
             {
