@@ -243,7 +243,7 @@ namespace Game.UI
                 // Every selection restarts from a clean state; a duplicate name would select each
                 // matching panel in turn, ending on the last.
                 var panel = (PanelInventoryItem) panelItem;
-                if (panel.InventoryItem.NameEquals(invItemName))
+                if (panel.InventoryItem != null && panel.InventoryItem.NameEquals(invItemName))
                 {
                     SkipSelection();
                     OnClickInternal(panel, new PointerEventData(EventSystem.current));
@@ -318,7 +318,10 @@ namespace Game.UI
                 // Если целью предмета является игровая сцена, то пропускаем дальнейшую его обработку
                 if (_gameCursor.HasCursorOver(CursorOverType.Scene))
                 {
-                    OnDrageEndItemFromInventory();
+                    if (OnDrageEndItemFromInventory != null)
+                    {
+                        OnDrageEndItemFromInventory();
+                    }
                 }
                 else
                 {
