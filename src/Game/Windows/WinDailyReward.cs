@@ -63,9 +63,10 @@ namespace Game.Windows
 
         public override void OnClose()
         {
-            // Completing the action at close is what grants the reward. This throws if no day
+            // Completing the action at close is what grants the reward. Nothing is granted if no day
             // matched or the prefab was missing.
-            _rewardAction.Complete();
+            if (_rewardAction != null)
+                _rewardAction.Complete();
             _rewardAction = null;
             base.OnClose();
         }
