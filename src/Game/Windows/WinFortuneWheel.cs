@@ -147,14 +147,12 @@ namespace Game.Windows
             {
                 UiSector = sector;
                 var rewardPanel = UiSector.GetComponent<RewardsPanel>();
-                // Only a single-currency reward is shown on the sector; multi-item rewards leave
-                // the panel empty.
-                if (Reward.Count != 1)
+                // Every reward item of the sector is shown on its panel.
+                for (int i = 0; i < Reward.Count; i++)
                 {
-                    return;
+                    var currencyOperation = Reward[i];
+                    rewardPanel.AddReward(currencyOperation.type, currencyOperation.value);
                 }
-                var currencyOperation = Reward[0];
-                rewardPanel.AddReward(currencyOperation.type, currencyOperation.value);
             }
 
             /// <summary>
