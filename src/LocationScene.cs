@@ -217,35 +217,29 @@ public class LocationScene : CamFittedScene
 	{
 		bool usedInScene;
 
-		// When Lua handles the click and reports use, the default inventory handling is skipped
-		// entirely.
-		if (_onClickWithItemOnCursorLua(out usedInScene) && usedInScene)
+		// Without a Lua handler the item counts as not used and goes back to the inventory.
+		_onClickWithItemOnCursorLua(out usedInScene);
+		if (GameCursor.HasCursorItemFromInventory)
 		{
-		}
-		else
-		{
-			if (GameCursor.HasCursorItemFromInventory)
+			if (usedInScene)
 			{
-				if (usedInScene)
+				// An item used in the scene leaves the inventory without being saved. Quest
+				// items are removed from the cursor outright; others go back to their origin
+				// hidden.
+				inventory.Remove(ItemOnCursor.Name, serialize: false);
+				ItemOnCursor.Active = true;
+				if (ItemOnCursor.IsQuestItem)
 				{
-					// An item used in the scene leaves the inventory without being saved. Quest
-					// items are removed from the cursor outright; others go back to their origin
-					// hidden.
-					inventory.Remove(ItemOnCursor.Name, serialize: false);
-					ItemOnCursor.Active = true;
-					if (ItemOnCursor.IsQuestItem)
-					{
-						GameCursor.RemoveItem();
-					}
-					else
-					{
-						DropItemFromCursor(CursorItemDropTypes.DropToOriginAsInactive);
-					}
+					GameCursor.RemoveItem();
 				}
-				else if (InventoryView != null)
+				else
 				{
-					InventoryView.ReturnToInventoryItemOnCursor();
+					DropItemFromCursor(CursorItemDropTypes.DropToOriginAsInactive);
 				}
+			}
+			else if (InventoryView != null)
+			{
+				InventoryView.ReturnToInventoryItemOnCursor();
 			}
 		}
 		return usedInScene;
