@@ -15,8 +15,8 @@ public class LogStringPopup : MonoBehaviour
     private GameObject _blocker;
 
     /// <summary>
-    /// Reuses one popup instance; each call replaces its text and adds a new full-screen blocker
-    /// under the same parent.
+    /// Reuses one popup instance; each call replaces its text and its full-screen blocker under
+    /// the same parent.
     /// </summary>
     public static void Show(Transform parent, LogStringPopup prefab, string text)
     {
@@ -26,6 +26,10 @@ public class LogStringPopup : MonoBehaviour
         }
 
         _instance.textObj.text = text;
+        if (_instance._blocker != null)
+        {
+            Destroy(_instance._blocker);
+        }
         _instance._blocker = _instance.CreateBlocker(parent);
     }
 
