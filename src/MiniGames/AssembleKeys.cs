@@ -593,7 +593,7 @@ namespace MiniGames
         private void SettingKeyToBench(List<KeyPart> keyParts)
         {
             // Starts inverted, so the first part's bounds replace it through the Min/Max calls.
-            Rect commonRect = new Rect(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
+            Rect commonRect = Rect.MinMaxRect(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
             Rect keySpawnRect = _spawnArea;
 
             foreach (KeyPart keyPart in keyParts)
