@@ -19,12 +19,12 @@ namespace MiniGames.CowsSafe
         public void ResetStates()
         {
             _renderer.enabled = false;
-            for (int i = 0, count = _pool.Count; i < count; i++)
+            for (int i = 0, count = clones.Count; i < count; i++)
             {
-                Digit digit = _pool[i];
-                if (digit.Active)
+                SceneItemSprite clone = clones[i];
+                if (clone.Active)
                 {
-                    digit.Active = false;
+                    clone.Active = false;
                 }
             }
         }
