@@ -153,6 +153,9 @@ namespace MiniGames.Filters
 		protected override void _solve()
 		{
 			_sel.Position = correctButton.Position + _offsSel;
+			var idx = yearButtons.IndexOf(correctButton);
+			if (idx >= 0)
+				_curYearButton = idx;
 		}
 	}
 }
