@@ -83,11 +83,12 @@ namespace MiniGames.GambiniLaptop
 			((SceneItemSprite)(items[0])).Alpha = 1.0f;
 			SceneItemSprite comment = (SceneItemSprite)(items[1]);
 			// If a fade is still running, it is cancelled and the new fade starts from the current
-			// alpha, so there is no jump. Only an idle comment is reset to alpha 0 and made
-			// active.
+			// alpha, so there is no jump. Only an idle comment is reset to alpha 0; the comment is
+			// made active in both cases.
 			if(animationHandler.IsGroupExists(comment))
 			{
 				animationHandler.CancelGroup(comment);
+				comment.Active = true;
 			}
 			else
 			{
