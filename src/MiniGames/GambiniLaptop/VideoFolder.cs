@@ -91,7 +91,7 @@ namespace MiniGames.GambiniLaptop
                 paused = false;
 
 				// Clicking the current video again restarts it from the beginning.
-				if(currentItem.Equals(itemName))
+				if(itemName.Equals(currentItem))
 				{
 					((SceneItemVideo)(windowItems[itemName][1])).VideoComponent.Stop();
 					((SceneItemVideo)(windowItems[itemName][1])).VideoComponent.Play();
