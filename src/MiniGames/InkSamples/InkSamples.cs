@@ -714,6 +714,7 @@ namespace MiniGames.InkSamples
         {
             nicheInk = ink;
             IsLock = false;
+            nicheMask.Active = true;
         }
 
         public void LockNiche() //Замыкает нишу.
