@@ -280,9 +280,9 @@ namespace MiniGames.Magnifer
             {
                 _printIsRotate = false;
                 var print = _prints[_curPrint];
-                // A direct difference with no wrap, so a target near 0 does not match angles near
+                // The difference wraps around 0/360, so a target near 0 matches angles near
                 // 360.
-                if (Mathf.Abs(print.Angle - printAngles[_curPrint]) < printAngleTolerance)
+                if (Mathf.Abs(Mathf.DeltaAngle(print.Angle, printAngles[_curPrint])) < printAngleTolerance)
                 {
                     print.SetAngleSelf(0.5f * Vector2.one, printAngles[_curPrint]);
                     NextPrint();

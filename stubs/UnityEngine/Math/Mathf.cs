@@ -57,6 +57,13 @@ namespace UnityEngine
             return Clamp(t - Floor(t / length) * length, 0f, length);
         }
 
+        // The shortest difference from current to target, in (-180, 180].
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = Repeat(target - current, 360f);
+            return delta > 180f ? delta - 360f : delta;
+        }
+
         public static bool Approximately(float a, float b)
         {
             return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
