@@ -477,7 +477,7 @@ public class OldWoodenDoor : GameLocation {
 			if (mask != null) mask.Disabled = true;
 		}
 
-		foreach ( var m in _tweak ) {
+		foreach ( var m in new List<KeyValuePair<int, string>>( _tweak ) ) {
 			if (!string.IsNullOrEmpty(m.Value) && AnimationHandler.IsGroupExists(m.Value))
 				AnimationHandler.CancelGroup(m.Value);
 		}
@@ -551,7 +551,7 @@ public class OldWoodenDoor : GameLocation {
 		door.Alpha	= 0.0f;
 		door.Active	= true;
 
-		var doorTween = LeanTween.value( gameObject, alpha => { door.Alpha = Mathf.Clamp01( alpha ); }, 0.0f, 1.0f, doorOpenTime );
+		var doorTween = LeanTween.value( gameObject, alpha => { door.Alpha = Mathf.Clamp01( alpha ); _rotationTimer = winRotationTime + doorOpenTime * Mathf.Clamp01( alpha ); }, 0.0f, 1.0f, doorOpenTime );
 		AnimationHandler.RegisterEx(doorTween, "WinRotation", (group, f) => {
 			if (AnimationHandler.IsGroupExists("WinRotationLoop"))
 				AnimationHandler.CancelGroup("WinRotationLoop");
