@@ -55,7 +55,7 @@ public class Rows : MonoBehaviour {
 				var	yNum	= _numRings;
 
 				for ( var x = 0; x < xNum; ++x ) {
-					var	maxId	= 0;
+					var	maxId	= x * yNum;
 					var	maxVal	= 0;
 
 					for ( var y = 0; y < yNum; ++y ) {
@@ -144,12 +144,12 @@ public class Rows : MonoBehaviour {
 
 				for ( var x = 0; x < xMin; ++x ) {
 					for ( var y = 0; y < yMin; ++y )
-						data[x * yMin + y]	= _data[x * _numRings + y];
+						data[x * numRings + y]	= _data[x * _numRings + y];
 				}
 
 				if ( yMin < _numRings ) {
 					for ( var x = 0; x < xMin; ++x ) {
-						for ( var y = yMin - 1; y < _numRings; ++y )
+						for ( var y = yMin; y < _numRings; ++y )
 							data[x * yMin]	+= _data[x * _numRings + y];
 					}
 				}
