@@ -111,6 +111,8 @@ namespace MiniGames.OpenVent {
             _screwdriver.ResetScrewdriver();
             for(var i = _screws.Count - 1; i >= 0; --i) {
                 _screws[i].ResetScrew();
+                _screws[i].OnEndFallenEvent -= OnPuzzleWin;
+                _screws[i].OnEndFallenEvent += OnPuzzleWin;
             }
             _screwdriverHelp.ResetScrewdriverHelp();
 
