@@ -171,17 +171,17 @@ namespace MiniGames.OpenVent
             {
                 _animationHandler.CancelGroup(_finger);
             }
-            // Here _startPosition is reused for the finger, so it overwrites the screwdriver's
-            // start value. The screwdriver's next pass still uses the stored descriptor values.
-            _startPosition = centerScrew + _offsetRotate + _offsetCenterRotate;
-            _finger.Position = _startPosition;
+            // The finger's start is kept in a local value, so the screwdriver's start value
+            // stays intact for its next pass.
+            Vector2 fingerStart = centerScrew + _offsetRotate + _offsetCenterRotate;
+            _finger.Position = fingerStart;
             _finger.Active = true;
             _finger.Alpha = 0;
             // The circle points are rebuilt around the current start, so the path follows
             // whichever screw centre was given.
             for (int i = _curPathRotate.Length - 1; i >= 0; i--)
             {
-                _curPathRotate[i] = new Vector2(_startPosition.x, _startPosition.y) + _pathRotate[i];
+                _curPathRotate[i] = new Vector2(fingerStart.x, fingerStart.y) + _pathRotate[i];
             }
             Rotate(isDelay);
         }
