@@ -129,8 +129,8 @@ namespace MiniGames.RolltopDesk
                             {
                                 this._drawers[i].HideDrawerMask();
                             }
-                            // Any video still playing on this drawer is stopped first. Because the
-                            // stop is forced, its handler does not report a result.
+                            // Any video still playing on this drawer is stopped first. Its player then
+                            // ends and reports the result through OnEndVideo.
                             for (int j = this._keys.Count - 1; j >= 0; j--)
                                 this._keys[j].SkipVideo(i);
                             this._keys[cK].TryOpenDrawer(cK, i, isActive);
@@ -243,6 +243,7 @@ namespace MiniGames.RolltopDesk
             this._oldNewspaper.Active = false;
             this._newNewspaper.Active = false;
 
+            this.pDrawer.Active = true;
             _scene.MagicStars.Show(this.pDrawer, "2");
         }
 
@@ -329,8 +330,8 @@ namespace MiniGames.RolltopDesk
         {
             if (this._drawerNumber >= 0)
                 this._keyVideos[this._drawerNumber].Active = false;
-            // Only a video that ends on its own reports a result. A stop from SkipVideo passes
-            // forced=true and is ignored.
+            // A video stopped by SkipVideo also ends here and reports its result. Only a cancel
+            // from the animation handler passes forced=true and is ignored.
             if (!((bool)forced))
                 this.EndOpenDrawer(this._keyNumber, this._drawerNumber, this._open);
         }
