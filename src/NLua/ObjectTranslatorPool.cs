@@ -36,7 +36,8 @@ namespace NLua
 		/// </summary>
 		public void Add(LuaState luaState, ObjectTranslator translator)
 		{
-			translators.Add(luaState, translator);
+			lock (translators)
+				translators.Add(luaState, translator);
 		}
 
 		/// <summary>
@@ -45,20 +46,24 @@ namespace NLua
 		/// </summary>
 		public ObjectTranslator Find(LuaState luaState)
 		{
-			ObjectTranslator found;
-			if (translators.TryGetValue(luaState, out found))
-				return found;
+			lock (translators)
+			{
+				ObjectTranslator found;
+				if (translators.TryGetValue(luaState, out found))
+					return found;
 
-			LuaState main = KeraLua.Lua.LuaNetGetMainState(luaState);
-			if (translators.TryGetValue(main, out found))
-				return found;
+				LuaState main = KeraLua.Lua.LuaNetGetMainState(luaState);
+				if (translators.TryGetValue(main, out found))
+					return found;
 
-			return null;
+				return null;
+			}
 		}
 
 		public void Remove(LuaState luaState)
 		{
-			translators.Remove(luaState);
+			lock (translators)
+				translators.Remove(luaState);
 		}
 	}
 }
