@@ -153,6 +153,7 @@ namespace ObleNia
             if (group.Count > 1)
             {
                isNeedForceCompleteCall = false;
+               group.Remove(id);
             }
             else
             {
@@ -291,7 +292,8 @@ namespace ObleNia
             }
 
             group.AddLast(_id);
-            var eventsHandler = data.EventsHandler ?? _repository.Get(group.First.Value).EventsHandler;
+            data.EventsHandler = data.EventsHandler ?? _repository.Get(group.First.Value).EventsHandler;
+            var eventsHandler = data.EventsHandler;
             // Each member gets its own callback from the shared handler, replacing any OnComplete
             // already set.
             data.OnComplete = eventsHandler.AddEvent(null);
