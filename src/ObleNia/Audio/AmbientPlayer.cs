@@ -24,8 +24,8 @@ namespace ObleNia.Audio
     private readonly Dictionary<string, Track> _internalTracks = new Dictionary<string, Track>(8);
 
     /// <summary>
-    /// Keyed by track id, so a second deferred play of the same track before the first runs throws
-    /// on Add.
+    /// Keyed by track id, so a second deferred play of the same track before the first runs replaces
+    /// the first.
     /// </summary>
     private readonly Dictionary<int, IEnumerator> _deferredTracks = new Dictionary<int, IEnumerator>(8);
 
@@ -66,10 +66,11 @@ namespace ObleNia.Audio
           return;
         _internalTracks[ambientName] = track;
       }
-      // Before Start the track both plays now and is queued to play again once coroutines can run.
+      // Before Start the track is only queued to play once coroutines can run.
       if (!_initialize)
       {
-        _deferredTracks.Add(track.Id, PlayWithDelay(track, 0f, volume, loop, fade, restart, callback, pan));
+        _deferredTracks[track.Id] = PlayWithDelay(track, 0f, volume, loop, fade, restart, callback, pan);
+        return;
       }
       track.Play(volume, loop, fade, restart, callback, pan);
     }
@@ -85,7 +86,12 @@ namespace ObleNia.Audio
         _internalTracks[ambientName] = track;
       }
       IEnumerator routine = PlayWithDelay(track, delay, volume, loop, fade, restart, callback, pan);
-      _deferredTracks.Add(track.Id, routine);
+      IEnumerator pending;
+      if (_initialize && _deferredTracks.TryGetValue(track.Id, out pending))
+      {
+        StopCoroutine(pending);
+      }
+      _deferredTracks[track.Id] = routine;
       if (_initialize)
       {
         StartCoroutine(routine);
