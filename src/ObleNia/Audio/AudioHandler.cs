@@ -190,15 +190,14 @@ namespace ObleNia.Audio
             Instance = null;
         }
 
-        protected void Start()
+        protected void OnEnable()
         {
             StartCoroutine(Release());
         }
 
         protected void OnDisable()
         {
-            // This also ends the Release loop, and nothing restarts it on re-enable, since Start
-            // runs only once.
+            // This also ends the Release loop; OnEnable starts it again on re-enable.
             StopAllCoroutines();
         }
 
