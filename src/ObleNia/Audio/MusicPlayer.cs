@@ -70,6 +70,7 @@ namespace ObleNia.Audio
                 return;
             }
 
+            CancelPlayDelayed();
             if (!_initialize)
             {
                 // Before Start the routine is only stored; Start launches it.
@@ -101,6 +102,7 @@ namespace ObleNia.Audio
                 return;
             }
 
+            CancelPlayDelayed();
             _playDelayed = PlayWithDelay(delay, volume, loop, fade, restart, callback, pan);
             if (_initialize)
             {
@@ -222,6 +224,19 @@ namespace ObleNia.Audio
         #endregion
 
         #region private methods
+
+        private void CancelPlayDelayed()
+        {
+            if (_playDelayed == null)
+            {
+                return;
+            }
+            if (_initialize)
+            {
+                StopCoroutine(_playDelayed);
+            }
+            _playDelayed = null;
+        }
 
         private void SwapTracks()
         {
