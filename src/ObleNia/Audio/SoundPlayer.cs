@@ -113,6 +113,15 @@ namespace ObleNia.Audio
             // for the name and does nothing.
             foreach (var track in dict)
             {
+                IEnumerator routine;
+                if (_deferredTracks.TryGetValue(track.Key, out routine))
+                {
+                    if (_initialize)
+                    {
+                        StopCoroutine(routine);
+                    }
+                    _deferredTracks.Remove(track.Key);
+                }
                 track.Value.Stop(useFade);
             }
             dict.Clear();
