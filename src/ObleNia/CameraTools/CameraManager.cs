@@ -33,6 +33,7 @@ namespace ObleNia.CameraTools
         return;
       }
       _instance = this;
+      _cameras.Clear();
 
       for (int i = 0; i < cameras.Length; ++i)
       {
