@@ -144,6 +144,7 @@ namespace ObleNia.Chapters
     /// </summary>
     public virtual void OnDestroy()
     {
+      _onDestroyLua();
       LuaHelper.Dispose();
 
       TaskManager = null;
