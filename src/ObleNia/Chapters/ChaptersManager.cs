@@ -69,9 +69,10 @@ namespace ObleNia.Chapters
     protected void AddChapters()
     {
       string path = Path.Combine(ExtDataUpdater.LuaScriptsPath, ChaptersScriptsFolder);
-      // Directory.GetDirectories does not guarantee order, and that order drives indices and
-      // LoadNextChapter.
+      // Directory.GetDirectories does not guarantee order, so the folders are sorted; that order
+      // drives indices and LoadNextChapter.
       string[] dirs = Directory.GetDirectories(path);
+      Array.Sort(dirs, StringComparer.Ordinal);
 
       if (dirs.Length == 0)
       {
@@ -188,11 +189,11 @@ namespace ObleNia.Chapters
 
     public string GetLuaScriptPath(string chapterName)
     {
-      Type type = GetType();
-      if (type == typeof(ChapterBase))
+      int index = nameList.IndexOf(chapterName);
+      if (index < 0)
         return null;
 
-      return (GetType()).ToString();
+      return dataList[index].path;
     }
 
     protected bool _loadChapter(int index)
