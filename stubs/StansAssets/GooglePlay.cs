@@ -190,6 +190,15 @@ public class GooglePlayManager
         });
     }
 
+    public void UnlockAchievementById(string id)
+    {
+        FrameAnswers.Next(() =>
+        {
+            if (ActionAchievementUpdated != null)
+                ActionAchievementUpdated(new GP_AchievementResult(id));
+        });
+    }
+
     public void RevealAchievementById(string id)
     {
     }

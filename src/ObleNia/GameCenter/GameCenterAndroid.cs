@@ -313,6 +313,13 @@ namespace ObleNia.GameCenter
                 return;
             }
 
+            if (rm_achievement.Type != GPAchievementType.INCREMENTAL && achievment.Progress >= 100)
+            {
+                GooglePlayManager.ActionAchievementUpdated += Achievements_OnProgress;
+                Singleton<GooglePlayManager>.Instance.UnlockAchievementById(id);
+                return;
+            }
+
             // Converts the local percentage into the service's step count and sends only the
             // difference. Example: progress 50 with TotalSteps 20 targets 10 steps; with
             // CurrentSteps 7 this sends 3. When steps is zero or less, for instance after flooring
@@ -400,8 +407,9 @@ namespace ObleNia.GameCenter
                     }
                     else
                     {
-                        // Each submission adds one subscription, and each callback removes one, so
-                        // replies and handlers stay paired.
+                        // A single subscription serves all submissions, and the callback removes it
+                        // once the last pending reply has arrived.
+                        GooglePlayManager.ActionScoreSubmited -= Leaderboard_SyncScoreSubmitted;
                         GooglePlayManager.ActionScoreSubmited += Leaderboard_SyncScoreSubmitted;
                         Singleton<GooglePlayManager>.Instance.SubmitScoreById(leaderboard.Id, currentScore, string.Empty);
                         // Counts submissions that are still pending.
@@ -445,10 +453,15 @@ namespace ObleNia.GameCenter
             foreach (var leaderboardItemRaw in leaderboardItemsRaw)
             {
                 var vals = leaderboardItemRaw.Split(_sep02, System.StringSplitOptions.RemoveEmptyEntries);
-                // Entries read from PlayerPrefs overwrite the in-memory values, and ids that were
+                // Entries read from PlayerPrefs replace lower in-memory values, and ids that were
                 // not registered are added as well. A malformed entry makes the indexer or
                 // long.Parse throw.
-                _leaderboardsMap[vals[0]] = long.Parse(vals[1]);
+                long storedScore = long.Parse(vals[1]);
+                long memoryScore;
+                if (!_leaderboardsMap.TryGetValue(vals[0], out memoryScore) || storedScore > memoryScore)
+                {
+                    _leaderboardsMap[vals[0]] = storedScore;
+                }
             }
         }
 
@@ -472,8 +485,10 @@ namespace ObleNia.GameCenter
 
         private void Leaderboard_SyncScoreSubmitted(GP_LeaderboardResult result)
         {
-            GooglePlayManager.ActionScoreSubmited -= Leaderboard_SyncScoreSubmitted;
-            --_syncCounter;
+            if (--_syncCounter <= 0)
+            {
+                GooglePlayManager.ActionScoreSubmited -= Leaderboard_SyncScoreSubmitted;
+            }
 
             GPLeaderBoard leaderboard = result.Leaderboard;
             long currentScore;
