@@ -29,6 +29,9 @@ namespace ObleNia.GameCenter
 
         private GK_Player _player;
 
+        private int _pendingLeaderboardSyncs;
+        private int _pendingScoreSubmits;
+
         #endregion
 
         /// <summary>
@@ -100,9 +103,9 @@ namespace ObleNia.GameCenter
             }
 
             // Only existing keys are overwritten with zero, and no key is added or removed.
-            foreach (var pair in _leaderboardsMap)
+            foreach (var key in new List<string>(_leaderboardsMap.Keys))
             {
-                _leaderboardsMap[pair.Key] = 0;
+                _leaderboardsMap[key] = 0;
             }
 
             Leaderboard_SaveLocale();
@@ -128,9 +131,10 @@ namespace ObleNia.GameCenter
                 return;
             }
 
-            // The handler unsubscribes itself on the first result, so each call adds exactly one
-            // subscription.
-            GameCenterManager.OnLeadrboardInfoLoaded += OnLeaderboardInfoLoaded;
+            // One subscription serves all pending syncs; the handler unsubscribes after the last
+            // pending result.
+            if (_pendingLeaderboardSyncs++ == 0)
+                GameCenterManager.OnLeadrboardInfoLoaded += OnLeaderboardInfoLoaded;
             GameCenterManager.LoadLeaderboardInfo(leaderboardId);
         }
 
@@ -181,7 +185,8 @@ namespace ObleNia.GameCenter
                 return;
             }
 
-            GameCenterManager.OnScoreSubmitted += OnScoreSubmitted;
+            if (_pendingScoreSubmits++ == 0)
+                GameCenterManager.OnScoreSubmitted += OnScoreSubmitted;
             GameCenterManager.ReportScore(hiScore, leaderboardId, 0);
         }
 
@@ -382,8 +387,10 @@ namespace ObleNia.GameCenter
 
         private void OnLeaderboardInfoLoaded(GK_LeaderboardResult result)
         {
-            // Unsubscribes first so a later sync starts from a single subscription.
-            GameCenterManager.OnLeadrboardInfoLoaded -= OnLeaderboardInfoLoaded;
+            // Unsubscribes after the last pending result so a later sync starts from a single
+            // subscription.
+            if (--_pendingLeaderboardSyncs == 0)
+                GameCenterManager.OnLeadrboardInfoLoaded -= OnLeaderboardInfoLoaded;
 
             if (result.IsSucceeded)
             {
@@ -475,6 +482,12 @@ namespace ObleNia.GameCenter
             var leaderboard = result.Leaderboard;
             long leaderboardScore;
 
+            if (!result.IsSucceeded || leaderboard == null)
+            {
+                _gameCenter.OnLeaderboardSyncedCallback(GameCenter.Result.Fail, leaderboard != null ? leaderboard.Id : String.Empty, -1);
+                return;
+            }
+
             if (!_leaderboardsMap.TryGetValue(leaderboard.Id, out leaderboardScore))
             {
                 _gameCenter.OnLeaderboardSyncedCallback(GameCenter.Result.Fail, leaderboard.Id, -1);
@@ -497,13 +510,14 @@ namespace ObleNia.GameCenter
 
         private void OnScoreSubmitted(GK_LeaderboardResult result)
         {
-            GameCenterManager.OnScoreSubmitted -= OnScoreSubmitted;
+            if (--_pendingScoreSubmits == 0)
+                GameCenterManager.OnScoreSubmitted -= OnScoreSubmitted;
 
             var leaderboard = result.Leaderboard;
 
-            if (!result.IsSucceeded || !_leaderboardsMap.ContainsKey(leaderboard.Id))
+            if (!result.IsSucceeded || leaderboard == null || !_leaderboardsMap.ContainsKey(leaderboard.Id))
             {
-                _gameCenter.OnScoreSubmittedCallback(GameCenter.Result.Fail, leaderboard.Id, -1);
+                _gameCenter.OnScoreSubmittedCallback(GameCenter.Result.Fail, leaderboard != null ? leaderboard.Id : String.Empty, -1);
                 return;
             }
 
