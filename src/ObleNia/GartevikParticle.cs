@@ -98,7 +98,10 @@ namespace ObleNia
 		public IEnumerable<ResourceLoadTask> GetResourcesForLoading()
 		{
 			if(!string.IsNullOrEmpty(spriteGroup))
+			{
+				_claimedGroup = spriteGroup;
 				yield return new ResourceLoadTask(ResourceType.ParticleSprite, spriteGroup, this);
+			}
 		}
 
 		#endregion
@@ -282,6 +285,8 @@ namespace ObleNia
 
 		private ParticleSystemRenderer _renderer;
 
+		private string _claimedGroup;
+
 		private IMaterialExtension _materialExtension;
 
 		/// <summary>
@@ -330,12 +335,14 @@ namespace ObleNia
 		/// </summary>
 		private void UnAssignResource()
 		{
-			if(string.IsNullOrEmpty(spriteGroup))
+			var group = _claimedGroup ?? spriteGroup;
+
+			if(string.IsNullOrEmpty(group))
 				return;
 
 			var resource = ResManagerProvider.Get<IGraphParticleSystemResource>();
 
-			resource.UnLoadResource(spriteGroup, this, false, true);
+			resource.UnLoadResource(group, this, false, true);
 		}
 		#endregion
 	}
