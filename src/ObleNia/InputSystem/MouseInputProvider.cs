@@ -27,6 +27,7 @@ namespace ObleNia.InputSystem
         private Vector2 _dragDelta;
         private Vector2 _dragPrevPos;
         private bool _beginDragOverScene;
+        private bool _pressOverUI;
 
         public MouseInputProvider(IInputManagerEvents inputManagerEvents, IUiRaycastProvider uiRaycastProvider)
         {
@@ -64,6 +65,7 @@ namespace ObleNia.InputSystem
                         // Whether the press is over UI is checked once, at press time. The same
                         // rule decides every scene event until release or drag start.
                         var overUI = _uiRaycastProvider.HasPointerOverUIObject;
+                        _pressOverUI = overUI;
                         var overScene = !overUI;
                         _pointerDownPos = mousePosition;
                         _currentInputEvent.Initialize(InputManagerEvent.PointerDownEvent, _pointerDownPos, 
@@ -79,7 +81,7 @@ namespace ObleNia.InputSystem
                     break;
 
                 case InputState.ButtonDown:
-                    var overUI0 = _uiRaycastProvider.HasPointerOverUIObject;
+                    var overUI0 = _pressOverUI;
                     var overScene0 = !overUI0;
                     // A press only becomes a drag once the pointer has moved at least
                     // MouseDragDistance from where it went down. Smaller movement is still a
