@@ -392,6 +392,11 @@ namespace ObleNia
 
 			// Ищем предмет в сцене, в которой он хранится.
 			var foundItem = GetSceneItem(ResourceKey);
+			if (foundItem == null)
+			{
+				Debug.LogErrorFormat("{0}: Can't find scene item for quest item \"{1}\".", GetType().Name, _name);
+				return null;
+			}
 
 			// Клонируем предмет.
 			var questItemObj = UnityEngine.Object.Instantiate(foundItem.GameObject) as GameObject;
