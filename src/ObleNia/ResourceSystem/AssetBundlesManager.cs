@@ -245,8 +245,8 @@ namespace ObleNia.ResourceSystem
 					}
 					
 					_bundleNameByAssetPath.Add(path, bundleName);
-					// Two scenes with the same file name in different folders make this Add throw.
-					_bundleScenesPathsByName.Add(sceneName, path);
+					// A later scene with the same file name in a different folder replaces the earlier one.
+					_bundleScenesPathsByName[sceneName] = path;
 				}
 				bundle.Unload(true);
 			}
@@ -333,14 +333,15 @@ namespace ObleNia.ResourceSystem
 			var allDependenciesNames = new List<string>(deps);
 
 			// Breadth-first expansion: each name appended to the list is queried in turn until
-			// none are left. Names can repeat, and the loop below skips those already opened.
+			// none are left. A name already in the list is not added again, and the loop below
+			// skips those already opened.
 			var cycleIndex = 0;
 			do
 			{
 				deps = allBundlesManifest.GetAllDependencies(allDependenciesNames[cycleIndex++]);
 				if (deps != null && deps.Length > 0)
 				{
-					allDependenciesNames.AddRange(deps);
+					allDependenciesNames.AddRange(deps.Where(d => !allDependenciesNames.Contains(d)).ToArray());
 				}
 			} while (cycleIndex < allDependenciesNames.Count);
 			
@@ -354,7 +355,11 @@ namespace ObleNia.ResourceSystem
 				var dependencyBundlePathName = ResourceFilesUtils.GetActualResourcePathName(dependencyBundleName);
 				var depBundle = LoadAssetBundleFromFile(dependencyBundlePathName);
 				
-				// A dependency that fails to load is still stored, as null.
+				// A dependency that fails to load is not stored.
+				if (depBundle == null)
+				{
+					continue;
+				}
 				_openedBundles.Add(dependencyBundleName, depBundle);
 				Debug.LogFormat("{0} Dependency bundle '{1}' is loaded.", LogPrefix, dependencyBundlePathName);
 			}
@@ -426,7 +431,7 @@ namespace ObleNia.ResourceSystem
 					deps = allBundlesManifest.GetAllDependencies(allDependenciesNames[cycleIndex++]);
 					if (deps != null && deps.Length > 0)
 					{
-						allDependenciesNames.AddRange(deps);
+						allDependenciesNames.AddRange(deps.Where(d => !allDependenciesNames.Contains(d)).ToArray());
 					}
 				} while (cycleIndex < allDependenciesNames.Count);
 			}
@@ -443,6 +448,10 @@ namespace ObleNia.ResourceSystem
 				var depBundleRoutine = CoroutineStarter.StartCoroutine<UnityEngine.AssetBundle>(LoadAssetBundleFromFileAsync(dependencyBundlePathName));
 				yield return depBundleRoutine.Coroutine;
 				var depBundle = depBundleRoutine.ReturnVal;
+				if (depBundle == null)
+				{
+					continue;
+				}
 				_openedBundles.Add(dependencyBundleName, depBundle);
 				Debug.LogFormat("{0} Dependency bundle '{1}' is loaded.", LogPrefix, dependencyBundlePathName);
 			}
@@ -493,10 +502,11 @@ namespace ObleNia.ResourceSystem
 		{
 			foreach (var pair in _openedBundles)
 			{
-				// Bundles are unloaded but kept in the cache, so GetOrLoadBundleByPath may return
+				// Bundles are unloaded and the cache is cleared, so GetOrLoadBundleByPath opens
 				// them again.
 				pair.Value.Unload(destroyObjects);
 			}
+			_openedBundles.Clear();
 		}
 
 		#region Bundle parsing
