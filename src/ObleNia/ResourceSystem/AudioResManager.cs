@@ -416,6 +416,16 @@ namespace ObleNia.ResourceSystem
                 yield break;
             }
 
+            // Another load of the same key may have finished while this one was yielding; reuse
+            // its group and only add a reference.
+            var existing = GetInternalResourceGroup(key);
+            if (existing != null)
+            {
+                existing.Refs.AddReference(recipient, key.FullKey);
+                yield return true;
+                yield break;
+            }
+
             yield return AddResourcesToGroup(key, true, startTime, recipient, audioResources);
         }
 
