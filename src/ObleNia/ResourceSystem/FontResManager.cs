@@ -173,6 +173,15 @@ namespace ObleNia.ResourceSystem
                 Debug.LogErrorFormat("FontResManager: Font texture data is NULL: '{0}'!", fontZipName);
                 yield break;
             }
+            // Another load of the same key may have finished while this one was yielding; reuse
+            // it and only add a reference.
+            if (HasKey(key))
+            {
+                fonts[key].Refs.AddReference(recipient, key);
+                Events.OnLoadingProgress.Invoke(ResourceType.Font, key, 1);
+                Events.OnResourceLoaded.Invoke(fonts[key].Resource);
+                yield break;
+            }
 
             Texture2D texture = TextureLoader.LoadTexture(getFontTextureTask.Result, GraphResourcesFormats.png);
 			if (texture == null)
@@ -231,9 +240,9 @@ namespace ObleNia.ResourceSystem
             var keys = new List<string>(fonts.Count);
 			foreach (var font in fonts)
 			{
-				// Only showLog is passed as checkReference, so with showLog false fonts are
-				// deleted for any recipient.
-				if (DeleteFontData(font.Value, recipient, force, showLog))
+				// The reference check is always on, so without force only fonts this recipient
+				// references are deleted.
+				if (DeleteFontData(font.Value, recipient, force, true))
 				{
 					keys.Add(font.Key);
 				}
