@@ -56,7 +56,7 @@ namespace ObleNia.ResourceSystem
             if (null == resInstance) { return false; }
 
             if (!InternalLoadGraphResource(resInstance, forceLoad, showLog, recipient)) return false;
-            Events.OnResourceLoaded.Invoke((IResource) resInstance.Resource);
+            Events.OnResourceLoaded.Invoke((IResource) graphResources[key].Resource);
             return true;
         }
         public IEnumerator LoadResourceAsync(string key, object recipient, bool forceLoad = false, bool showLog = true)
@@ -64,10 +64,11 @@ namespace ObleNia.ResourceSystem
             var resource = CreateResourceInstance(key, _resourceType, showLog);
             if (null == resource) yield break;
             yield return InternalLoadGraphResourceAsync(resource, forceLoad, showLog, recipient);
-            // Progress 1 and the loaded event fire even when the load failed and the entry was
-            // removed.
+            // A failed load removes the entry, and a load still running fires its own events, so
+            // neither fires here.
+            if (!HasKey(key) || !graphResources[key].Resource.Loaded) yield break;
             Events.OnLoadingProgress.Invoke(_resourceType, key, 1f);
-            Events.OnResourceLoaded.Invoke((IResource)resource.Resource);
+            Events.OnResourceLoaded.Invoke((IResource)graphResources[key].Resource);
         }
         public bool UnLoadResource(string key, object recipient, bool force = false, bool showLog = true)
         {
@@ -141,6 +142,9 @@ namespace ObleNia.ResourceSystem
                 else
                 {
                     graphResources[resource.Resource.Key].Refs.AddReference(recipient, resource.Resource.Key);
+                    ResourceHelper.Destroy(resource.Resource);
+                    ResourceHelper.Destroy(resource.Refs);
+                    ResourceHelper.Destroy(resource);
                     return true;
                 }
             }
@@ -172,6 +176,9 @@ namespace ObleNia.ResourceSystem
                 {
                     graphResources[resource.Resource.Key].Refs.AddReference(recipient, resource.Resource.Key);
                     Events.OnLoadingProgress.Invoke(resource.Resource.Type, resource.Resource.Key, 1f);
+                    ResourceHelper.Destroy(resource.Resource);
+                    ResourceHelper.Destroy(resource.Refs);
+                    ResourceHelper.Destroy(resource);
                     yield break;
                 }
             }
@@ -190,7 +197,7 @@ namespace ObleNia.ResourceSystem
             var reqProfile = RequestedGraphProfile ?? AppGlobal.GraphResProfile;
             var reqLangCode = AppGlobal.LangCode;
             yield return resource.Resource.LoadAsync(reqLangCode, reqProfile, Events);
-            // Failure is only logged by removal; the caller still receives the loaded event.
+            // Failure is only reported by removal; the caller checks the key before its loaded event.
             if (!resource.Resource.Loaded)
             {
                 ((IResManager<TResource>) this).UnLoadResource(resource.Resource.Key, recipient, true, false);
