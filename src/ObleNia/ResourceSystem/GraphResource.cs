@@ -291,8 +291,8 @@ namespace ObleNia.ResourceSystem
                     useInternalLocaleResources ? AppGlobal.LangCodeInternal : null, loadedProfile.Format);
                 if (atlases != null)
                 {
-                    // loadedLocale moves to the internal language here, and the locale pack lookup
-                    // below uses that value.
+                    // loadedLocale moves to the internal language here; the locale pack lookup below
+                    // uses the required locale.
                     hasLocale = mainTexturesPack.HasLocale;
                     loadedLocale = AppGlobal.LangCodeInternal;
                     zipPackedAtlases.AddRange(atlases);
@@ -305,7 +305,7 @@ namespace ObleNia.ResourceSystem
             if (localeTexturesPack != null)
             {
                 // Get Atlases zip packed in second level zip pack
-                var atlases = PackedResourceHelper.GetZipPackAtlases(localeTexturesPack, loadedLocale, loadedProfile.Format);
+                var atlases = PackedResourceHelper.GetZipPackAtlases(localeTexturesPack, requiredLocale, loadedProfile.Format);
                 if (atlases != null)
                 {
                     hasLocale = true;
@@ -402,7 +402,7 @@ namespace ObleNia.ResourceSystem
             if (localeTexturesPack != null)
             {
                 // Get Atlases zip packed in second level zip pack
-                var atlases = PackedResourceHelper.GetZipPackAtlases(localeTexturesPack, loadedLocale, loadedProfile.Format);
+                var atlases = PackedResourceHelper.GetZipPackAtlases(localeTexturesPack, requiredLocale, loadedProfile.Format);
                 if (atlases != null)
                 {
                     hasLocale = true;
@@ -576,9 +576,11 @@ namespace ObleNia.ResourceSystem
             foreach (var spriteData in spritesDataList)
             {
                 // A later atlas overwrites a sprite with the same name, so locale atlases, added
-                // after main ones, replace main sprites. A null result is stored as well.
-                loadedSprites[spriteData.Name] = CreateLoadedSprite(atlasData.texture, spriteData,
+                // after main ones, replace main sprites. A null result is not stored.
+                var loadedSprite = CreateLoadedSprite(atlasData.texture, spriteData,
                     atlasData.materialSprite, atlasData.materialUI, atlasData.langCode, key);
+                if (loadedSprite != null)
+                    loadedSprites[spriteData.Name] = loadedSprite;
             }
         }
 
