@@ -79,7 +79,11 @@ namespace ObleNia.ResourceSystem
             var resource = CreateResourceInstance(key, showLog);
             if (null == resource) yield break;
             yield return InternalLoadSpriteResourceAsync(resource, forceLoad, showLog, recipient);
-            // Progress and loaded events fire even if the load failed.
+            // A failed load removes the entry, and a load still running fires its own events, so
+            // neither fires here; otherwise they carry the stored resource.
+            if (!HasKey(resource.Resource.FullKey)) yield break;
+            resource = spriteResources[resource.Resource.FullKey];
+            if (!resource.Resource.Loaded) yield break;
             _events.OnLoadingProgress.Invoke(resource.Resource.Type, key, 1f);
             _events.OnResourceLoaded.Invoke((IResource)resource.Resource);
         }
@@ -122,7 +126,7 @@ namespace ObleNia.ResourceSystem
             if (null == resInstance) { return false; }
 
             if (!InternalLoadSpriteResource(resInstance, forceLoad, showLog, recipient)) return false;
-            _events.OnResourceLoaded.Invoke((IResource)resInstance.Resource);
+            _events.OnResourceLoaded.Invoke((IResource)spriteResources[resInstance.Resource.FullKey].Resource);
             return true;
         }
 
@@ -181,7 +185,7 @@ namespace ObleNia.ResourceSystem
             foreach (var key in spriteResources.Keys)
             {
                 // The delimiter is appended so group "ui" does not match "uix".
-                if (key.StartsWith(group + CompositeKey.delimiter) && HasResource(key, recipient))
+                if (key.StartsWith(group + CompositeKey.delimiter, StringComparison.OrdinalIgnoreCase) && HasResource(key, recipient))
                 {
                     keysToRemove.Add(key);
                 }
