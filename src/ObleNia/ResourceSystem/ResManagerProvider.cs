@@ -153,9 +153,9 @@ namespace ObleNia.ResourceSystem
         {
             BuildCache();
 
-            foreach (var resManager in _resManagers)
+            foreach (var resType in _resourceTypesMap.Values)
             {
-                yield return (IResManager<IResource>) resManager.Value;
+                yield return (IResManager<IResource>) _resManagers[resType];
             }
         }
 
