@@ -75,10 +75,18 @@ namespace ObleNia.ResourceSystem
         {
             unchecked
             {
-                // The array hash is by reference, so two equal paths that hold separate arrays can
-                // hash differently. This breaks the Equals and GetHashCode contract when
-                // ResourcePath is used as a dictionary key.
-                return ((_cache == null ? 0 : _cache.GetHashCode()) * 397) ^ (_pathHashes == null ? 0 : _pathHashes.GetHashCode());
+                // The array is hashed by its contents, so two equal paths that hold separate arrays
+                // hash the same, as Equals requires when ResourcePath is used as a dictionary key.
+                var hash = (_cache == null ? 0 : _cache.GetHashCode()) * 397;
+                if (_pathHashes != null)
+                {
+                    for (int i = 0, len = _pathHashes.Length; i < len; i++)
+                    {
+                        hash = (hash * 397) ^ _pathHashes[i];
+                    }
+                }
+
+                return hash;
             }
         }
 
