@@ -174,8 +174,8 @@ namespace ObleNia.ResourceSystem
     }
 
     /// <summary>
-    /// isDestroyed stays true after this, so a later DestroyResources call does nothing even if
-    /// Load has run again.
+    /// isDestroyed stays true after this until Load runs again, so a later DestroyResources call
+    /// does nothing before then.
     /// </summary>
     public void Unload()
     {
@@ -221,6 +221,7 @@ namespace ObleNia.ResourceSystem
       loadedProfile = null;
       loadedLocale = null;
       asyncMode = false;
+      isDestroyed = false;
       LoadStartTime = Time.realtimeSinceStartup;
       requiredProfile = reqProfile;
       requiredLocale = reqLangCode;
@@ -260,12 +261,11 @@ namespace ObleNia.ResourceSystem
             zipPackedAtlases.Add(zipPackAtlas);
           }
         }
-        // The locale pack is looked up with loadedLocale, which is the internal code when the main
-        // atlas was found and null otherwise.
+        // The locale pack is looked up with the required locale.
         var localeTexturesPack = !flag || !string.IsNullOrEmpty(localeTexturesZipPackName) ? ZipPacksManager.TryToLoadZipPack(basePath, localeTexturesZipPackName, this) : null;
         if (localeTexturesPack != null)
         {
-          var zipPackAtlas = PackedResourceHelper.GetZipPackAtlas(localeTexturesPack, Key, loadedLocale, loadedProfile.Format);
+          var zipPackAtlas = PackedResourceHelper.GetZipPackAtlas(localeTexturesPack, Key, requiredLocale, loadedProfile.Format);
           if (zipPackAtlas != null)
           {
             hasLocale = true;
@@ -291,6 +291,7 @@ namespace ObleNia.ResourceSystem
       loadedProfile = null;
       loadedLocale = null;
       asyncMode = true;
+      isDestroyed = false;
       LoadStartTime = Time.realtimeSinceStartup;
       requiredProfile = reqProfile;
       requiredLocale = reqLangCode;
@@ -326,7 +327,7 @@ namespace ObleNia.ResourceSystem
         var localeTexturesPack = !useInternalLocaleResources || !string.IsNullOrEmpty(localeTexturesZipPackName) ? ZipPacksManager.TryToLoadZipPack(basePath, localeTexturesZipPackName, this) : null;
         if (localeTexturesPack != null)
         {
-          var zipPackAtlas = PackedResourceHelper.GetZipPackAtlas(localeTexturesPack, Key, loadedLocale, loadedProfile.Format);
+          var zipPackAtlas = PackedResourceHelper.GetZipPackAtlas(localeTexturesPack, Key, requiredLocale, loadedProfile.Format);
           if (zipPackAtlas != null)
           {
             hasLocale = true;
