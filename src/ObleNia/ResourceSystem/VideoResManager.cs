@@ -404,6 +404,15 @@ namespace ObleNia.ResourceSystem
                 yield break;
             }
 
+            // A load of the same key may have finished meanwhile; reuse its group.
+            var existingGroup = GetInternalResourceGroup(key);
+            if (existingGroup != null)
+            {
+                existingGroup.Refs.AddReference(recipient, key.FullKey);
+                yield return true;
+                yield break;
+            }
+
             // The last value yielded is this bool, which callers read as the result.
             yield return AddResourcesToGroup(key, true, startTime, recipient, videoResources);
         }
