@@ -83,12 +83,13 @@ namespace ObleNia.ResourceSystem
             }
             else
             {
-                // For a local-storage pack the path is only logged, no ZipPack is created, so this
-                // branch always returns null.
+                // For a local-storage pack a ZipPack is opened from the file path when the file
+                // exists.
                 var pathToExternalZip = Utils.PathCombine(ZipPacksPersistentDataPath, fileName);
                 if (File.Exists(pathToExternalZip))
                 {
                     Debug.LogFormat("External zip path: '{0}'", pathToExternalZip);
+                    zipPack = new ZipPack(pathToExternalZip);
                 }
                 else
                 {
