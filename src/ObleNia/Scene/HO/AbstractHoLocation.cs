@@ -246,7 +246,7 @@ namespace ObleNia.Scene.HO
             // A negative amount means all available names.
             if(amountOfItemsToFind < 0)
             {
-                amountOfItemsToFind = itemNames.Count;
+                amountOfItemsToFind = itemNames.Count + includedItems.Count;
             }
 
             ItemsFound = 0;
@@ -676,8 +676,8 @@ namespace ObleNia.Scene.HO
         protected override bool OnClickItem(ISceneItem item)
         {
             bool isRequireStandardExecution;
-            // When the script handler runs and asks for standard execution, the click counts as
-            // good without the built-in search check.
+            // When the script handler runs and returns true, the click counts as good without the
+            // built-in search check.
             if(_onClickItemLua(item, out isRequireStandardExecution))
             {
                 if(isRequireStandardExecution)
