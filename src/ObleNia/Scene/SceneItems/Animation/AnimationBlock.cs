@@ -104,10 +104,10 @@ namespace ObleNia.Scene.SceneItems.Animation
             {
                 _playing = true;
 
-                // In a global reverse the block starts at its last loop. Odd loops flip the block
-                // direction, so the direction alternates from loop to loop.
+                // In a global reverse the block starts at its last loop. For ping-pong blocks odd
+                // loops flip the block direction, so the direction alternates from loop to loop.
                 _currLoop = _globalReverse ? _settings.Loops - 1 : 0;
-                var blockReverse = _currLoop % 2 == 0 ? _settings.Reverse : !_settings.Reverse;
+                var blockReverse = (_settings.PingPong && _currLoop % 2 != 0) ? !_settings.Reverse : _settings.Reverse;
                 _currReverse =  blockReverse ^ _globalReverse;
                 _currFrame = _currReverse ? _frames.Count - 1 : 0;
                 // Going backwards, the timer counts down from the full delay to 0; going forwards,
