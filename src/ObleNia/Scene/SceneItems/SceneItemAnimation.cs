@@ -98,7 +98,7 @@ namespace ObleNia.Scene.SceneItems
             }
             set
             {
-                if (_play && _reverse != value)
+                if (_play && _currReverse != value)
                 {
                     var blockData = GetCurrentPlaylistItem();
                     blockData.Block.ToggleReverse();
