@@ -111,8 +111,8 @@ namespace ObleNia.Scene.SceneItems
         }
 
         /// <summary>
-        /// Clears the pointer flags and shows only the base sprite, but CurState keeps the fixed
-        /// value.
+        /// Clears the pointer flags and shows only the base sprite, and CurState returns to
+        /// Normal.
         /// </summary>
         public void ResetFixedState()
         {
@@ -124,6 +124,7 @@ namespace ObleNia.Scene.SceneItems
             SafeSetGoActive(State.Highlighted, false);
             SafeSetGoActive(State.Pressed, false);
             SafeSetGoActive(State.Disabled, false);
+            CurState = State.Normal;
         }
 
         protected virtual void Update()
