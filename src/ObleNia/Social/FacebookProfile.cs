@@ -210,6 +210,13 @@ namespace ObleNia.Social
 
             var values = result.ResultDictionary;
 
+            if (null == values)
+            {
+                Debug.LogError("FacebookProfile: Me request failed. " + result.Error);
+                OnFetchCallback(null);
+                return;
+            }
+
             foreach (var pair in values)
                 _properties[pair.Key] = pair.Value;
 
