@@ -27,7 +27,7 @@ namespace ObleNia.TaskSystem
             taskPanelInstance = instance;
 
             // Falls back to this object when no root is assigned.
-            ItemsRoot = itemsRoot ?? transform;
+            ItemsRoot = itemsRoot != null ? itemsRoot : transform;
             
             // Создаем группу по умолчанию
             int groupId = AddGroup();
@@ -92,8 +92,8 @@ namespace ObleNia.TaskSystem
         public int Count { get { return itemsById.Count; } }
 
         /// <summary>
-        /// Searches the groups for the id. Only the item's component is destroyed, not its
-        /// GameObject.
+        /// Searches the groups for the id. The item's GameObject is destroyed together with its
+        /// component.
         /// </summary>
         public virtual void RemoveItem(int itemId)
         {
@@ -102,7 +102,7 @@ namespace ObleNia.TaskSystem
                 IPanelItem item;
                 if (false == group.TryGetValue(itemId, out item)) continue;
 
-                Destroy((MonoBehaviour)item);
+                Destroy(((MonoBehaviour)item).gameObject);
                 group.Remove(itemId);
                 itemsById.Remove(itemId);
                 return;
@@ -183,7 +183,7 @@ namespace ObleNia.TaskSystem
 
         /// <summary>
         /// Mode 0 empties the group but keeps it, mode 1 removes it, and mode 2 leaves the group
-        /// map to the caller. Only the item components are destroyed.
+        /// map to the caller. The item GameObjects are destroyed.
         /// </summary>
         protected void _ClearGroup(int groupId, int mode)
         {
@@ -193,7 +193,7 @@ namespace ObleNia.TaskSystem
             foreach (IPanelItem item in group.Values)
             {
                 itemsById.Remove(item.Id);
-                Destroy((MonoBehaviour)item);
+                Destroy(((MonoBehaviour)item).gameObject);
             }
 
             if (1 == mode) groups.Remove(groupId);
