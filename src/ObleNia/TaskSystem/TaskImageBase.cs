@@ -22,7 +22,7 @@ namespace ObleNia.TaskSystem
         /// <summary>
         /// Falls back to the component on this object when no image is assigned in the inspector.
         /// </summary>
-        protected GartevikImage Image { get { return image ?? (image = GetComponent<GartevikImage>()); } }
+        protected GartevikImage Image { get { if (image == null) image = GetComponent<GartevikImage>(); return image; } }
 
         public override int Id { get; protected set; }
 
