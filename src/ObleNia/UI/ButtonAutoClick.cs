@@ -28,7 +28,7 @@ namespace ObleNia.UI
                 return;
 
             // A disabled button stops the repeat, so no click fires after it becomes inactive.
-            if (!_button.IsActive())
+            if (!_button.IsActive() || !_button.IsInteractable())
             {
                 _flagPressed = false;
                 return;
@@ -51,7 +51,7 @@ namespace ObleNia.UI
 
         public void OnPointerDown(PointerEventData eventData)
         {
-            if (!_button.IsActive())
+            if (!_button.IsActive() || !_button.IsInteractable())
                 return;
 
             _flagPressed = true;
