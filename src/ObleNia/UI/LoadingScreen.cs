@@ -155,6 +155,7 @@ namespace ObleNia.UI
 
 				case ViewType.Fast:
 					//<alphadown background and spinner>
+					LeanTween.cancel(_lsFastBackId);
 					var color = lsFastBackImage.color;
 					color.a = 0f;
 					lsFastBackImage.color = color;
@@ -199,11 +200,11 @@ namespace ObleNia.UI
 					lsFastSpinner.Hide();
 					lsFastSpinner.gameObject.SetActive(false);
 					LeanTween.cancel(_lsFastBackId);
-					LeanTween.alpha(lsFastBackImage.transform as RectTransform, 0f, 0.2f)
+					_lsFastBackId = LeanTween.alpha(lsFastBackImage.transform as RectTransform, 0f, 0.2f)
 						.setOnComplete(() =>
 						{
 							lsFastObject.SetActive(false);
-						});
+						}).id;
 					break;
 			}
 			
