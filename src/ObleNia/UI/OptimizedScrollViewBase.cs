@@ -111,7 +111,7 @@ namespace ObleNia.UI
         private void UpdateQueue()
         {
             // The queue is rebuilt on every call. Pooled views are reused from the front of
-            // prefabsList, and any surplus views are left untouched.
+            // prefabsList, and any surplus views are deactivated.
             queue = new LinkedList<ObjData>();
             if (viewPortCapacity > 0)
             {
@@ -131,11 +131,15 @@ namespace ObleNia.UI
                 for (int k = 0; k < numberOfElements; k++)
                 {
                     var data = prefabsList[k];
+                    data.obj.gameObject.SetActive(true);
                     queue.AddLast(data);
                     SetUpObject(data.obj, i);
                     UpdatePosition(data.rt, i);
                     i++;
                 }
+
+                for (int k = numberOfElements; k < prefabsList.Count; k++)
+                    prefabsList[k].obj.gameObject.SetActive(false);
             }
         }
 
@@ -221,9 +225,10 @@ namespace ObleNia.UI
 
         protected void UpdatePosition(RectTransform tr, int index)
         {
-            float position = prefabSize * index;
+            float leading = Axis == 0 ? _layoutGroup.padding.left : _layoutGroup.padding.top;
+            float position = leading + (prefabSize + _layoutGroup.spacing) * index;
             var anchoredPosition = tr.anchoredPosition;
-            // Items are placed along the negative axis, and no spacing is included in the step.
+            // Items are placed along the negative axis, with spacing and leading padding included.
             anchoredPosition[Axis] = -position;
             tr.anchoredPosition = anchoredPosition;
         }

@@ -7,8 +7,14 @@ namespace UnityEngine.UI
     [System.Serializable]
     public class RectOffset
     {
+        [SerializeField] int m_Left;
         [SerializeField] int m_Top;
         [SerializeField] int m_Bottom;
+
+        public int left
+        {
+            get { return m_Left; }
+        }
 
         public int top
         {
