@@ -159,8 +159,8 @@ namespace ObleNia.UpdateSystem
                 }
                 else
                 {
-                    // Only 404 is treated as failure here; every other response code is taken as
-                    // success.
+                    // 404 and any other error response code are treated as failure here; every
+                    // other response code is taken as success.
                     switch (_request.responseCode)
                     {
                         case 404:
@@ -168,6 +168,13 @@ namespace ObleNia.UpdateSystem
                             Debug.LogErrorFormat(LogPrefix + "Download FAIL for URL: '{0}'. 404 Not Found",_url);
                             break;
                         default:
+                            if (_request.responseCode >= 400)
+                            {
+                                State = DownloadState.Failed;
+                                Debug.LogErrorFormat(LogPrefix + "Download FAIL for URL: '{0}'. Response Code: {1}",_url,_request.responseCode);
+                                break;
+                            }
+
                             if (!string.IsNullOrEmpty(_downloadedFilePathName))
                             {
                                 // Removes any old final file so the move below does not fail
