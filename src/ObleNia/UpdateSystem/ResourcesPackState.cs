@@ -48,8 +48,8 @@ namespace ObleNia.UpdateSystem
         protected static event Action<IResourcesPackState> DownloadEndEvent = a => {  };
 
         /// <summary>
-        /// The sets are cleared, but SizeTotal, SizeToDownload and downloadedBytes keep adding up
-        /// over repeated calls.
+        /// The sets, SizeTotal, SizeToDownload and downloadedBytes are reset before the resources
+        /// are counted again.
         /// </summary>
         public void Init(IEnumerable<ResourceFilesInfo.ResourceFileInfo> resourcesInfo)
         {
@@ -57,6 +57,9 @@ namespace ObleNia.UpdateSystem
             readyToDownloadResources.Clear();
             downloadedResources.Clear();
             installedResources.Clear();
+            SizeTotal = 0;
+            SizeToDownload = 0;
+            downloadedBytes = 0;
 
             foreach (var info in resourcesInfo)
             {
@@ -132,7 +135,16 @@ namespace ObleNia.UpdateSystem
 
         public IEnumerator StartDownload(Action<IResourcesPackState> downloadEndAction = null)
         {
-            DownloadEndEvent += downloadEndAction;
+            Action<IResourcesPackState> endHandler = null;
+            endHandler = packState =>
+            {
+                if (packState != this)
+                    return;
+                DownloadEndEvent -= endHandler;
+                if (downloadEndAction != null)
+                    downloadEndAction(packState);
+            };
+            DownloadEndEvent += endHandler;
 
             // Any other state reports completion at once, with no download started.
             if (State != PackState.ReadyToDownloadUpdate && State != PackState.ReadyToFirstDownload)
@@ -174,7 +186,9 @@ namespace ObleNia.UpdateSystem
             resourcesDownloaderQueue.OnAllDownloadEndEvent += ResourcesDownloaderQueueOnOnAllDownloadEndEvent;
             
             yield return resourcesDownloaderQueue.Start();
+            downloadedBytes += resourcesDownloaderQueue.DownloadedBytes;
             resourcesDownloaderQueue.Dispose();
+            resourcesDownloaderQueue = null;
 
             DownloadEndEvent(this);
         }
