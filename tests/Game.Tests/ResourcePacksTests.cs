@@ -18,30 +18,41 @@ namespace Game.Tests
         [Fact]
         public void AResourceUpdateIsDownloadedAndInstalledAndKeptWhenTheNextCheckFails()
         {
-            // The content server's folder, as the README lays it out: a newer version with its
-            // manifest and files info, and the changed bundle under its md5.
             var root = Boot.NewFolder();
+            Publish(root, "1.0.1", "updated");
+            Isolated.Run(UpdateBody, root);
+            Isolated.Run(CheckWithoutNetworkBody, root);
+
+            // A later version is fetched too, though the one installed before is still staged.
+            Publish(root, "1.0.2", "updated again");
+            Isolated.Run(UpdateBody, root);
+        }
+
+        /// <summary>
+        /// The content server's folder, as the README lays it out: a newer version with its
+        /// manifest and files info, and the changed bundle under its md5.
+        /// </summary>
+        private static void Publish(string root, string resourcesVersion, string note)
+        {
             var www = Path.Combine(root, "www", "GameContent");
-            var version = Directory.CreateDirectory(Path.Combine(www, "1.0.0", "1.0.1", "Android")).FullName;
+            var version = Directory.CreateDirectory(Path.Combine(www, "1.0.0", resourcesVersion, "Android")).FullName;
             var bundles = Directory.CreateDirectory(Path.Combine(www, "Resources", "Android")).FullName;
-            File.WriteAllText(Path.Combine(www, "1.0.0", "resources_version.txt"), "1.0.1");
+            File.WriteAllText(Path.Combine(www, "1.0.0", "resources_version.txt"), resourcesVersion);
             File.Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Packs", "Android"), Path.Combine(version, "Android"));
             var bundle = Path.Combine(root, "gamedata");
-            InstallBundleCopy(bundle, "Assets/GameData/update_note.txt", "updated");
+            InstallBundleCopy(bundle, "Assets/GameData/update_note.txt", note);
             var md5 = Convert.ToHexString(MD5.HashData(File.ReadAllBytes(bundle))).ToLowerInvariant();
             File.Move(bundle, Path.Combine(bundles, "gamedata_" + md5));
             File.WriteAllText(Path.Combine(version, "__files_info.json"), FilesInfo(("gamedata", md5)));
-
-            Isolated.Run(UpdateBody, root);
-            Isolated.Run(CheckWithoutNetworkBody, root);
         }
 
         private static void UpdateBody(string root)
         {
             using var server = new StaticServer(Path.Combine(root, "www"));
             var boot = Boot.Start(Path.Combine(root, "data"), server: server.Url);
-            boot.StepUntil(() => boot.Logged("ResourcesUpdater: Updated file was installed at path"));
-            Assert.Equal("1.0.1", File.ReadAllText(Path.Combine(AssetBundlesManager.ResourcesPersistentDataPath, "bundles.ver")));
+            boot.StepUntil(() => boot.Logged("ResourcesUpdater: There is nothing to update.") || boot.Logged("ResourcesUpdater: Updated file was installed at path"));
+            var published = File.ReadAllText(Path.Combine(root, "www", "GameContent", "1.0.0", "resources_version.txt"));
+            Assert.Equal(published, File.ReadAllText(Path.Combine(AssetBundlesManager.ResourcesPersistentDataPath, "bundles.ver")));
         }
 
         /// <summary>The installed pack is used from this start on; a failed check leaves it as it is.</summary>

@@ -198,7 +198,8 @@ namespace ObleNia.UpdateSystem
 
             // Covers the case where the staged update was already installed and became the local
             // version.
-            if (PendingUpdateBundlesVersion != null && string.Equals(AssetBundlesManager.BundlesVersion, PendingUpdateBundlesVersion.ToString()))
+            if (PendingUpdateBundlesVersion != null && string.Equals(AssetBundlesManager.BundlesVersion, PendingUpdateBundlesVersion.ToString())
+                && PendingUpdateBundlesVersion.Equals(ServerBundlesVersion))
             {
                 Debug.Log(LogPrefix + "There is nothing to update.");
                 ReturnState = ReturnStates.Success;
@@ -238,11 +239,16 @@ namespace ObleNia.UpdateSystem
             // The pending version is only written after the manifest loads, so a staged version
             // always has a readable manifest beside it.
             File.WriteAllText(PendingUpdateVersionFilePath, serverBundlesVersionString, Encoding.ASCII);
+            _pendingUpdateBundlesVersion = null;
 
             //STEP 5: Downloading resources info
             var serverResourcesInfoUrl = Utils.UriCombine(_serverUpdateCurrentUrl, "__files_info.json");
-            // An existing files info file is kept and not downloaded again, even if it belongs to
-            // an older staged version.
+            // An existing files info file is removed so the list is always downloaded for the
+            // current server version.
+            if (File.Exists(PendingUpdateResourcesInfoPath))
+            {
+                File.Delete(PendingUpdateResourcesInfoPath);
+            }
             if (!File.Exists(PendingUpdateResourcesInfoPath))
             {
                 using (var bundlesInfoDownloader = Downloader.DownloadToFile(serverResourcesInfoUrl, PendingUpdateResourcesInfoPath))
