@@ -204,8 +204,8 @@ namespace ObleNia
 
             double px = point.x;
             double py = point.y;
-            var resx = (float) (int) (cc * px - cs * py + 0.5);
-            var resy = (float) (int) (cs * px + cc * py + 0.5);
+            var resx = (float) (int) Math.Floor(cc * px - cs * py + 0.5);
+            var resy = (float) (int) Math.Floor(cs * px + cc * py + 0.5);
 
             return new Vector2(resx, resy);
         }
