@@ -155,9 +155,10 @@ namespace ObleNia.Video
 			if (!this.IsActive())
 				return;
 
+			var wasPlaying = IsPlaying;
 			Stop();
-			// Stop runs first, so IsPlaying reflects the player state after stopping.
-			if (callOnComplete && IsPlaying && !looping)
+			// The playing state is read before Stop, which clears it.
+			if (callOnComplete && wasPlaying && !looping)
 				OnComplete();
 		}
 
