@@ -231,7 +231,7 @@ namespace ObleNia.Windows
             {
                 // When only a popup was open, the panel and focus were never set up, so there is
                 // nothing to undo.
-                if(!_lastWinIsPopUp)
+                if(backPanel.activeSelf)
                 {
                     Input.multiTouchEnabled = true;
                     backPanel.SetActive(false);
@@ -241,15 +241,18 @@ namespace ObleNia.Windows
 
                 _noActiveWindows = true;
             }
-            else if (!_lastWinIsPopUp && winIndex == _openedWinList.Count) // если на сцене остались ещё окна и закрыт был не pop-up то
+            else if (winIndex > 0 && winIndex == _openedWinList.Count - (_lastWinIsPopUp ? 1 : 0)) // если на сцене остались ещё окна и закрыт был не pop-up то
             {                                                                // делаем верхнее окно активным
                 var data = _openedWinList[winIndex - 1];
                 var winUpObj = data.obj;
                 winUpObj.Interactive = true;
                 backPanel.transform.SetSiblingIndex(winUpObj.transform.GetSiblingIndex());// и располагаем фоновую панель под этим окном
             }
-            // The popup, if any, is always the last entry, so any close clears the flag.
-            _lastWinIsPopUp = false;
+            // The popup, if any, is always the last entry, so only closing the last entry clears the flag.
+            if (winIndex == _openedWinList.Count)
+            {
+                _lastWinIsPopUp = false;
+            }
 
             // Callbacks and events fire after the list is already updated, so handlers see the new
             // state and may open or close windows.
@@ -293,9 +296,11 @@ namespace ObleNia.Windows
             _openedWinList.Clear();
             _noActiveWindows = true;
             _lastWinIsPopUp = false;
+            if (backPanel.activeSelf)
+            {
+                ScenesManager.Instance.PopFromLostFocus();
+            }
             backPanel.SetActive(false);
-            
-            ScenesManager.Instance.PopFromLostFocus();
         }
         #endregion   
         #region Query
@@ -404,7 +409,7 @@ namespace ObleNia.Windows
                     if (_pointedWindowId == -1 || (_pointedWindowId == 0 && _winIdOnPointerDown == 0))
                     {
                         // A closable popup is closed and the window that is then on top closes as
-                        // well.
+                        // well if it allows closing by a back click.
                         if (_lastWinIsPopUp)
                         {
                             if (CanClosePopup())
@@ -412,7 +417,7 @@ namespace ObleNia.Windows
                                 CloseWindow(LastWindowId);
 
                                 int winCount = _openedWinList.Count;
-                                if (winCount > 0)
+                                if (winCount > 0 && _openedWinList[winCount - 1].obj.IsBackClickClose)
                                 {
                                     CloseWindow(_openedWinList[winCount - 1].id);
                                 }
