@@ -185,9 +185,12 @@ public static class ParamsSerializer
                         break;
 
                     int index2 = str2.IndexOf(']');
-                    string[] elStrings = str2.Substring(index + 1, index2 - index - 1).Split(ElSeparator);
+                    string elContent = str2.Substring(index + 1, index2 - index - 1);
+                    string[] elStrings = elContent.Length == 0 && type != typeof(string)
+                        ? new string[0]
+                        : elContent.Split(ElSeparator);
                     // Arrays always come back as arrays, even if a List<T> was serialized, and
-                    // "l:i[]" gives one empty element that fails to convert.
+                    // "l:i[]" gives an empty array.
                     Array obj = Array.CreateInstance(type, elStrings.Length);
 
                     for (int j = 0; j < elStrings.Length; ++j)
