@@ -125,12 +125,9 @@ public static class QueriesHolder
             {
                 if (activeSectionName != null)
                 {
-                    // An empty previous section is only warned about; the continue then skips the
-                    // duplicate check and the switch to the new name, so the following body lines
-                    // are appended to the empty section's builder and stored under the empty
-                    // section's name.
-                    if (!AddSection (activeSectionName, ref sb))
-                        continue;
+                    // An empty previous section is only warned about and left out; the new header
+                    // is then handled as usual.
+                    AddSection (activeSectionName, ref sb);
                 }
 
                 // Duplicates are checked against sections already stored, which include those from
