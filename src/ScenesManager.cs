@@ -193,9 +193,13 @@ public class ScenesManager : MonoBehaviour
         _closeup = false;
         _curSceneName = _prevSceneName;
 
-        // Assumes the previous scene is still loaded. DestroyScene closes a close-up first when
-        // the close-up itself is being destroyed.
-        SceneManager.SetActiveScene(_scenesList[_curSceneName].sceneScript.gameObject.scene);
+        // The previous scene is made active again only if it is still loaded. Otherwise there is
+        // no current scene after closing.
+        SceneData prevSceneData;
+        if (!string.IsNullOrEmpty(_curSceneName) && _scenesList.TryGetValue(_curSceneName, out prevSceneData))
+            SceneManager.SetActiveScene(prevSceneData.sceneScript.gameObject.scene);
+        else
+            _curSceneName = string.Empty;
         PopFromLostFocus();
 
         if (_onCloseCloseup != null)
@@ -484,8 +488,10 @@ public class ScenesManager : MonoBehaviour
 
     public void DestroyChapterScenes()
     {
-        // The close-up state is dropped without calling _closeCloseup. Its focus entry stays on
-        // _lostFocusStack and the close handler is not called.
+        // An open close-up is force-closed first, so its focus entry is popped and the close
+        // handler is called.
+        if (_closeup)
+            _closeCloseup(true);
         _closeup = false;
         _prevSceneName = null;
 
