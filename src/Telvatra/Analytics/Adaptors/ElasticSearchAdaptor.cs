@@ -43,6 +43,7 @@ namespace Telvatra.Analytics.Adaptors
       this.endPoint = endPoint;
 
       this.thread = new Thread(this.SendThread);
+      this.thread.IsBackground = true;
       this.thread.Start();
     }
 
