@@ -306,16 +306,18 @@ struct posix_header
               Directory.CreateDirectory(dirName);
 
             // Create the file, and write it's data out as its read. Should be faster than creating a file, copy a memory stream over, then close it.
-            using (FileStream fs = System.IO.File.OpenWrite(entryPath))
+            using (FileStream fs = System.IO.File.Create(entryPath))
             {
-              byte[] data = new byte[512];
+              byte[] data;
               // Data is stored in whole 512-byte blocks. Only the real size is written, but every
               // block is read, so the reader stays aligned on the next header.
               for (long sizeLeft = 0; sizeLeft < size; sizeLeft += 512)
               {
-                reader.Read(data, 0, 512);
-                int count = Math.Min(512, (int)(size - sizeLeft));
-                fs.Write(data, 0, count);
+                data = reader.ReadBytes(512);
+                int count = (int)Math.Min(512L, size - sizeLeft);
+                fs.Write(data, 0, Math.Min(count, data.Length));
+                if (data.Length < 512)
+                  throw new System.IO.EndOfStreamException();
               }
             }
           }
