@@ -85,6 +85,7 @@ namespace Telvatra
 				{
 					this.quitFlag = false;
 					this.thread = new System.Threading.Thread(this.LoggerThread);
+					this.thread.IsBackground = true;
 					this.thread.Start();
 				}
 			}
@@ -95,8 +96,8 @@ namespace Telvatra
 				{
 					// Waking the thread makes it run one more Flush before it sees quitFlag and
 					// exits. Join waits for that flush.
-					this.waitEvent.Set();
 					this.quitFlag = true;
+					this.waitEvent.Set();
 					this.thread.Join();
 					this.thread = null;
 				}
