@@ -152,8 +152,8 @@ namespace MiniGames
                 var downItem = downItems.Find(x => string.Equals(x.Name, key));
                 if (downItem != null)
                 {
-                    // The callback is registered per final item, so the solved script function can
-                    // be called once for each animation that ends.
+                    // The fly animations share the "win_anim" group, so the solved script function
+                    // is called once, when the last one ends or the group is cancelled.
                     AnimationHandler.RegisterEx(
                         LeanTween.value(downItem.GameObject, p => downItem.Position = p, downItem.Position, destPos, timeFly),
                         "win_anim",

@@ -149,8 +149,8 @@ namespace MiniGames.StoneArtifact
 				}, 
 				                                     0f, 1f, _shadowTime);
 
-				// Each of the three fades calls MovePanel when it finishes, so MovePanel can run
-				// up to three times.
+				// The fades share the "shadows" group, so MovePanel runs once, when the last of
+				// them finishes.
 				AnimationHandler.RegisterEx(shadowBlinking, "shadows", MovePanel);
 				#endregion
 			}
