@@ -65,8 +65,7 @@ namespace MiniGames.GambiniLaptop
 		
 		public override void SetCurrentItem (string itemName)
 		{
-			// currentItem must not be null here, or Equals throws.
-			if(currentItem.Equals(itemName)) return;
+			if(itemName.Equals(currentItem)) return;
 			if(!string.IsNullOrEmpty(currentItem))
 			{
 				HideItem(windowItems[currentItem]);
