@@ -103,6 +103,13 @@ namespace ObleNia.Audio
       Track track;
       if (!_internalTracks.TryGetValue(ambientName, out track))
         return;
+      IEnumerator routine;
+      if (_deferredTracks.TryGetValue(track.Id, out routine))
+      {
+        if (_initialize)
+          StopCoroutine(routine);
+        _deferredTracks.Remove(track.Id);
+      }
       track.Stop(useFade);
       // The track is forgotten after stopping, so a later Play creates a new one.
       _internalTracks.Remove(ambientName);

@@ -116,6 +116,7 @@ namespace ObleNia.Audio
             {
                 return;
             }
+            CancelPlayDelayed();
             _currenTrack.Stop(useFade);
         }
 
