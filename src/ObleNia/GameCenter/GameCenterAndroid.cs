@@ -43,6 +43,7 @@ namespace ObleNia.GameCenter
 
         private GooglePlayerTemplate _player;
         private int _syncCounter;
+        private int _submitCounter;
 
         private readonly char[] _sep01 = { '^' };
         private readonly char[] _sep02 = { '|' };
@@ -148,6 +149,9 @@ namespace ObleNia.GameCenter
                 return;
             }
 
+            // One reply carries every leaderboard, so a single subscription serves all pending
+            // syncs.
+            GooglePlayManager.ActionLeaderboardsLoaded -= OnLeaderboardsLoaded;
             GooglePlayManager.ActionLeaderboardsLoaded += OnLeaderboardsLoaded;
             Singleton<GooglePlayManager>.Instance.LoadLeaderBoards();
         }
@@ -192,8 +196,10 @@ namespace ObleNia.GameCenter
                 return;
             }
 
+            GooglePlayManager.ActionScoreSubmited -= Leaderboard_OnScoreSubmitted;
             GooglePlayManager.ActionScoreSubmited += Leaderboard_OnScoreSubmitted;
             Singleton<GooglePlayManager>.Instance.SubmitScoreById(leaderboardId, hiScore, string.Empty);
+            ++_submitCounter;
         }
 
         public long GetScore(string leaderboardId)
@@ -492,7 +498,7 @@ namespace ObleNia.GameCenter
 
             GPLeaderBoard leaderboard = result.Leaderboard;
             long currentScore;
-            if (!_leaderboardsMap.TryGetValue(leaderboard.Id, out currentScore))
+            if (!result.IsSucceeded || !_leaderboardsMap.TryGetValue(leaderboard.Id, out currentScore))
             {
                 _gameCenter.OnLeaderboardSyncedCallback(GameCenter.Result.Fail, leaderboard.Id, -1);
                 return;
@@ -517,7 +523,10 @@ namespace ObleNia.GameCenter
 
         private void Leaderboard_OnScoreSubmitted(GP_LeaderboardResult result)
         {
-            GooglePlayManager.ActionScoreSubmited -= Leaderboard_OnScoreSubmitted;
+            if (--_submitCounter <= 0)
+            {
+                GooglePlayManager.ActionScoreSubmited -= Leaderboard_OnScoreSubmitted;
+            }
 
             GPLeaderBoard leaderboard = result.Leaderboard;
             if (!result.IsSucceeded || !_leaderboardsMap.ContainsKey(leaderboard.Id))

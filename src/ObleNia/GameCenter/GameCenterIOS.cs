@@ -31,6 +31,7 @@ namespace ObleNia.GameCenter
 
         private int _pendingLeaderboardSyncs;
         private int _pendingScoreSubmits;
+        private int _pendingSyncSubmits;
 
         #endregion
 
@@ -421,7 +422,8 @@ namespace ObleNia.GameCenter
                 }
                 else
                 {
-                    GameCenterManager.OnScoreSubmitted += Leaderboard_SyncScoreSubmitted;
+                    if (_pendingSyncSubmits++ == 0)
+                        GameCenterManager.OnScoreSubmitted += Leaderboard_SyncScoreSubmitted;
                     GameCenterManager.ReportScore(leaderboardLocalScore, leaderboard.Id, 0);
                 }
             }
@@ -477,7 +479,8 @@ namespace ObleNia.GameCenter
 
         private void Leaderboard_SyncScoreSubmitted(GK_LeaderboardResult result)
         {
-            GameCenterManager.OnScoreSubmitted -= Leaderboard_SyncScoreSubmitted;
+            if (--_pendingSyncSubmits == 0)
+                GameCenterManager.OnScoreSubmitted -= Leaderboard_SyncScoreSubmitted;
 
             var leaderboard = result.Leaderboard;
             long leaderboardScore;
