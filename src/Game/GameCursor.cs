@@ -92,6 +92,13 @@ namespace Game
             else
 				OnSetItemOnCursor(inventoryItem.SceneItem);
 
+            // A quest item whose scene item was not found is not held.
+            if (ItemOnCursor.SceneItem == null)
+            {
+                ItemOnCursor = null;
+                return;
+            }
+
             ItemOnCursor.Active = isActive;
             HasCursorItemFromInventory = true;
 			SceneTools.SetLayerForCamera(ItemOnCursor.GameObject.transform, "_topCamera");

@@ -296,6 +296,10 @@ namespace Game.UI
                 // The item is raised to the OverUI layer so it draws above the inventory strip
                 // while dragged.
                 _gameCursor.SetItem(invItem, true);
+                if (_gameCursor.ItemOnCursor == null)
+                {
+                    return;
+                }
                 _gameCursor.ItemOnCursor.SortingLayer = Layer.OverUI;
                 PlaySound(ItemTakeSoundKey, sender.InventoryItem, SndItemTake);
             }
