@@ -96,6 +96,7 @@ namespace Game.Migration.Models
 
         private void ImportMap(bool? forceCollectible)
         {
+            RoomCards = new List<HamRoomCard>();
             MigrationDataReader dashboard = null;
             _caseReader.Read<MigrationDataReader>("rooms", x =>
             {
