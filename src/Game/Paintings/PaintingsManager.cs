@@ -33,6 +33,12 @@ namespace Game.Paintings
 			Instance = this;
 		}
 
+		protected void OnDestroy()
+		{
+			if (object.ReferenceEquals(Instance, this))
+				Instance = null;
+		}
+
 		/// <summary>
 		/// Order matters: paintings must be parsed before localization and saved progress are
 		/// applied to them, and a missing Lua file aborts the whole load.
