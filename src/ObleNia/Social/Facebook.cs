@@ -192,6 +192,9 @@ namespace ObleNia.Social {
 
 		private static void OnFetchMeInformation( IProfile profile ) {
 			OnFetchEvent -= OnFetchMeInformation;
+			if( profile == null ) {
+				return;
+			}
 
 			var buffer = new StringBuilder();
 
