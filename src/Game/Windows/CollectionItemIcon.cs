@@ -33,7 +33,7 @@ namespace Game.Windows
         protected GartevikImage IconImage
         {
             // Falls back to the GartevikImage on the same GameObject and caches it.
-            get { return image ?? (image = GetComponent<GartevikImage>()); }
+            get { if (image == null) image = GetComponent<GartevikImage>(); return image; }
         }
 
         protected Game.Collections.ICollectionItem collectionItem;
