@@ -243,7 +243,7 @@ namespace Game.UI
                 // Every selection restarts from a clean state; a duplicate name would select each
                 // matching panel in turn, ending on the last.
                 var panel = (PanelInventoryItem) panelItem;
-                if (panel.InventoryItem.NameEquals(invItemName))
+                if (panel.InventoryItem != null && panel.InventoryItem.NameEquals(invItemName))
                 {
                     SkipSelection();
                     OnClickInternal(panel, new PointerEventData(EventSystem.current));
@@ -296,6 +296,10 @@ namespace Game.UI
                 // The item is raised to the OverUI layer so it draws above the inventory strip
                 // while dragged.
                 _gameCursor.SetItem(invItem, true);
+                if (_gameCursor.ItemOnCursor == null)
+                {
+                    return;
+                }
                 _gameCursor.ItemOnCursor.SortingLayer = Layer.OverUI;
                 PlaySound(ItemTakeSoundKey, sender.InventoryItem, SndItemTake);
             }
@@ -318,7 +322,10 @@ namespace Game.UI
                 // Если целью предмета является игровая сцена, то пропускаем дальнейшую его обработку
                 if (_gameCursor.HasCursorOver(CursorOverType.Scene))
                 {
-                    OnDrageEndItemFromInventory();
+                    if (OnDrageEndItemFromInventory != null)
+                    {
+                        OnDrageEndItemFromInventory();
+                    }
                 }
                 else
                 {

@@ -65,8 +65,7 @@ namespace MiniGames.GambiniLaptop
 		
 		public override void SetCurrentItem (string itemName)
 		{
-			// currentItem must not be null here, or Equals throws.
-			if(currentItem.Equals(itemName)) return;
+			if(itemName.Equals(currentItem)) return;
 			if(!string.IsNullOrEmpty(currentItem))
 			{
 				HideItem(windowItems[currentItem]);
@@ -83,11 +82,12 @@ namespace MiniGames.GambiniLaptop
 			((SceneItemSprite)(items[0])).Alpha = 1.0f;
 			SceneItemSprite comment = (SceneItemSprite)(items[1]);
 			// If a fade is still running, it is cancelled and the new fade starts from the current
-			// alpha, so there is no jump. Only an idle comment is reset to alpha 0 and made
-			// active.
+			// alpha, so there is no jump. Only an idle comment is reset to alpha 0; the comment is
+			// made active in both cases.
 			if(animationHandler.IsGroupExists(comment))
 			{
 				animationHandler.CancelGroup(comment);
+				comment.Active = true;
 			}
 			else
 			{
