@@ -675,12 +675,12 @@ namespace ObleNia.Scene.HO
 
         protected override bool OnClickItem(ISceneItem item)
         {
-            bool isRequireStandardExecution;
+            bool handledByScript;
             // When the script handler runs and returns true, the click counts as good without the
             // built-in search check.
-            if(_onClickItemLua(item, out isRequireStandardExecution))
+            if(_onClickItemLua(item, out handledByScript))
             {
-                if(isRequireStandardExecution)
+                if(handledByScript)
                 {
                     return true;
                 }
