@@ -608,9 +608,9 @@ public sealed class EventScheduler : MonoBehaviour
 	[DCHandler("tf", "Add specified time in seconds to all events in the EventScheduler")]
 	private void TimeForward( int time )
 	{
-		// One second is 10,000,000 ticks; the long cast stops the product overflowing an int for
-		// time past about 214 s.
-		TimeSpan t = new TimeSpan( ((long)time) * 10000000 );
+		// TicksPerSecond is a long, so the product does not overflow an int for time past about
+		// 214 s.
+		TimeSpan t = new TimeSpan( time * TimeSpan.TicksPerSecond );
 
 		foreach (KeyValuePair<string, EventInternal> kvp in _events) 
 		{
