@@ -86,11 +86,7 @@ namespace ObleNia.Audio
         _internalTracks[ambientName] = track;
       }
       IEnumerator routine = PlayWithDelay(track, delay, volume, loop, fade, restart, callback, pan);
-      IEnumerator pending;
-      if (_initialize && _deferredTracks.TryGetValue(track.Id, out pending))
-      {
-        StopCoroutine(pending);
-      }
+      CancelDeferred(track.Id);
       _deferredTracks[track.Id] = routine;
       if (_initialize)
       {
@@ -103,16 +99,23 @@ namespace ObleNia.Audio
       Track track;
       if (!_internalTracks.TryGetValue(ambientName, out track))
         return;
-      IEnumerator routine;
-      if (_deferredTracks.TryGetValue(track.Id, out routine))
-      {
-        if (_initialize)
-          StopCoroutine(routine);
-        _deferredTracks.Remove(track.Id);
-      }
+      CancelDeferred(track.Id);
       track.Stop(useFade);
       // The track is forgotten after stopping, so a later Play creates a new one.
       _internalTracks.Remove(ambientName);
+    }
+
+    /// <summary>
+    /// Drops a deferred play of the track; once coroutines run, a pending one is stopped too.
+    /// </summary>
+    private void CancelDeferred(int trackId)
+    {
+      IEnumerator routine;
+      if (!_deferredTracks.TryGetValue(trackId, out routine))
+        return;
+      if (_initialize)
+        StopCoroutine(routine);
+      _deferredTracks.Remove(trackId);
     }
 
     public void Pause(string ambientName, bool yesNo, bool useFade = false)
