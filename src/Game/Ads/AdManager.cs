@@ -178,6 +178,17 @@ namespace Game.Ads
         }
 
         /// <summary>
+        /// The name a retry loop logs: the placement id in use, or the key when none is known.
+        /// </summary>
+        private static string AdName(Dictionary<string, string> placementIds, string key, string placementId)
+        {
+            if (!string.IsNullOrEmpty(placementId))
+                return placementId;
+            string configuredId;
+            return placementIds.TryGetValue(key, out configuredId) ? configuredId : key;
+        }
+
+        /// <summary>
         /// retryCount is the number of attempts; with zero or less nothing is tried and the failure
         /// line is logged. Example: 3 attempts 5 s apart, all failing, take about 15 s.
         /// </summary>
@@ -185,12 +196,11 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
-            var adName = string.IsNullOrEmpty(placementId) ? (InterstitialAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
+            var adName = AdName(InterstitialAdsPlacementIds, key, placementId);
 
             while (tryCount < retryCount && !(ret = LoadInterstitial(key, placementId)))
             {
                 tryCount++;
-                // Logs the placement id in use, or the key when no placement id is known.
                 Debug.LogWarningFormat("AdManager: Can't load interstitial ad '{0}'. Retrying in {1} sec.", adName, retryTime);
                 yield return new WaitForSeconds(retryTime);
             }
@@ -268,7 +278,7 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
-            var adName = string.IsNullOrEmpty(placementId) ? (BannerAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
+            var adName = AdName(BannerAdsPlacementIds, key, placementId);
 
             while (tryCount < retryCount && !(ret = LoadBanner(key, placementId, width, height, bottom)))
             {
@@ -351,7 +361,7 @@ namespace Game.Ads
         {
             var tryCount = 0;
             var ret = false;
-            var adName = string.IsNullOrEmpty(placementId) ? (RewardedVideoAdsPlacementIds.TryGetValue(key, out var configuredId) ? configuredId : key) : placementId;
+            var adName = AdName(RewardedVideoAdsPlacementIds, key, placementId);
 
             while (tryCount < retryCount && !(ret = LoadRewardedVideo(key, placementId)))
             {
