@@ -196,16 +196,6 @@ namespace ObleNia.UpdateSystem
                 yield break;
             }
 
-            // Covers the case where the staged update was already installed and became the local
-            // version.
-            if (PendingUpdateBundlesVersion != null && string.Equals(AssetBundlesManager.BundlesVersion, PendingUpdateBundlesVersion.ToString())
-                && PendingUpdateBundlesVersion.Equals(ServerBundlesVersion))
-            {
-                Debug.Log(LogPrefix + "There is nothing to update.");
-                ReturnState = ReturnStates.Success;
-                yield break;
-            }
-
             //STEP 3: Downloading bundles manifest.
             if (File.Exists(PendingUpdateManifestPath))
             {
@@ -249,18 +239,15 @@ namespace ObleNia.UpdateSystem
             {
                 File.Delete(PendingUpdateResourcesInfoPath);
             }
-            if (!File.Exists(PendingUpdateResourcesInfoPath))
+            using (var bundlesInfoDownloader = Downloader.DownloadToFile(serverResourcesInfoUrl, PendingUpdateResourcesInfoPath))
             {
-                using (var bundlesInfoDownloader = Downloader.DownloadToFile(serverResourcesInfoUrl, PendingUpdateResourcesInfoPath))
-                {
-                    yield return bundlesInfoDownloader.Start();
+                yield return bundlesInfoDownloader.Start();
 
-                    if (bundlesInfoDownloader.State != Downloader.DownloadState.Success)
-                    {
-                        ReturnState = ReturnStates.Error;
-                        DetailedState = DetailedStates.DownloadingResourcesInfoError;
-                        yield break;
-                    }
+                if (bundlesInfoDownloader.State != Downloader.DownloadState.Success)
+                {
+                    ReturnState = ReturnStates.Error;
+                    DetailedState = DetailedStates.DownloadingResourcesInfoError;
+                    yield break;
                 }
             }
             // DetailedState is reset here because earlier early exits on success leave it at None
