@@ -387,8 +387,10 @@ public class DataAccess
 	private static object EscapeSql(object value)
 	{
 		var text = value as string;
-		// Only strings are escaped, by doubling quotes. Other values pass through unchanged and go
-		// into the query text with the current culture's formatting.
+		// Only strings are escaped, by doubling quotes. Numbers go into the query text in the
+		// invariant culture that the reads parse with; other values pass through unchanged.
+		if (text == null && value is IFormattable)
+			return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
 		return text != null ? text.Replace("'", "''") : value;
 	}
 

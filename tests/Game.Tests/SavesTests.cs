@@ -1,3 +1,4 @@
+using System.Globalization;
 using Xunit;
 
 namespace Game.Tests
@@ -76,6 +77,15 @@ namespace Game.Tests
             Assert.Equal(3.0, db.GlobalValueGetAs<double>("t1_xp"));
             Assert.Equal(3, db.GlobalValueGetAs("t1_absent", 3));
             Assert.Equal(4, db.ChapterValueGetAs("t1_chapter", "t1_absent", 4));
+
+            // A fraction saved on a device whose decimal separator is a comma reads back the same.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            db.GlobalValueSet("t1_half", 1.5);
+            db.ChapterValueSet("t1_chapter", "t1_half", 2.5f);
+            CultureInfo.CurrentCulture = culture;
+            Assert.Equal(1.5, db.GlobalValueGet("t1_half", null));
+            Assert.Equal(2.5f, db.ChapterValueGet("t1_chapter", "t1_half", null));
         }
     }
 }
