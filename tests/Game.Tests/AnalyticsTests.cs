@@ -26,6 +26,19 @@ namespace Game.Tests
             Assert.Equal(new[] { "swrve" }, Providers(boot, "event 'test.story'"));
             Assert.Equal(new[] { "pellanoanalytics" }, Providers(boot, "event 'test.bi' (a, b, c)"));
             Assert.Equal(new[] { "adjust" }, Providers(boot, "event 'test.token'"));
+
+            // Only errors are sent as log_error, and one logged between a caller's fields and its
+            // event leaves those fields to that event.
+            var count = boot.Log.Count;
+            UnityEngine.Debug.Log("t1 info");
+            UnityEngine.Debug.LogWarning("t1 warning");
+            Statistics.Instance.AddEventPayload("Chapter", "c1");
+            Statistics.Instance.AddEventPayload("Room", null);
+            Statistics.Instance.Event("test.pending");
+            var sent = boot.Log.Skip(count).Where(line => line.StartsWith("Log: Statistics: Event")).ToList();
+            Assert.DoesNotContain(sent, line => line.Contains("t1 "));
+            Assert.Contains(sent, line => line.Contains("log_error\". {\"Error\":\"Statistics.AddEventPayload: Value for key \\\"Room\\\""));
+            Assert.Contains("Log: Statistics: Event \"test.pending\". {\"Chapter\":\"c1\"}", sent);
         }
 
         [Fact]

@@ -107,14 +107,18 @@ namespace Game.Analytics
                     {
                         logString += "\r\n" + stacktrace;
                     }
-                }
 
-                // Turned off while sending so an error logged during the send does not come back
-                // here and recurse.
-                _enableLogError = false;
-                AddEventPayload("Error", logString, false);
-                Event("hidden_artifacts.system.log_error");
-                _enableLogError = true;
+                    // Turned off while sending so an error logged during the send does not come
+                    // back here and recurse. A caller's pending fields are set aside and put back.
+                    _enableLogError = false;
+                    var pendingPayload = new Dictionary<string, string>(_eventPayload);
+                    ClearEventPayload();
+                    AddEventPayload("Error", logString, false);
+                    Event("hidden_artifacts.system.log_error");
+                    foreach (var field in pendingPayload)
+                        _eventPayload[field.Key] = field.Value;
+                    _enableLogError = true;
+                }
             }
         }
         
