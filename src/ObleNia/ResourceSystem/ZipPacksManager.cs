@@ -134,8 +134,7 @@ namespace ObleNia.ResourceSystem
 
             var refCounter = cachedPack.Item1;
             refCounter.RemoveReference(refObject);
-            // When the count reaches zero the pack stays cached and open; only the reference is
-            // dropped.
+            // While other references remain, only this one is dropped.
             if (refCounter.Count > 0)
             {
                 return true;
@@ -148,6 +147,9 @@ namespace ObleNia.ResourceSystem
                 return false;
             }
 
+            // The last reference is gone: the pack leaves the cache, and its finalizer frees the
+            // memory it holds.
+            CachedZipPacks.Remove(zipPackName);
             return true;
         }
     }
