@@ -102,6 +102,9 @@ namespace Game.Tests
             Assert.Null(ZipPacksManager.TryToLoadZipPack(null, "unknown", first));  // not in __files_info.json
             Assert.True(ZipPacksManager.TryToUnLoadZipPack("texts", first));
             Assert.False(ZipPacksManager.TryToUnLoadZipPack("unknown", first));
+            // Its last reference gone, the pack leaves the cache and is opened anew.
+            Assert.True(ZipPacksManager.TryToUnLoadZipPack("texts", second));
+            Assert.NotSame(pack, ZipPacksManager.TryToLoadZipPack(null, "texts", first));
         }
 
         [Fact]
@@ -132,6 +135,15 @@ namespace Game.Tests
             File.WriteAllText(ResourcesUpdater.PendingUpdateVersionFilePath, "1.0.2");
             Assert.False(ResourcesUpdater.InstallUpdates(new[] { "not_downloaded" }));
             Assert.Equal("1.0.0", AssetBundlesManager.BundlesVersion);
+
+            // A file staged by the time its download starts counts as downloaded.
+            var pack = new ResourcesPackState();
+            pack.Init(new[] { new ResourceFilesInfo.ResourceFileInfo { name = "staged", caseNum = -1, size = 1, md5 = "ab" } });
+            File.WriteAllText(Path.Combine(ResourcesUpdater.UpdatePathName, "staged_ab"), "x");
+            done = false;
+            CoroutineStarter.StartCoroutine(pack.StartDownload(p => done = true));
+            boot.StepUntil(() => done);
+            Assert.Equal(ResourcesPackState.PackState.ReadyToFirstInstall, pack.State);
         }
 
         private static void InstallBundleCopy(string path, string assetPath, string text)

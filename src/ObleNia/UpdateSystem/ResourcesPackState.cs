@@ -165,7 +165,7 @@ namespace ObleNia.UpdateSystem
 
             resourcesDownloaderQueue = new DownloaderQueue();
 
-            foreach (var downloadEntry in readyToDownloadResources)
+            foreach (var downloadEntry in new Dictionary<string, string>(readyToDownloadResources))
             {
                 var resourceInfo = resourcesInfos[downloadEntry.Value];
                 var fileName = downloadEntry.Key;
@@ -175,9 +175,16 @@ namespace ObleNia.UpdateSystem
                 var downloadedPathName1 = Utils.PathCombine(AssetBundlesManager.AssetBundlesStreamingAssetsPath, fileName);
 
                 // Files already in the update folder or in streaming assets are skipped, and they
-                // also stay in the ready set.
+                // leave the ready set as downloaded or installed.
                 if (File.Exists(downloadPathName) || File.Exists(downloadedPathName1))
+                {
+                    readyToDownloadResources.Remove(fileName);
+                    if (File.Exists(downloadPathName))
+                        downloadedResources.Add(fileName);
+                    else
+                        installedResources.Add(downloadEntry.Value);
                     continue;
+                }
 
                 resourcesDownloaderQueue.AddNewDownloadTask(url, downloadPathName, resourceInfo.size, resourceInfo.md5);
             }
