@@ -120,10 +120,9 @@ namespace Game
 		{
 			var results = _uiRaycastProvider.GetRaycastResults();
 
-			// No UI under the pointer counts as Scene only; for any other requested type the check
-			// falls through to the panel test.
-			if (results.Count == 0 && cursorOverType == CursorOverType.Scene)
-				return true;
+			// No UI under the pointer counts as Scene only.
+			if (results.Count == 0)
+				return cursorOverType == CursorOverType.Scene;
 
 			// A hit on the "back" object in the "ui_game_panel" scene means Inventory; any other
 			// hit means UI.
