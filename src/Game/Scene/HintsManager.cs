@@ -90,10 +90,9 @@ namespace Game.Scene
 				}, 1f, 0f, 0.8f).setLoopPingPong(2);
 				var animId = _sceneInstance.AnimationHandler.RegisterEx(anim, (animId2, forced) =>
 				{
-					OnHintAnimComplete(item, animId2, forced);
-
 					// The follow-up fade runs only after natural completion; a cancelled ping-pong
-					// ends without it.
+					// ends without it. It is tracked before the ping-pong is counted off, so a
+					// particle that finished first does not end the hint under it.
 					if (!forced)
 					{
 						anim = LeanTween.value(item.GameObject, value =>
@@ -103,6 +102,8 @@ namespace Game.Scene
 						var fadeAnimId = _sceneInstance.AnimationHandler.RegisterEx(anim, (animId3, forced3) => OnHintAnimComplete(item, animId3, forced3));
 						hData.animCounter.Add(fadeAnimId);
 					}
+
+					OnHintAnimComplete(item, animId2, forced);
 				});
 				hData.animCounter.Add(animId);
 			}
