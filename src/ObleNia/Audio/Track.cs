@@ -194,10 +194,10 @@ namespace ObleNia.Audio
 
             if (!useFade)
             {
+                // The time is read before Stop resets it and kept for a later non-restart Play.
+                time = source.time;
                 source.Stop();
                 source.enabled = false;
-                // The time is read after Stop and kept for a later non-restart Play.
-                time = source.time;
                 state = State.Stop;
                 IsMuted = false;
             }
