@@ -231,8 +231,10 @@ namespace Game.UI
 
         protected void OnDestroy()
         {
-            // Clears the static reference so later calls do not reach a destroyed panel.
+            // Clears the static reference and the timer listener so later calls and ticks do not
+            // reach a destroyed panel.
             Instance = null;
+            energyEvent.RemoveTimePeriodListener(SetEnergyTimer);
         }
     }
 }
