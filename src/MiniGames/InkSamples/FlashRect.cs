@@ -53,7 +53,7 @@ namespace MiniGames.InkSamples
             var animation = LeanTween.value(_flashRect.GameObject, x => _flashRect.Alpha = x, 0f, 1f, _effectTime);
             animation.setLoopPingPong();
             // Ping-pong over two loops: it fades in and then back out, taking twice _effectTime.
-            animation.setLoopClamp(2);
+            animation.setRepeat(2);
             _animationHandler.RegisterEx(animation, _flashRect, StopEffect);
         }
 
