@@ -87,16 +87,16 @@ namespace Game.Windows
 
         protected override void OnDestroy()
         {
-            // If the processor object is already destroyed, the icon and spinner unloads are
-            // skipped too.
+            // Only stopping the processor needs it alive; the icons and the spinner are unloaded
+            // even when it was destroyed first.
             if (taskProcessor)
             {
                 taskProcessor.StopProcessing();
-                foreach (var icon in icons)
-                foreach (var task in icon.ResourceTasks)
-                    task.UnLoad();
-                ResManagerProvider.Get<IGraphUiResource>().UnLoadResource("spinner_white", this);
             }
+            foreach (var icon in icons)
+            foreach (var task in icon.ResourceTasks)
+                task.UnLoad();
+            ResManagerProvider.Get<IGraphUiResource>().UnLoadResource("spinner_white", this);
 
             var mgr = ResManagerProvider.GetManager<IGraphSpriteResManager>();
             mgr.UnLoadResourceByGroup("p_progress", this);
