@@ -378,13 +378,13 @@ struct posix_header
 
       PosixHeader header = new PosixHeader();
 
-      // ustar fits 255 characters as prefix + '/' + name. Names under 100 characters go in name
+      // ustar fits 255 UTF-8 bytes as prefix + '/' + name. Names under 100 bytes go in name
       // alone. Longer ones are split at the last slash within the first 155 characters, and the
       // part after it must fit in 100 bytes.
-      if (inTarPath.Length >= 256)
+      if (Encoding.UTF8.GetByteCount(inTarPath) >= 256)
         throw new ArgumentException("Filename is too long.");
 
-      if (inTarPath.Length < 100)
+      if (Encoding.UTF8.GetByteCount(inTarPath) < 100)
       {
         header.AssignField(header.name, inTarPath);  
       }
@@ -482,10 +482,10 @@ struct posix_header
 
       PosixHeader header = new PosixHeader();
 
-      if (filename.Length >= 256)
+      if (Encoding.UTF8.GetByteCount(filename) >= 256)
         throw new ArgumentException("Filename is too long.");
 
-      if (filename.Length < 100)
+      if (Encoding.UTF8.GetByteCount(filename) < 100)
       {
         header.AssignField(header.name, filename);  
       }
