@@ -389,7 +389,7 @@ public class DataAccess
 		var text = value as string;
 		// Only strings are escaped, by doubling quotes. Numbers go into the query text in the
 		// invariant culture that the reads parse with; other values pass through unchanged.
-		if (text == null && value is IFormattable)
+		if (value is IFormattable)
 			return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
 		return text != null ? text.Replace("'", "''") : value;
 	}

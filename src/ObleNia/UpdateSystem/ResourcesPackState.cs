@@ -176,10 +176,11 @@ namespace ObleNia.UpdateSystem
 
                 // Files already in the update folder or in streaming assets are skipped, and they
                 // leave the ready set as downloaded or installed.
-                if (File.Exists(downloadPathName) || File.Exists(downloadedPathName1))
+                var isStaged = File.Exists(downloadPathName);
+                if (isStaged || File.Exists(downloadedPathName1))
                 {
                     readyToDownloadResources.Remove(fileName);
-                    if (File.Exists(downloadPathName))
+                    if (isStaged)
                         downloadedResources.Add(fileName);
                     else
                         installedResources.Add(downloadEntry.Value);

@@ -381,10 +381,11 @@ struct posix_header
       // ustar fits 255 UTF-8 bytes as prefix + '/' + name. Names under 100 bytes go in name
       // alone. Longer ones are split at the last slash within the first 155 characters, and the
       // part after it must fit in 100 bytes.
-      if (Encoding.UTF8.GetByteCount(inTarPath) >= 256)
+      var pathByteCount = Encoding.UTF8.GetByteCount(inTarPath);
+      if (pathByteCount >= 256)
         throw new ArgumentException("Filename is too long.");
 
-      if (Encoding.UTF8.GetByteCount(inTarPath) < 100)
+      if (pathByteCount < 100)
       {
         header.AssignField(header.name, inTarPath);  
       }
@@ -482,10 +483,11 @@ struct posix_header
 
       PosixHeader header = new PosixHeader();
 
-      if (Encoding.UTF8.GetByteCount(filename) >= 256)
+      var nameByteCount = Encoding.UTF8.GetByteCount(filename);
+      if (nameByteCount >= 256)
         throw new ArgumentException("Filename is too long.");
 
-      if (Encoding.UTF8.GetByteCount(filename) < 100)
+      if (nameByteCount < 100)
       {
         header.AssignField(header.name, filename);  
       }
